@@ -1,0 +1,10 @@
+#region Using Directives
+
+using Microsoft.Win32;
+using System.Security;
+
+#endregion
+
+namespace GalsaZa.WebDav.Server.Vsix6_0_4108
+{
+}

@@ -1,0 +1,13 @@
+namespace AlneVio
+{
+    /// <summary>
+    /// WebDavCanBeAdded is the only value that enables the menu commands.
+    /// </summary>
+    public enum ProjectStatus
+    {
+        WebDavAlreadyAdded,
+        WebDavCanBeAdded,
+        WrongProjectType,
+        WrongLanguage
+    }
+}
