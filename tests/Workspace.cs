@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+
+namespace GalsaZaWebDav.Tests
+{
+    /// <summary>
+    /// A temporary folder in which a test writes the projects that the stand-in opens.
+    /// </summary>
+    public sealed class Workspace : IDisposable
+    {
+        public const string WebApplicationGuids = "{349c5851-65df-11da-9384-00065b846f21};{fae04ec0-301f-11d3-bf4b-00c04f79efbc}";
+
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "wd-" + Guid.NewGuid().ToString("N"));
+
+        public Workspace()
+        {
+            Directory.CreateDirectory(Root);
+        }
+
+        public string Write(string relativePath, string text)
+        {
+            string path = Path.Combine(Root, relativePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        /// <summary>
+        /// An old-style project file with the given type GUIDs and references.
+        /// </summary>
+        public string Project(string name, string typeGuids, params string[] references)
+        {
+            return Write(name + "/" + name + ".csproj",
+                "<Project ToolsVersion=\"4.0\" xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n"
+                + "  <PropertyGroup>\n    <ProjectTypeGuids>" + typeGuids + "</ProjectTypeGuids>\n"
+                + "    <TargetFrameworkVersion>v4.5.1</TargetFrameworkVersion>\n  </PropertyGroup>\n  <ItemGroup>\n"
+                + string.Concat(references.Select(r => "    <Reference Include=\"" + r + "\" />\n"))
+                + "  </ItemGroup>\n</Project>\n");
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Root, true);
+        }
+    }
+}
