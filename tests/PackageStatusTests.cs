@@ -83,5 +83,20 @@ namespace GalsaZaWebDav.Tests
                 Assert.Equal(site + Path.DirectorySeparatorChar + "\\", getFullPath.Invoke(null, new object[] { Dte.Open(site).Solution.Projects.Item(1) }));
             }
         }
+
+        [Theory]
+        [MemberData(nameof(Packages))]
+        public void WithNoActiveProjectTheFirstProjectOfTheSolutionIsTaken(string assemblyName)
+        {
+            System.Type package = PackageType(assemblyName);
+            using (Workspace ws = new Workspace())
+            {
+                ws.Project("Web", Workspace.WebApplicationGuids, "System.Web");
+                Dte dte = Dte.Open(ws.Write("Web.sln", "Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"Web\", \"Web\\Web.csproj\", \"{11111111-2222-3333-4444-555555555555}\"\nEndProject\n"));
+                object instance = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(package);
+                object project = package.GetMethod("getActiveProject", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(instance, new object[] { dte.Object });
+                Assert.Same(dte.Solution.Projects.Item(1), project);
+            }
+        }
     }
 }

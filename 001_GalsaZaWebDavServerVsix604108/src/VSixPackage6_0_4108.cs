@@ -404,7 +404,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4108
                     if (projects == null || projects.Count == 0)
                         return null;
 
-                    return projects.Item(0);
+                    return projects.Item(1);
                 }
             }
 

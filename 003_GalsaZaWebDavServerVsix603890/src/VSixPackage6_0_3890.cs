@@ -413,8 +413,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3890
                         return null;
                     }
 
-                    // Passes 0 to Projects.Item as the index of the fallback project.
-                    return projects.Item(0);
+                    // Projects.Item is 1-based: 1 is the first project of the solution.
+                    return projects.Item(1);
                 }
             }
 

@@ -371,9 +371,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3602
 					if (objs == null || objs.Count == 0)
 						return null;
 
-					// Projects.Item is usually 1-based in DTE collections, so index 0 may fail
-					// here.
-					return objs.Item(0);
+					// Projects.Item is 1-based in DTE collections.
+					return objs.Item(1);
 				}
 			}
 

@@ -366,8 +366,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
                     Projects pp = ((_Solution)dte.Solution).Projects;
                     if (pp == null || pp.Count == 0)
                         return null;
-                    // Projects.Item here is passed 0.
-                    return pp.Item(0);
+                    // Projects.Item here is passed 1, the first project.
+                    return pp.Item(1);
 
                 }
             }

@@ -329,8 +329,8 @@ namespace GalsaZa.WebDav.Server.Vsix8_1_5257
                     Projects projs = dte.Solution.Projects;
                     if (projs == null || projs.Count == 0)
                         return null;
-                    // Passes index 0 to the DTE Projects collection.
-                    return projs.Item(0);
+                    // Passes index 1, the first project, to the 1-based DTE Projects collection.
+                    return projs.Item(1);
                 }
             }
             return activeSolutionProjects.GetValue(0) as Project;

@@ -363,8 +363,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3893
                     if (ends == null || ends.Count == 0)
                         return null;
 
-                    // DTE collections are 1-based, so Item(0) may not return the first project.
-                    return ends.Item(0);
+                    // DTE collections are 1-based, so Item(1) is the first project.
+                    return ends.Item(1);
                 }
             }
 

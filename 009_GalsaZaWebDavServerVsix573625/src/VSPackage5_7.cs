@@ -301,8 +301,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3625 {
           //If the startup project was not set (e.g. website projects), take the 1st item in SolutionExplorer
           Projects projects = dte.Solution.Projects;
           if (projects == null || projects.Count == 0) return null;
-          // Uses Item(0) for the first project.
-          return projects.Item(0);
+          // Uses Item(1) for the first project.
+          return projects.Item(1);
         }
       }
       return projectsArray.GetValue(0) as Project;

@@ -331,9 +331,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
                     Projects projects = dte.Solution.Projects;
                     if (projects == null || projects.Count == 0)
                         return null;
-                    // Projects.Item takes a 1-based index, so Item(0) throws; callers catch
-                    // exceptions from this path.
-                    return projects.Item(0);
+                    // Projects.Item takes a 1-based index.
+                    return projects.Item(1);
                 }
             }
             return a.GetValue(0) as Project;

@@ -387,9 +387,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
                     EnvDTE.Projects projects = (dte.Solution).Projects;
                     if (projects == null || projects.Count == 0)
                         return null;
-                    // EnvDTE Projects.Item uses 1-based indexes, so index 0 here refers to no
-                    // project.
-                    return projects.Item(0);
+                    // EnvDTE Projects.Item uses 1-based indexes.
+                    return projects.Item(1);
                 }
             }
             return activeSolutionProjects.GetValue(0) as EnvDTE.Project;

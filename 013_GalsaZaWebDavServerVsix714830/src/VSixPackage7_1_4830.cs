@@ -309,8 +309,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4830
 
         /// <summary>
         /// Fallback order: the first selected project, then the first startup project, then
-        /// Projects.Item(0). Solution project collections may be 1-based, so index 0 may not
-        /// resolve.
+        /// Projects.Item(1), the first project of the 1-based collection.
         /// </summary>
         private Project getActiveProject(DTE2 dte)
         {
@@ -328,7 +327,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4830
                     }
                     else
                     {
-                        return solutionProjects.Item(0);
+                        return solutionProjects.Item(1);
                     }
                 }
             }

@@ -345,10 +345,10 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4491
                     // If we can't find any as of yet, just pick the first project in
                     // the solution.
                     EnvDTE.Projects projs = dte.Solution.Projects;
-                    // Projects.Item on the DTE collection is 1-based, so Item(0) may fail.
+                    // Projects.Item on the DTE collection is 1-based.
                     if (projs == null || projs.Count == 0)
                         return null;
-                    return projs.Item(0);
+                    return projs.Item(1);
                 }
             }
             return arrActiveProjects.GetValue(0) as EnvDTE.Project;

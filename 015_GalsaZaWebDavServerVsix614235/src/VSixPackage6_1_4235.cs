@@ -338,7 +338,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4235
                     if (projects == null || projects.Count == 0)
                         return null;
                     else
-                        return projects.Item(0);
+                        return projects.Item(1);
                 }
             }
             return activeSolutionProjects.GetValue(0) as Project;

@@ -386,7 +386,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4185
                     Projects projects = dte.Solution.Projects;
                     if (projects == null || projects.Count == 0)
                         return null;
-                    return projects.Item(0);
+                    return projects.Item(1);
                 }
             }
             return activeSolutionProjects.GetValue(0) as Project;

@@ -316,9 +316,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3515 {
                     if (projs == null || projs.Count == 0) {
                         return null;
                     } else {
-                        // DTE collections are usually indexed from 1, so the result of Item(0)
-                        // depends on how this collection handles index 0.
-                        return projs.Item(0);
+                        // DTE collections are indexed from 1.
+                        return projs.Item(1);
                     }
 
                 }

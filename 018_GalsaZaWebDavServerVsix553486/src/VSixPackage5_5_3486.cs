@@ -383,9 +383,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3486
                     // Falls back to the first project when nothing is selected and no startup
                     // project exists; null means no project at all.
                     if (projs == null || projs.Count == 0) return null;
-                    // Projects.Item is usually 1-based in the automation model, so index 0 may
-                    // throw; the callers' catch or status handling then applies.
-                    return projs.Item(0);
+                    // Projects.Item is 1-based in the automation model.
+                    return projs.Item(1);
                 }
             }
             return activeSolutionProjects.GetValue(0) as Project;

@@ -360,7 +360,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3491
                     // Could be an empty solution.
                     if (projects == null || projects.Count == 0) return null;
                     // Not startup project, get the first one from the list.
-                    return projects.Item(0);
+                    return projects.Item(1);
                 }
             }
             return (activeSolutionProjects.GetValue(0) as Project);

@@ -434,8 +434,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
 
         /// <summary>
         /// Falls back from the selected projects to the startup projects and then to the first
-        /// project in the solution. Projects.Item uses 1-based indexes, so Item(0) relies on how
-        /// the solution handles index 0.
+        /// project in the solution. Projects.Item uses 1-based indexes.
         /// </summary>
         private Project getActiveProject(DTE2 dte)
         {
@@ -452,7 +451,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
                     if (projects == null || projects.Count == 0)
                         return null;
 
-                    return projects.Item(0);
+                    return projects.Item(1);
                 }
             }
 

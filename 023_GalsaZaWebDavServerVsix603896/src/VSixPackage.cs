@@ -394,9 +394,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3896
                     if (dte.Solution.Projects == null || dte.Solution.Projects.Count == 0)
                         return null;
 
-                    // Solution.Projects uses 1-based indexes, so Item(0) may not return the first
-                    // project.
-                    return dte.Solution.Projects.Item(0);
+                    // Solution.Projects uses 1-based indexes.
+                    return dte.Solution.Projects.Item(1);
                 }
             }
             return activeSolutionProjects.GetValue(0) as Project;

@@ -362,7 +362,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3628
                     if (projects == null || projects.Count == 0)
                         return null;
 
-                    return projects.Item(0); // Should be simple heuristic for these cases...
+                    return projects.Item(1); // Should be simple heuristic for these cases...
                 }
             }
             return activeSolutionProjects.GetValue(0) as Project;

@@ -334,9 +334,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
                     var projects = dte.Solution.Projects;
                     if (projects == null || projects.Count == 0)
                         return null;
-                    // DTE collections are 1-based, so an index of 0 may fail; any exception from
-                    // here reaches the caller's handler.
-                    return projects.Item(0);
+                    // DTE collections are 1-based.
+                    return projects.Item(1);
                 }
             }
             return activeSolutionProjects.GetValue(0) as Project;

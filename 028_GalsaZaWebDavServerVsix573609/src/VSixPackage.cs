@@ -330,7 +330,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
                     if (projects == null || projects.Count == 0)
                         return null;
                     else
-                        return projects.Item(0);
+                        return projects.Item(1);
                 }
             }
             return activeSolutionProjects.GetValue(0) as EnvDTE.Project;

@@ -339,8 +339,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3670
                     if ((projects == null) || (projects.Count == 0))
                         return null;
 
-                    // Passes 0 to Projects.Item.
-                    return projects.Item(0);
+                    // Passes 1, the first project, to Projects.Item.
+                    return projects.Item(1);
                 }
             }
             return activeSolutionProjects.GetValue(0) as Project;

@@ -310,9 +310,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4620 {
                     var projects = dte.Solution.Projects;
                     if (projects == null || projects.Count == 0)
                         return null;
-                    // Item(0) on the Projects collection, which is usually indexed from 1, may
-                    // throw; any exception is handled by the caller.
-                    return projects.Item(0);
+                    // Item(1) on the Projects collection, which is indexed from 1.
+                    return projects.Item(1);
                 }
             }
             return activeSolutionProjects.GetValue(0) as EnvDTE.Project;

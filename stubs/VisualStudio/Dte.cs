@@ -24,6 +24,8 @@ namespace VisualStudioStandIn
             SolutionModel = new SolutionModel(this);
             Solution = SolutionModel.Object;
             ActiveSolutionProjects = new object[0];
+            CommandBarsModel.Add("Project");
+            CommandBarsModel.Add("Web Project Folder");
         }
 
         /// <summary>
@@ -43,6 +45,11 @@ namespace VisualStudioStandIn
         public string Version { get; set; }
 
         public Solution Solution { get; private set; }
+
+        /// <summary>The command bars: "Project" and "Web Project Folder".</summary>
+        public readonly CommandBarsModel CommandBarsModel = new CommandBarsModel();
+
+        public object CommandBars { get { return StandIn.Create<Microsoft.VisualStudio.CommandBars.CommandBars>(CommandBarsModel); } }
 
         public object ActiveSolutionProjects { get; set; }
 

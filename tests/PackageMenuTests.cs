@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Microsoft.Win32;
+using VisualStudioStandIn;
+using Xunit;
+
+namespace GalsaZaWebDav.Tests
+{
+    /// <summary>
+    /// Jobs 1 and 4: each package's menu resource, and the sorting of its items on first load.
+    /// </summary>
+    public class PackageMenuTests
+    {
+        private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+
+        private static object Constant(Assembly assembly, string typeName, string name)
+        {
+            return assembly.GetTypes().Where(t => typeName == null || t.Name == typeName)
+                .Select(t => t.GetField(name, Any)).First(f => f != null).GetValue(null);
+        }
+
+        [Theory]
+        [MemberData(nameof(PackageStatusTests.Packages), MemberType = typeof(PackageStatusTests))]
+        public void MenuResourceMatchesTheCode(string assemblyName)
+        {
+            Type package = PackageStatusTests.PackageType(assemblyName);
+            Assembly assembly = package.Assembly;
+            string folder = Directory.GetDirectories(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."), "*_" + assemblyName).Single();
+            XNamespace ns = "http://schemas.microsoft.com/VisualStudio/2005-10-18/CommandTable";
+            XDocument vsct = XDocument.Load(Path.Combine(folder, "src", "Menus.vsct"));
+            Func<string, XElement> symbol = name => vsct.Descendants(ns + "GuidSymbol").Single(e => (string)e.Attribute("name") == name);
+
+            Assert.Equal(new Guid(package.GetCustomAttribute<System.Runtime.InteropServices.GuidAttribute>().Value),
+                new Guid((string)symbol((string)vsct.Root.Element(ns + "Commands").Attribute("package")).Attribute("value")));
+            XElement commandSet = symbol("guidVSPackage2012CmdSet");
+            Assert.Equal((Guid)Constant(assembly, "GuidList", "guidWizardPackage2010Project"), new Guid((string)commandSet.Attribute("value")));
+
+            string source = string.Concat(Directory.GetFiles(Path.Combine(folder, "src"), "*.cs").Select(File.ReadAllText));
+            string[] captions = Regex.Matches(source, @"SortCurrentItem\(\w+, ""Project"", @?""([^""]+)""\)").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+            foreach (XElement button in vsct.Descendants(ns + "Button"))
+            {
+                string id = (string)button.Attribute("id");
+                uint value = Convert.ToUInt32((string)commandSet.Elements(ns + "IDSymbol").Single(e => (string)e.Attribute("name") == id).Attribute("value"), 16);
+                Assert.Equal(Convert.ToUInt32(Constant(assembly, "PkgCmdIDList", id)), value);
+                Assert.Contains(button.Descendants(ns + "ButtonText").Single().Value, captions);
+                Assert.Equal("GalsaZaMenuGroup", (string)button.Element(ns + "Parent").Attribute("id"));
+            }
+            Assert.Equal(2, vsct.Descendants(ns + "Button").Count());
+            Assert.Equal(new[] { "IDM_VS_CTXT_PROJNODE", "IDM_VS_CTXT_WEBPROJECT" },
+                vsct.Descendants(ns + "Parent").Where(e => (string)e.Attribute("guid") == "guidSHLMainMenu").Select(e => (string)e.Attribute("id")));
+        }
+
+        [Theory]
+        [MemberData(nameof(PackageStatusTests.Packages), MemberType = typeof(PackageStatusTests))]
+        public void FirstLoadSortsTheItemsAmongOtherVersions(string assemblyName)
+        {
+            Type package = PackageStatusTests.PackageType(assemblyName);
+            string key = (string)Constant(package.Assembly, null, "regVersionKey");
+            string version = key.Substring(key.LastIndexOf('\\') + 1);
+            Func<string, bool> isConfigured = v => (bool)package.GetMethod("IsConfiguredDuringFirstRun", Any).Invoke(null, new object[] { v });
+            Dte dte = new Dte("15.0");
+            string[] expected = null;
+            foreach (CommandBarModel bar in dte.CommandBarsModel.Bars)
+            {
+                bar.Add("Open");
+                bar.Add("Add WebDAV Server Implementation " + version + "...", true);
+                bar.Add("Add WebDAV Server Implementation 0.0.0001...", true);
+                bar.Add("Add WebDAV Server Implementation 9.9.9999...");
+                bar.Add("Add CalDAV/CardDAV Server Implementation " + version + "...", true);
+                bar.Add("Add CalDAV/CardDAV Server Implementation 0.0.0001...");
+                bar.Add("Properties", true);
+                expected = new[] { "Open", "Add WebDAV Server Implementation 0.0.0001...", "Add WebDAV Server Implementation " + version + "...",
+                    "Add WebDAV Server Implementation 9.9.9999...", "Add CalDAV/CardDAV Server Implementation 0.0.0001...",
+                    "Add CalDAV/CardDAV Server Implementation " + version + "...", "Properties" };
+            }
+            try
+            {
+                Registry.CurrentUser.CreateSubKey(key).SetValue("15.0", "");
+                Assert.False(isConfigured("15.0"));
+
+                // As Initialize does, once the flag is there.
+                MethodInfo sort = package.GetMethod("SortCurrentItem", Any);
+                foreach (string caption in new[] { "Add WebDAV Server Implementation ", "Add CalDAV/CardDAV Server Implementation " })
+                    foreach (string bar in new[] { "Project", "Web Project Folder" })
+                        sort.Invoke(null, new object[] { dte.Object, bar, caption + version + "..." });
+
+                foreach (CommandBarModel bar in dte.CommandBarsModel.Bars)
+                {
+                    Assert.Equal(expected, bar.Captions());
+                    Assert.Equal(new[] { false, true, false, false, false, false, true },
+                        bar.ControlsModel.Items.Select(c => c.BeginGroup));
+                }
+                Assert.Null(Registry.CurrentUser.OpenSubKey(key));
+                Assert.True(isConfigured("15.0"));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(key, false);
+                for (string parent = key.Remove(key.LastIndexOf('\\')); parent.Contains('\\'); parent = parent.Remove(parent.LastIndexOf('\\')))
+                    using (RegistryKey k = Registry.CurrentUser.OpenSubKey(parent))
+                        if (k != null && k.SubKeyCount == 0 && k.ValueCount == 0)
+                            Registry.CurrentUser.DeleteSubKey(parent);
+            }
+        }
+    }
+}
