@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Text.RegularExpressions;
 using EnvDTE;
 using EnvDTE80;
@@ -114,6 +115,38 @@ namespace VisualStudioStandIn
             ProjectModel project = new ProjectModel(dte, path);
             ProjectsModel.Items.Add(project.Object);
             return project;
+        }
+
+        /// <summary>Solution.Create: a new, empty solution, written at once.</summary>
+        public void Create(string Destination, string Name)
+        {
+            ProjectsModel.Items.Clear();
+            SaveAs(Path.Combine(Destination, Name));
+        }
+
+        /// <summary>Solution.AddFromFile: the project joins the solution and its file.</summary>
+        public Project AddFromFile(string FileName, bool Exclusive)
+        {
+            Project project = Add(FileName).Object;
+            if (FullName != "")
+                SaveAs(FullName);
+            return project;
+        }
+
+        /// <summary>Solution.SaveAs: writes the solution file with its projects.</summary>
+        public void SaveAs(string FileName)
+        {
+            FullName = Path.GetFullPath(FileName);
+            string folder = Path.GetDirectoryName(FullName) + Path.DirectorySeparatorChar;
+            StringBuilder sln = new StringBuilder("Microsoft Visual Studio Solution File, Format Version 12.00\r\n");
+            foreach (Project project in ProjectsModel.Items)
+            {
+                string path = project.FullName.StartsWith(folder) ? project.FullName.Substring(folder.Length) : project.FullName;
+                sln.AppendFormat("Project(\"{0}\") = \"{1}\", \"{2}\", \"{{{3}}}\"\r\nEndProject\r\n",
+                    project.Kind.ToUpper(), project.Name, path.Replace(Path.DirectorySeparatorChar, '\\'), Guid.NewGuid().ToString().ToUpper());
+            }
+            sln.Append("Global\r\nEndGlobal\r\n");
+            File.WriteAllText(FullName, sln.ToString());
         }
 
         /// <summary>

@@ -20,6 +20,7 @@ namespace VisualStudioStandIn
         private readonly Dte dte;
         public readonly Project Object;
         public readonly ReferencesModel ReferencesModel = new ReferencesModel();
+        public readonly ProjectItemsModel ProjectItemsModel;
         /// <summary>A web site's local folder (its own, or its SlnRelativePath).</summary>
         public string SiteFolder;
 
@@ -27,6 +28,7 @@ namespace VisualStudioStandIn
         {
             this.dte = dte;
             Object = StandIn.Create<Project>(this);
+            ProjectItemsModel = new ProjectItemsModel(this);
             if (path.EndsWith("proj", StringComparison.OrdinalIgnoreCase))
             {
                 FullName = Path.GetFullPath(path);
@@ -36,7 +38,10 @@ namespace VisualStudioStandIn
                 TypeGuids = file.Descendants().Where(e => e.Name.LocalName == "ProjectTypeGuids").Select(e => e.Value).FirstOrDefault() ?? Kind;
                 TargetFramework = file.Descendants().Where(e => e.Name.LocalName == "TargetFrameworkVersion" || e.Name.LocalName == "TargetFramework").Select(e => e.Value).FirstOrDefault();
                 foreach (XElement reference in file.Descendants().Where(e => e.Name.LocalName == "Reference"))
-                    ReferencesModel.Add(((string)reference.Attribute("Include")).Split(',')[0]);
+                    ReferencesModel.AddName(((string)reference.Attribute("Include")).Split(',')[0]);
+                foreach (XElement item in file.Descendants().Where(e => e.Name.LocalName == "Compile" || e.Name.LocalName == "Content"))
+                    ProjectItemsModel.Add(Path.Combine(Path.GetDirectoryName(FullName), ((string)item.Attribute("Include")).Replace('\\', Path.DirectorySeparatorChar)));
+                ReferencesModel.Project = this;
                 vsProject = StandIn.Create<VSProject>(this);
             }
             else
@@ -45,6 +50,9 @@ namespace VisualStudioStandIn
                 TypeGuids = WebSiteKind;
                 FullName = path.Contains("://") ? path.TrimEnd('/') + "/" : Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 if (!path.Contains("://")) SiteFolder = FullName;
+                string webConfig = SiteFolder == null ? null : Path.Combine(SiteFolder, "Web.config");
+                TargetFramework = "v" + ((webConfig != null && File.Exists(webConfig)
+                    ? (string)XDocument.Load(webConfig).Descendants("compilation").Select(c => c.Attribute("targetFramework")).FirstOrDefault() : null) ?? "4.0");
             }
             Properties = StandIn.Create<Properties>(new PropertiesModel(this));
         }
@@ -83,6 +91,25 @@ namespace VisualStudioStandIn
             return 0;
         }
 
+        public ProjectItems ProjectItems { get { return StandIn.Create<ProjectItems>(ProjectItemsModel); } }
+
+        /// <summary>
+        /// Adds an item to a project file, as Visual Studio does when the code asks it to; an
+        /// SDK-style project takes its files by itself.
+        /// </summary>
+        public void AddToFile(string itemType, string include, string hintPath = null)
+        {
+            if (Kind == WebSiteKind || Sdk != null)
+                return;
+            XDocument file = XDocument.Load(FullName);
+            XNamespace ns = file.Root.Name.Namespace;
+            XElement item = new XElement(ns + itemType, new XAttribute("Include", include));
+            if (hintPath != null)
+                item.Add(new XElement(ns + "HintPath", hintPath));
+            file.Root.Add(new XElement(ns + "ItemGroup", item));
+            file.Save(FullName);
+        }
+
         /// <summary>VSProject.References.</summary>
         public References References { get { return StandIn.Create<References>(ReferencesModel); } }
     }
@@ -108,6 +135,10 @@ namespace VisualStudioStandIn
             if (!values.TryGetValue((string)name, out property))
             {
                 property = new PropertyModel();
+                if ((string)name == "TargetFrameworkMoniker" && project.TargetFramework != null)
+                    property.Value = project.TargetFramework.StartsWith("v") ? ".NETFramework,Version=" + project.TargetFramework
+                        : project.TargetFramework.Contains(".") ? ".NETCoreApp,Version=v" + project.TargetFramework.Substring(3)
+                        : ".NETFramework,Version=v" + string.Join(".", project.TargetFramework.Substring(3).ToCharArray());
                 if ((string)name == "FullPath")
                     property.Value = project.FullName.Contains("://") ? project.SiteFolder
                         : Path.GetDirectoryName(project.FullName) + Path.DirectorySeparatorChar;
@@ -124,14 +155,69 @@ namespace VisualStudioStandIn
 
     public class ReferencesModel : Collection<Reference>
     {
-        public void Add(string name)
+        public ProjectModel Project;
+
+        public void AddName(string name)
         {
             Items.Add(StandIn.Create<Reference>(new ReferenceModel { Name = name }));
+        }
+
+        /// <summary>References.Add: an assembly file, written to the project file.</summary>
+        public Reference Add(string bstrPath)
+        {
+            string name = Path.GetFileNameWithoutExtension(bstrPath);
+            AddName(name);
+            Project.AddToFile("Reference", name, bstrPath);
+            return Item(name);
         }
 
         protected override string NameOf(Reference item)
         {
             return item.Name;
+        }
+    }
+
+    public class ProjectItemsModel : Collection<ProjectItem>
+    {
+        private readonly ProjectModel project;
+
+        public ProjectItemsModel(ProjectModel project)
+        {
+            this.project = project;
+        }
+
+        public void Add(string path)
+        {
+            Items.Add(StandIn.Create<ProjectItem>(new ProjectItemModel { Name = Path.GetFileName(path), Path = path }));
+        }
+
+        /// <summary>ProjectItems.AddFromFile: written to the project file.</summary>
+        public ProjectItem AddFromFile(string FileName)
+        {
+            Add(FileName);
+            string folder = Path.GetDirectoryName(project.FullName) + Path.DirectorySeparatorChar;
+            project.AddToFile(FileName.EndsWith(".cs") || FileName.EndsWith(".vb") ? "Compile" : "Content",
+                FileName.StartsWith(folder) ? FileName.Substring(folder.Length).Replace(Path.DirectorySeparatorChar, '\\') : FileName);
+            return Items[Items.Count - 1];
+        }
+
+        protected override string NameOf(ProjectItem item)
+        {
+            return item.Name;
+        }
+    }
+
+    public class ProjectItemModel
+    {
+        public string Name { get; set; }
+        public string Path;
+        /// <summary>The view that ProjectItem.Open opened it in, if any.</summary>
+        public string OpenedIn;
+
+        public Window Open(string ViewKind)
+        {
+            OpenedIn = ViewKind;
+            return null;
         }
     }
 
