@@ -99,11 +99,7 @@ namespace GalsaZaWebDav.Tests
             }
             finally
             {
-                Registry.CurrentUser.DeleteSubKeyTree(key, false);
-                for (string parent = key.Remove(key.LastIndexOf('\\')); parent.Contains('\\'); parent = parent.Remove(parent.LastIndexOf('\\')))
-                    using (RegistryKey k = Registry.CurrentUser.OpenSubKey(parent))
-                        if (k != null && k.SubKeyCount == 0 && k.ValueCount == 0)
-                            Registry.CurrentUser.DeleteSubKey(parent);
+                Workspace.RemoveKey(key);
             }
         }
     }

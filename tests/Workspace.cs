@@ -39,6 +39,19 @@ namespace GalsaZaWebDav.Tests
                 + "  </ItemGroup>\n</Project>\n");
         }
 
+        /// <summary>
+        /// Removes a registry key of the current user and then each parent left empty, up to
+        /// SOFTWARE.
+        /// </summary>
+        public static void RemoveKey(string key)
+        {
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(key, false);
+            for (string parent = key.Remove(key.LastIndexOf('\\')); parent.Contains('\\'); parent = parent.Remove(parent.LastIndexOf('\\')))
+                using (Microsoft.Win32.RegistryKey k = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(parent))
+                    if (k != null && k.SubKeyCount == 0 && k.ValueCount == 0)
+                        Microsoft.Win32.Registry.CurrentUser.DeleteSubKey(parent);
+        }
+
         public void Dispose()
         {
             Directory.Delete(Root, true);

@@ -1,5 +1,5 @@
 using System;
-using GalsaZa.WebDAV.Server.Wizard8_1_5257_14;
+using GalsaZa.WebDAV.Server.Wizard7_0_4491_11;
 using System.Reflection;
 using System.Windows.Forms;
 using System.IO;
