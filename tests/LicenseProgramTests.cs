@@ -26,7 +26,7 @@ namespace GalsaZaWebDav.Tests
         public void WithNoArgumentItExitsWithOne()
         {
             int exitCode = 0;
-            Assert.Equal(0, WizardTests.ClosingWindows(() => exitCode = Main()));
+            Assert.Empty(WizardTests.ClosingWindows(() => exitCode = Main()));
             Assert.Equal(1, exitCode);
         }
 

@@ -150,24 +150,24 @@ namespace GalsaZaWebDav.Tests
                 Dte dte = Dte.Open(ws.Project("Web", Workspace.WebApplicationGuids, "System.Web"));
                 // The packages' name test finds the one entry.
                 Type connect = typeof(Connect).Assembly.GetTypes().Single(t => t.FullName.StartsWith("GalsaZa.WebDAV.Server.Wizard") && t.FullName.EndsWith("Connect"));
-                Assert.Equal(0, ClosingWindows(() => connect.GetMethod("RunVsix").Invoke(Activator.CreateInstance(connect), new object[] { dte.Object, "AddGalsaZaWebDAVServerImpl" })));
+                Assert.Empty(ClosingWindows(() => connect.GetMethod("RunVsix").Invoke(Activator.CreateInstance(connect), new object[] { dte.Object, "AddGalsaZaWebDAVServerImpl" })));
                 Assert.False(File.Exists(Path.Combine(ws.Root, "Web", "Web.config")));
             }
         }
 
         /// <summary>
-        /// Runs action, closing each window that it opens; returns how many it opened.
+        /// Runs action, closing each window that it opens; returns their captions.
         /// </summary>
-        public static int ClosingWindows(Action action)
+        public static System.Collections.Generic.List<string> ClosingWindows(Action action)
         {
-            int opened = 0;
+            System.Collections.Generic.List<string> opened = new System.Collections.Generic.List<string>();
             using (Timer timer = new Timer { Interval = 200 })
             {
                 timer.Tick += (sender, e) =>
                 {
                     foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                     {
-                        opened++;
+                        opened.Add(form.Text);
                         form.Close();
                     }
                 };

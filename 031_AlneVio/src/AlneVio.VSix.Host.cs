@@ -70,6 +70,7 @@ namespace AlneVio
             DTE dte = await GetServiceAsync(typeof(DTE)) as DTE;
 
             base.InitializeAsync(cancellationToken, progress);
+            AddService(typeof(AddWebDavService), CreateWebDavServiceServiceAsync, true);
 
             #pragma warning restore VSSDK006 // Check services exist
             await AddWebDavCommand.InitializeAsync(this, dte);

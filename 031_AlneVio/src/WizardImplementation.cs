@@ -1,9 +1,9 @@
 using EnvDTE;
 
-using GalsaZa.WebDav.Server.SampleGenerator;
-using GalsaZa.WebDAV.Server.Wizard;
-using GalsaZa.WebDAV.Server.Wizard.Forms;
-using GalsaZa.WebDAV.Server.Wizard.Generator;
+using GalsaZa.WebDav.Server.SampleGenerator7_0_4491;
+using GalsaZa.WebDAV.Server.Wizard7_0_4491_11;
+using GalsaZa.WebDAV.Server.Wizard7_0_4491_11.Forms;
+using GalsaZa.WebDAV.Server.Wizard7_0_4491_11.Generator;
 
 using Microsoft.VisualStudio.TemplateWizard;
 
@@ -30,7 +30,7 @@ namespace AlneVio
             {
                 // A null licence means none is available, so the wizard quietly stops and leaves
                 // the generated project as it is.
-                string license = GalsaZa.WebDAV.Server.Wizard.RegistrationWizard.LicenseManager.GetLicense(false);
+                string license = GalsaZa.WebDAV.Server.Wizard7_0_4491_11.RegistrationWizard.LicenseManager.GetLicense(false);
 
                 if (null == license)
                 {
@@ -52,8 +52,7 @@ namespace AlneVio
                     license,
                     (HostingEnvironment)Enum.Parse(typeof(HostingEnvironment), _replacementsDictionary["$hostingenvironment$"]),
                     (LanguageType)Enum.Parse(typeof(LanguageType), _replacementsDictionary["$languagetype$"]),
-                    wizardType == WizardType.CalDavCardDav,
-                    string.IsNullOrEmpty( _replacementsDictionary["$specifiedsolutionname$"]));
+                    wizardType == WizardType.CalDavCardDav);
                 wizard.Load();
 
                 wizard.ShowModal();

@@ -1,6 +1,6 @@
 using AlneVio.Helpers;
 
-using GalsaZa.WebDAV.Server.Wizard.Forms;
+using GalsaZa.WebDAV.Server.Wizard7_0_4491_11.Forms;
 
 using Microsoft.VisualStudio.Shell;
 
@@ -77,7 +77,7 @@ namespace AlneVio.Commands
 
 				if (null == activeProject) return;
 
-                string license = GalsaZa.WebDAV.Server.Wizard.RegistrationWizard.LicenseManager.GetLicense(false);
+                string license = GalsaZa.WebDAV.Server.Wizard7_0_4491_11.RegistrationWizard.LicenseManager.GetLicense(false);
 
                 if (null == license)
                 {
@@ -89,7 +89,7 @@ namespace AlneVio.Commands
                 // must stay equal.
                 WizardDialogWindow wizard = new WizardDialogWindow(command.ID == _commandId ? WizardType.WebDav : WizardType.CalDavCardDav);
                 wizard.ProjectFile = DTEHelper.GetFullPath(activeProject);
-                wizard.Generator = new GalsaZa.WebDAV.Server.Wizard.Generator.AddToExistingProjectGenerator(activeProject, license, command.ID == PkgCmdIDList.AddGalsaZaCalDAVCardDAVServerImpl, solutionName);
+                wizard.Generator = new GalsaZa.WebDAV.Server.Wizard7_0_4491_11.Generator.AddToExistingProjectGenerator(activeProject, license, command.ID == PkgCmdIDList.AddGalsaZaCalDAVCardDAVServerImpl, solutionName);
                 wizard.Project = activeProject;
                 // This is an ordinal string comparison, not a numeric one, so "4.5" is below
                 // "4.5.1" while "4.6" and "4.8" are not. .NET Core projects skip this check.

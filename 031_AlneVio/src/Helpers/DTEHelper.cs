@@ -23,7 +23,7 @@ namespace AlneVio.Helpers
 
         /// <summary>
         /// Picks a project in this order: the first selected project, else the first startup
-        /// project, else item 0 of the solution's projects. It returns null when none of these
+        /// project, else item 1, the first, of the solution's projects. It returns null when none of these
         /// gives one.
         /// </summary>
         internal static Project getActiveProject(DTE dte)
@@ -37,7 +37,7 @@ namespace AlneVio.Helpers
 					Projects aProjects = ((Solution)dte.Solution).Projects;
 					if (aProjects == null || aProjects.Count == 0)
 						return null;
-					return aProjects.Item(0);
+					return aProjects.Item(1);
 				}
 			}
 
