@@ -21,7 +21,7 @@ namespace GalsaZaWebDav.Tests
     /// <summary>
     /// Jobs 8 and 9: the newer package's commands, its template wizard and SDK-style web projects.
     /// </summary>
-    [Collection("Licence and windows")]
+    [Collection("Registry and windows")]
     public class AlneVioTests
     {
         private static readonly string Templates = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../031_AlneVio/ProjectTemplates");

@@ -12,7 +12,7 @@ namespace GalsaZaWebDav.Tests
     /// Job 7: SetGalsaZaWebDAVServerLicense runs the registration wizard, which stores the
     /// licence that the wizard reads. The only test that stores a licence, and it removes it.
     /// </summary>
-    [Collection("Licence and windows")]
+    [Collection("Registry and windows")]
     public class LicenseProgramTests
     {
         private static int Main(params string[] args)

@@ -13,6 +13,7 @@ namespace GalsaZaWebDav.Tests
     /// <summary>
     /// Jobs 1 and 4: each package's menu resource, and the sorting of its items on first load.
     /// </summary>
+    [Collection("Registry and windows")]
     public class PackageMenuTests
     {
         private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;

@@ -20,7 +20,7 @@ namespace GalsaZaWebDav.Tests
     /// Jobs 5 and 6: the wizard, behind the licence check (the licence text is handed to the
     /// generator; no test here stores one).
     /// </summary>
-    [Collection("Licence and windows")]
+    [Collection("Registry and windows")]
     public class WizardTests
     {
         private const string License = "<License><Owner>Test & Co</Owner></License>";
