@@ -72,7 +72,7 @@ namespace GalsaZa.WebDAV.Server.Wizard7_0_4491_11.Forms
                 else
                     MessageBox.Show(this, "The server implementation was generated.", Text);
                 DialogResult = task.IsFaulted ? DialogResult.Abort : DialogResult.OK;
-            })));
+            })), TaskScheduler.Default);
         }
     }
 }
