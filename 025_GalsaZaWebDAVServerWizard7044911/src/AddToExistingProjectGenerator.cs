@@ -19,13 +19,11 @@ namespace GalsaZa.WebDAV.Server.Wizard7_0_4491_11.Generator
         private const string vbKind = "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}";
 
         private readonly Project project;
-        private readonly string solutionName;
         private StepFinal v;
 
         public AddToExistingProjectGenerator(Project project, string license, bool isCalDav, string solutionName)
         {
             this.project = project;
-            this.solutionName = solutionName;
             bool webSite = project.Kind == webSiteKind;
             string folder = project.Properties.Item("FullPath").Value.ToString();
 
