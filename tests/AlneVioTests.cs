@@ -137,8 +137,7 @@ namespace GalsaZaWebDav.Tests
         {
             using (Workspace ws = new Workspace())
             {
-                ws.Project("Web", Workspace.WebApplicationGuids, "System.Web");
-                Dte dte = Dte.Open(ws.Write("Web.sln", "Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"Web\", \"Web\\Web.csproj\", \"{11111111-2222-3333-4444-555555555555}\"\nEndProject\n"));
+                Dte dte = Dte.Open(ws.SolutionWithOneWebApplication());
                 Assert.Same(dte.Solution.Projects.Item(1), DTEHelper.getActiveProject((DTE)dte.Object));
             }
         }

@@ -35,7 +35,10 @@ namespace GalsaZaWebDav.Tests
             return package.GetMethod("GetProjectStatus").Invoke(null, new object[] { project, dte.Object }).ToString();
         }
 
-        private static string Status(System.Type package, string path)
+        /// <summary>
+        /// The package's status of the first project that Visual Studio has open from path.
+        /// </summary>
+        public static string Status(System.Type package, string path)
         {
             Dte dte = Dte.Open(path);
             return Status(package, dte, dte.Solution.Projects.Item(1));
@@ -91,8 +94,7 @@ namespace GalsaZaWebDav.Tests
             System.Type package = PackageType(assemblyName);
             using (Workspace ws = new Workspace())
             {
-                ws.Project("Web", Workspace.WebApplicationGuids, "System.Web");
-                Dte dte = Dte.Open(ws.Write("Web.sln", "Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"Web\", \"Web\\Web.csproj\", \"{11111111-2222-3333-4444-555555555555}\"\nEndProject\n"));
+                Dte dte = Dte.Open(ws.SolutionWithOneWebApplication());
                 object instance = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(package);
                 object project = package.GetMethod("getActiveProject", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(instance, new object[] { dte.Object });
                 Assert.Same(dte.Solution.Projects.Item(1), project);

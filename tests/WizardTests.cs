@@ -103,12 +103,11 @@ namespace GalsaZaWebDav.Tests
         public void AddToExistingProjectsLeavesThemWithAServer()
         {
             Type package = PackageStatusTests.PackageType("GalsaZaWebDavServerVsix604108");
-            Func<Dte, string> status = d => package.GetMethod("GetProjectStatus").Invoke(null, new object[] { d.Solution.Projects.Item(1), d.Object }).ToString();
             using (Workspace ws = new Workspace())
             {
                 string projectFile = ws.Project("Web", Workspace.WebApplicationGuids, "System", "System.Web");
                 new AddToExistingProjectGenerator(Dte.Open(projectFile).Solution.Projects.Item(1), License, false, "").Generate(null);
-                Assert.Equal("WebDavAlreadyAdded", status(Dte.Open(projectFile)));
+                Assert.Equal("WebDavAlreadyAdded", PackageStatusTests.Status(package, projectFile));
                 Assert.Contains(@"<Content Include=""Web.config"" />", File.ReadAllText(projectFile));
 
                 string site = Path.Combine(ws.Root, "Site");
@@ -117,7 +116,7 @@ namespace GalsaZaWebDav.Tests
                 AddToExistingProjectGenerator generator = new AddToExistingProjectGenerator(dte.Solution.Projects.Item(1), License, true, "");
                 Assert.Equal("4.0", generator.Params.TargetFramework);
                 generator.Generate(null);
-                Assert.Equal("WebDavAlreadyAdded", status(Dte.Open(site)));
+                Assert.Equal("WebDavAlreadyAdded", PackageStatusTests.Status(package, site));
                 string webConfig = File.ReadAllText(Path.Combine(site, "Web.config"));
                 Assert.Contains("<add key=\"Mine\" value=\"1\" />", webConfig);
                 Assert.Contains("<add key=\"CalDav\" value=\"true\" />", webConfig);

@@ -40,6 +40,15 @@ namespace GalsaZaWebDav.Tests
         }
 
         /// <summary>
+        /// A solution file whose only project is the web application "Web".
+        /// </summary>
+        public string SolutionWithOneWebApplication()
+        {
+            Project("Web", WebApplicationGuids, "System.Web");
+            return Write("Web.sln", "Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"Web\", \"Web\\Web.csproj\", \"{11111111-2222-3333-4444-555555555555}\"\nEndProject\n");
+        }
+
+        /// <summary>
         /// Removes a registry key of the current user and then each parent left empty, up to
         /// SOFTWARE.
         /// </summary>
