@@ -57,6 +57,25 @@ namespace GalsaZaWebDav.Tests
         }
 
         [Fact]
+        public void NewProjectJoinsAnOpenSolutionOrNone()
+        {
+            using (Workspace ws = new Workspace())
+            {
+                Dte dte = Dte.Open(ws.SolutionWithOneWebApplication());
+                NewProject(dte, Path.Combine(ws.Root, "Server"), "", HostingEnvironment.IIS, false).Generate(null);
+                Project added = dte.Solution.Projects.Item(2);
+                Assert.Equal(Path.Combine(ws.Root, "Server", "Server.csproj"), added.FullName);
+                Assert.Equal(1, added.Properties.Item("WebApplication.DebugStartAction").Value);
+                Assert.Null(dte.Solution.Projects.Item(1).Properties.Item("WebApplication.DebugStartAction").Value);
+
+                // With no Visual Studio object the project is only written.
+                string folder = Path.Combine(ws.Root, "Alone");
+                Assert.True(new NewProjectGenerator(null, "Alone", folder, "", "4.5.1", License, HostingEnvironment.IIS, LanguageType.CSharp, false).Generate(null));
+                Assert.True(File.Exists(Path.Combine(folder, "Alone.csproj")));
+            }
+        }
+
+        [Fact]
         public void CalDavOnAzureUnderVisualStudio2013()
         {
             using (Workspace ws = new Workspace())

@@ -80,7 +80,7 @@ EndProject";
             Params.LogPath = Path.Combine(projectPath,@"App_Data\WebDav\Logs");
             Params.GenerateStorage = true;
             Params.TargetFramework = targetFramework;
-            Params.VisualStudioVersion = dte.Version;
+            Params.VisualStudioVersion = dte?.Version;
             Params.BuildType = BuildType.Release;
  
             if (Params.Hosting == HostingEnvironment.LocalHost)
@@ -136,12 +136,12 @@ EndProject";
         {
             // Rollback messages reach the view only through a leading "-". Both helpers post to
             // the view's thread without waiting.
-            v.BeginInvoke(new Action<string>(v.Forward), "-" + message);
+            v?.BeginInvoke(new Action<string>(v.Forward), "-" + message);
         }
 
         private void StepForward(string message)
         {
-            v.BeginInvoke(new Action<string>(v.Forward), message);
+            v?.BeginInvoke(new Action<string>(v.Forward), message);
         }
 
         /// <summary>
@@ -230,8 +230,8 @@ EndProject";
                 //on debug project run
                 if (Params.Hosting == HostingEnvironment.IIS)
                 {
-                    // COM collections are 1-based. This takes the first project in the solution.
-                    Project proj = dte.Solution.Projects.Item(1);//only one project
+                    // COM collections are 1-based. This takes the last project, the one just added.
+                    Project proj = dte.Solution.Projects.Item(dte.Solution.Projects.Count);
                     proj.Properties.Item("WebApplication.DebugStartAction").Value = 1;
                     ProjectItem webConfig = proj.ProjectItems.Item("Web.config");
                     webConfig.Open("{7651A703-06E5-11D1-8EBD-00A0C90F26EA}");
