@@ -51,6 +51,7 @@ namespace GalsaZaWebDav.Tests
                 string other = "<Project Sdk=\"Microsoft.NET.Sdk\">\n  <PropertyGroup>\n    <ProjectTypeGuids>{0}</ProjectTypeGuids>\n  </PropertyGroup>\n  <ItemGroup>\n    <Reference Include=\"System.Web\" />\n  </ItemGroup>\n</Project>\n";
                 Assert.Equal(ProjectStatus.WebDavCanBeAdded, Status(ws.Write("Web/Web.csproj", string.Format(other, Workspace.WebApplicationGuids))));
                 Assert.Equal(ProjectStatus.WrongProjectType, Status(ws.Write("Lib/Lib.csproj", string.Format(other, "{fae04ec0-301f-11d3-bf4b-00c04f79efbc}"))));
+                Assert.Equal(ProjectStatus.WrongLanguage, Status(ws.Write("Vb/Vb.vbproj", string.Format(other, Workspace.VBWebApplicationGuids))));
             }
         }
 
@@ -133,12 +134,13 @@ namespace GalsaZaWebDav.Tests
         }
 
         [Fact]
-        public void WithNoActiveProjectTheFirstProjectOfTheSolutionIsTaken()
+        public void WithNoActiveProjectTheStartupProjectOrElseTheFirstIsTaken()
         {
             using (Workspace ws = new Workspace())
             {
                 Dte dte = Dte.Open(ws.SolutionWithOneWebApplication());
                 Assert.Same(dte.Solution.Projects.Item(1), DTEHelper.getActiveProject((DTE)dte.Object));
+                Assert.Same(ws.StartupProject(dte), DTEHelper.getActiveProject((DTE)dte.Object));
             }
         }
     }

@@ -64,20 +64,21 @@ namespace GalsaZaWebDav.Tests
             string version = key.Substring(key.LastIndexOf('\\') + 1);
             Func<string, bool> isConfigured = v => (bool)package.GetMethod("IsConfiguredDuringFirstRun", Any).Invoke(null, new object[] { v });
             Dte dte = new Dte("15.0");
-            string[] expected = null;
+            string webDav = "Add WebDAV Server Implementation ", calDav = "Add CalDAV/CardDAV Server Implementation ";
+            // Other items around this package's items on the project menu; on the web-project
+            // menu its items are the first and the last.
+            CommandBarModel project = dte.CommandBarsModel.Bars[0], webProject = dte.CommandBarsModel.Bars[1];
+            project.Add("Open");
             foreach (CommandBarModel bar in dte.CommandBarsModel.Bars)
             {
-                bar.Add("Open");
-                bar.Add("Add WebDAV Server Implementation " + version + "...", true);
-                bar.Add("Add WebDAV Server Implementation 0.0.0001...", true);
-                bar.Add("Add WebDAV Server Implementation 9.9.9999...");
-                bar.Add("Add CalDAV/CardDAV Server Implementation " + version + "...", true);
-                bar.Add("Add CalDAV/CardDAV Server Implementation 0.0.0001...");
-                bar.Add("Properties", true);
-                expected = new[] { "Open", "Add WebDAV Server Implementation 0.0.0001...", "Add WebDAV Server Implementation " + version + "...",
-                    "Add WebDAV Server Implementation 9.9.9999...", "Add CalDAV/CardDAV Server Implementation 0.0.0001...",
-                    "Add CalDAV/CardDAV Server Implementation " + version + "...", "Properties" };
+                bar.Add(webDav + version + "...", true);
+                bar.Add(webDav + "0.0.0001...", true);
+                bar.Add(webDav + "9.9.9999...");
+                bar.Add(calDav + version + "...", true);
+                bar.Add(calDav + "0.0.0001...");
             }
+            project.Add("Properties", true);
+            string[] expected = { webDav + "0.0.0001...", webDav + version + "...", webDav + "9.9.9999...", calDav + "0.0.0001...", calDav + version + "..." };
             try
             {
                 Registry.CurrentUser.CreateSubKey(key).SetValue("15.0", "");
@@ -85,16 +86,14 @@ namespace GalsaZaWebDav.Tests
 
                 // As Initialize does, once the flag is there.
                 MethodInfo sort = package.GetMethod("SortCurrentItem", Any);
-                foreach (string caption in new[] { "Add WebDAV Server Implementation ", "Add CalDAV/CardDAV Server Implementation " })
+                foreach (string caption in new[] { webDav, calDav })
                     foreach (string bar in new[] { "Project", "Web Project Folder" })
                         sort.Invoke(null, new object[] { dte.Object, bar, caption + version + "..." });
 
-                foreach (CommandBarModel bar in dte.CommandBarsModel.Bars)
-                {
-                    Assert.Equal(expected, bar.Captions());
-                    Assert.Equal(new[] { false, true, false, false, false, false, true },
-                        bar.ControlsModel.Items.Select(c => c.BeginGroup));
-                }
+                Assert.Equal(new[] { "Open" }.Concat(expected).Concat(new[] { "Properties" }), project.Captions());
+                Assert.Equal(new[] { false, true, false, false, false, false, true }, project.ControlsModel.Items.Select(c => c.BeginGroup));
+                Assert.Equal(expected, webProject.Captions());
+                Assert.Equal(new[] { true, false, false, false, false }, webProject.ControlsModel.Items.Select(c => c.BeginGroup));
                 Assert.Null(Registry.CurrentUser.OpenSubKey(key));
                 Assert.True(isConfigured("15.0"));
             }

@@ -54,6 +54,7 @@ namespace GalsaZaWebDav.Tests
                 Assert.Equal("WebDavCanBeAdded", Status(package, ws.Project("Web", Workspace.WebApplicationGuids, "System", "System.Web")));
                 Assert.Equal("WebDavAlreadyAdded", Status(package, ws.Project("Added", Workspace.WebApplicationGuids, "System.Web", "GalsaZa.WebDAV.Server, Version=7.0.0.0")));
                 Assert.Equal("WrongProjectType", Status(package, ws.Project("Library", "{fae04ec0-301f-11d3-bf4b-00c04f79efbc}", "System")));
+                Assert.Equal("WrongLanguage", Status(package, ws.Write("VbWeb/VbWeb.vbproj", File.ReadAllText(ws.Project("VbWeb", Workspace.VBWebApplicationGuids, "System.Web")))));
 
                 ws.Write("VbSite/Default.aspx.vb", "Partial Class _Default\nEnd Class\n");
                 Assert.Equal("WrongLanguage", Status(package, Path.Combine(ws.Root, "VbSite")));
@@ -89,15 +90,16 @@ namespace GalsaZaWebDav.Tests
 
         [Theory]
         [MemberData(nameof(Packages))]
-        public void WithNoActiveProjectTheFirstProjectOfTheSolutionIsTaken(string assemblyName)
+        public void WithNoActiveProjectTheStartupProjectOrElseTheFirstIsTaken(string assemblyName)
         {
             System.Type package = PackageType(assemblyName);
             using (Workspace ws = new Workspace())
             {
                 Dte dte = Dte.Open(ws.SolutionWithOneWebApplication());
                 object instance = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(package);
-                object project = package.GetMethod("getActiveProject", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(instance, new object[] { dte.Object });
-                Assert.Same(dte.Solution.Projects.Item(1), project);
+                MethodInfo getActiveProject = package.GetMethod("getActiveProject", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.Same(dte.Solution.Projects.Item(1), getActiveProject.Invoke(instance, new object[] { dte.Object }));
+                Assert.Same(ws.StartupProject(dte), getActiveProject.Invoke(instance, new object[] { dte.Object }));
             }
         }
     }

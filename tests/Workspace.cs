@@ -10,6 +10,7 @@ namespace GalsaZaWebDav.Tests
     public sealed class Workspace : IDisposable
     {
         public const string WebApplicationGuids = "{349c5851-65df-11da-9384-00065b846f21};{fae04ec0-301f-11d3-bf4b-00c04f79efbc}";
+        public const string VBWebApplicationGuids = "{349c5851-65df-11da-9384-00065b846f21};{f184b08f-c81c-45f6-a57f-5abd9991f28f}";
 
         public readonly string Root = Path.Combine(Path.GetTempPath(), "wd-" + Guid.NewGuid().ToString("N"));
 
@@ -46,6 +47,17 @@ namespace GalsaZaWebDav.Tests
         {
             Project("Web", WebApplicationGuids, "System.Web");
             return Write("Web.sln", "Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"Web\", \"Web\\Web.csproj\", \"{11111111-2222-3333-4444-555555555555}\"\nEndProject\n");
+        }
+
+        /// <summary>
+        /// Adds the web application "Second" to the solution and makes it the startup project,
+        /// which Visual Studio names by its unique name.
+        /// </summary>
+        public EnvDTE.Project StartupProject(VisualStudioStandIn.Dte dte)
+        {
+            EnvDTE.Project startup = dte.SolutionModel.Add(Project("Second", WebApplicationGuids, "System.Web")).Object;
+            VisualStudioStandIn.StandIn.ModelOf<VisualStudioStandIn.SolutionBuildModel>(dte.Solution.SolutionBuild).StartupProjects = new object[] { startup.UniqueName };
+            return startup;
         }
 
         /// <summary>

@@ -128,9 +128,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4108
             CommandBars cmdBars = (CommandBars)dte.CommandBars;
             CommandBar itemsBar = cmdBars[commandBarName];
 
-            // The first 15 characters become the shared prefix. Both captions start with "Add ",
-            // so the prefix spans "Add WebDAV Serv" and "Add CalDAV/CardD", and the two commands
-            // are treated as one group.
+            // The first 15 characters become the prefix, "Add WebDAV Serv" or "Add CalDAV/Card",
+            // so each command is sorted among the same command of the other versions.
             startOfCaption = commandText.Remove(15);
 
             // Find the index of the item to check if it needs to be moved at all
@@ -146,7 +145,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4108
                     currentItem = item;
 
                     // Only perform the check the first time we move, so that we don't get into a movement-fight with ourselves:
-                    if (currentItem.BeginGroup && IsGalsaZaControl(itemsBar.Controls[correctItemIndex - 1]))
+                    if (currentItem.BeginGroup && correctItemIndex > 1 && IsGalsaZaControl(itemsBar.Controls[correctItemIndex - 1]))
                     {
                         currentItem.BeginGroup = false;
                     }
@@ -157,7 +156,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4108
             int currentItemIndex = correctItemIndex;
             // Walks forward past each following package item whose caption sorts before this one.
             // The final index is the slot to move into.
-            while (IsGalsaZaControl(itemsBar.Controls[currentItemIndex + 1])
+            while (currentItemIndex < itemsBar.Controls.Count && IsGalsaZaControl(itemsBar.Controls[currentItemIndex + 1])
                 && commandText.CompareTo(itemsBar.Controls[currentItemIndex + 1].Caption) > 0)
             {
                 currentItemIndex++;
@@ -186,7 +185,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4108
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
             CommandBarControl control;
-            for (int menuItemIndex = 1; menuItemIndex <= projectMenu.Controls.Count; ++menuItemIndex)
+            for (int menuItemIndex = 2; menuItemIndex <= projectMenu.Controls.Count; ++menuItemIndex)
             {
                 control = projectMenu.Controls[menuItemIndex];
                 if (control.BeginGroup
@@ -406,6 +405,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4108
 
                     return projects.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
 
             // Only the first entry is used, and it may not be the project the user right-clicked.
@@ -460,6 +460,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4108
                 else if ((project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}") ||
                     (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}"))
                 {
+                    if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                     // A project file qualifies only when it references System.Web or
                     // System.Web.Mvc. An existing server reference takes priority and is returned
                     // at once.

@@ -166,8 +166,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3890
                     
                     // Drops the group separator above the item when the control just above it
                     // shares the prefix, so items of this package stay in one group. An item at
-                    // index 1 reads index 0 here.
-                    if (toBeMoved.BeginGroup && IsGalsaZaControl(projectMenu.Controls[oldPos - 1]))
+                    // index 1 has no control above it.
+                    if (toBeMoved.BeginGroup && oldPos > 1 && IsGalsaZaControl(projectMenu.Controls[oldPos - 1]))
                         toBeMoved.BeginGroup = false;
                     break;
                 }
@@ -176,10 +176,9 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3890
             int newPos = oldPos;
 
             // Walks down while the next control shares the prefix and sorts before this caption,
-            // so the item lands in ordinal-then-culture order among its siblings. Reading
-            // Controls[newPos + 1] past the last control throws, which Initialize reports in a
-            // message box.
-            while (IsGalsaZaControl(projectMenu.Controls[newPos + 1]) && commandText.CompareTo(projectMenu.Controls[newPos + 1].Caption) > 0)
+            // so the item lands in ordinal-then-culture order among its siblings; it stops at the
+            // last control.
+            while (newPos < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[newPos + 1]) && commandText.CompareTo(projectMenu.Controls[newPos + 1].Caption) > 0)
             {
                 newPos++;
             }
@@ -201,9 +200,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3890
         {
             CommandBarControl control;
 
-            // CommandBar controls are indexed from 1; at i = 1 the previous-control check reads
-            // index 0.
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            // CommandBar controls are indexed from 1; the first control has no previous control.
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 control = projectMenu.Controls[i];
 
@@ -416,6 +414,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3890
                     // Projects.Item is 1-based: 1 is the first project of the solution.
                     return projects.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
 
             return activeSolutionProjects.GetValue(0) as Project;
@@ -483,6 +482,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3890
                   project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}" /*VS2005 CSharp Web Application*/
                   )
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 bool noWebReference = true;
                 VSProject prj = (VSProject)project.Object;
 

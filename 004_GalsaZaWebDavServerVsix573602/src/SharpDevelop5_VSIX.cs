@@ -139,10 +139,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3602
 				{
 					indexItem = control.Index;
 					webDavServerControlToMove = control;
-					// CommandBar controls are 1-based. If the item is first in the menu, index 0
-					// is read here and the lookup may throw. In that case Initialize catches the
-					// exception and shows it in a message box.
-					if (webDavServerControlToMove.BeginGroup && IsGalsaZaControl(webProjectFolderMenu.Controls[indexItem - 1]))
+					// CommandBar controls are 1-based; an item first in the menu has none above it.
+					if (webDavServerControlToMove.BeginGroup && indexItem > 1 && IsGalsaZaControl(webProjectFolderMenu.Controls[indexItem - 1]))
 					{
 						webDavServerControlToMove.BeginGroup = false;
 					}
@@ -153,8 +151,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3602
 			int indexItemToMove = indexItem;
 			// This walks past the following package items while this caption sorts after them, so
 			// the item ends up in ordinal order among them. It stops at the first control whose
-			// caption has a different prefix.
-			while (IsGalsaZaControl(webProjectFolderMenu.Controls[indexItemToMove + 1])
+			// caption has a different prefix, or at the last control.
+			while (indexItemToMove < webProjectFolderMenu.Controls.Count && IsGalsaZaControl(webProjectFolderMenu.Controls[indexItemToMove + 1])
 					&& commandText.CompareTo(webProjectFolderMenu.Controls[indexItemToMove + 1].Caption) > 0)
 			{
 				indexItemToMove++;
@@ -173,10 +171,10 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3602
 
 		private static void RemoveExtraSeparators(CommandBar projectMenu)
 		{
-			for (int i = 1; i <= projectMenu.Controls.Count; i++)
+			for (int i = 2; i <= projectMenu.Controls.Count; i++)
 			{
 				CommandBarControl control = projectMenu.Controls[i];
-				// When i is 1, Controls[0] is requested. The rule here is that a package item that
+				// The first control has no previous control. The rule here is that a package item that
 				// follows another package item should not start a new group.
 				if (control.BeginGroup && IsGalsaZaControl(control) && IsGalsaZaControl(projectMenu.Controls[i - 1]))
 				{
@@ -374,6 +372,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3602
 					// Projects.Item is 1-based in DTE collections.
 					return objs.Item(1);
 				}
+				return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
 			}
 
 			return activeSolutionProjects.GetValue(0) as Project;
@@ -439,6 +438,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3602
 				// Only C# project kinds reach the reference check.
 				if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
 				{
+					if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
 					bool allowed = true;
 					VSLangProj.VSProject cSharpProject = (VSLangProj.VSProject)project.Object;
 					foreach (VSLangProj.Reference reference in cSharpProject.References)

@@ -140,8 +140,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
         {
             CommandBars commandBars = (CommandBars)dte.CommandBars;
             CommandBar projectMenu = commandBars[commandBarName];
-            // Keeps the first 15 characters, which are the same in both captions, so the commands
-            // are recognised as one group.
+            // Keeps the first 15 characters, "Add WebDAV Serv" or "Add CalDAV/Card", so each
+            // command is recognised among the same command of the other versions.
             startOfCaption = commandText.Remove(15);
             int commandStartIndex = 0; // marks start of WebDAV Server commands
             CommandBarControl itemControl = null; // WebDAV command to move
@@ -156,7 +156,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
 
                     // Only the first command of the group should open a separator, so a command
                     // that follows another in the group drops its group start.
-                    if (itemControl.BeginGroup && IsGalsaZaControl(projectMenu.Controls[commandStartIndex - 1]))
+                    if (itemControl.BeginGroup && commandStartIndex > 1 && IsGalsaZaControl(projectMenu.Controls[commandStartIndex - 1]))
                         itemControl.BeginGroup = false;
 
                     break;
@@ -165,8 +165,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
 
             int targetIndex = commandStartIndex;
             // Walks forward while the next control is in the group and sorts before commandText;
-            // the loop assumes a control exists past the group's end.
-            while (IsGalsaZaControl(projectMenu.Controls[targetIndex + 1]) &&
+            // it stops at the last control.
+            while (targetIndex < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[targetIndex + 1]) &&
                 commandText.CompareTo(projectMenu.Controls[targetIndex + 1].Caption) > 0)
             {
                 targetIndex++;
@@ -187,9 +187,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
         /// </summary>
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
-            // Starts at 1 because controls are 1-based; index i - 1 is then read for the control
-            // before it.
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            // Controls are 1-based, and the first has no control before it, so this starts at 2.
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 CommandBarControl itemControl = projectMenu.Controls[i];
 
@@ -370,6 +369,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
                     return pp.Item(1);
 
                 }
+                return ((_Solution)dte.Solution).Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as Project;
         }
@@ -417,6 +417,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
             }
             else if (project.Kind == PrjKind.prjKindCSharpProject || project.Kind == PrjKind.prjKindVBProject)
             {
+                if (project.Kind == PrjKind.prjKindVBProject) return ProjectStatus.WrongLanguage; // only C# projects are supported
                 bool isWebProject = false;
 
                 // Project-file based projects count as web projects when they reference System.Web

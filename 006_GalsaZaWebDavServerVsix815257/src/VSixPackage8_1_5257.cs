@@ -113,8 +113,8 @@ namespace GalsaZa.WebDav.Server.Vsix8_1_5257
                     originalCommandIndex = item.Index;
                     commandBarControl = item;
                     // Controls are 1-based, so this reads the control just above the match; a
-                    // match at index 1 would read index 0.
-                    if (commandBarControl.BeginGroup && IsGalsaZaControl(projectMenu.Controls[originalCommandIndex - 1]))
+                    // match at index 1 has none.
+                    if (commandBarControl.BeginGroup && originalCommandIndex > 1 && IsGalsaZaControl(projectMenu.Controls[originalCommandIndex - 1]))
                     {
                         commandBarControl.BeginGroup = false;
                     }
@@ -125,9 +125,8 @@ namespace GalsaZa.WebDav.Server.Vsix8_1_5257
 
             // When no caption matched, the index stays 0 and the loop below starts from control 1.
             int newCommandIndex = originalCommandIndex;
-            // Each step reads the control one past the current one, so a group ending at the last
-            // menu entry reaches past Count.
-            while (IsGalsaZaControl(projectMenu.Controls[newCommandIndex + 1])
+            // Each step reads the control one past the current one, up to the last menu entry.
+            while (newCommandIndex < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[newCommandIndex + 1])
                 && commandText.CompareTo(projectMenu.Controls[newCommandIndex + 1].Caption) > 0)
             {
                 newCommandIndex++;
@@ -148,8 +147,8 @@ namespace GalsaZa.WebDav.Server.Vsix8_1_5257
 
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
-            // The loop reads index i - 1, which is 0 on its first pass.
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            // The loop reads index i - 1, so it starts at the second control.
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 CommandBarControl item = projectMenu.Controls[i];
                 if (item.BeginGroup && IsGalsaZaControl(item) && IsGalsaZaControl(projectMenu.Controls[i - 1]))
@@ -332,6 +331,7 @@ namespace GalsaZa.WebDav.Server.Vsix8_1_5257
                     // Passes index 1, the first project, to the 1-based DTE Projects collection.
                     return projs.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as Project;
         }
@@ -389,6 +389,7 @@ namespace GalsaZa.WebDav.Server.Vsix8_1_5257
             else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" // CSharp
                 || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")  // VB
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 bool valid = true;
 
                 VSProject proj = (VSProject)project.Object;

@@ -125,7 +125,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3893
                     firstIndex = c.Index;
                     ctrl = c;
                     //Remove separator if the previous item belongs to the same group
-                    if (ctrl.BeginGroup && IsGalsaZaControl(projectMenu.Controls[firstIndex - 1]))
+                    if (ctrl.BeginGroup && firstIndex > 1 && IsGalsaZaControl(projectMenu.Controls[firstIndex - 1]))
                     {
                         ctrl.BeginGroup = false;
                     }
@@ -136,8 +136,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3893
             int lastIndex = firstIndex;
             // Walks forward over adjacent items with our prefix whose caption sorts before this
             // one, so the command ends up in alphabetical order inside its group. It reads
-            // Controls[lastIndex + 1] and can go past the end when our item is last.
-            while (IsGalsaZaControl(projectMenu.Controls[lastIndex + 1]) && commandText.CompareTo(projectMenu.Controls[lastIndex + 1].Caption) > 0)
+            // Controls[lastIndex + 1], up to the last control.
+            while (lastIndex < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[lastIndex + 1]) && commandText.CompareTo(projectMenu.Controls[lastIndex + 1].Caption) > 0)
             {
                 lastIndex++;
             }
@@ -164,8 +164,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3893
 
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
-            // This starts at 1, so for the first control Controls[0] is read as the previous item.
-            for (int index = 1; index <= projectMenu.Controls.Count; index++)
+            // This starts at 2, since the first control has no previous item.
+            for (int index = 2; index <= projectMenu.Controls.Count; index++)
             {
                 CommandBarControl ctrl = projectMenu.Controls[index];
                 if (ctrl.BeginGroup && IsGalsaZaControl(ctrl) &&
@@ -366,6 +366,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3893
                     // DTE collections are 1-based, so Item(1) is the first project.
                     return ends.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
 
             return activeSolutionProjects.GetValue(0) as EnvDTE.Project;
@@ -425,6 +426,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3893
             // C# or VB project with web references
             if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 bool bWebReference = false;
                 VSLangProj.VSProject prj = (VSLangProj.VSProject)project.Object;
                 foreach (VSLangProj.Reference refnc in prj.References)

@@ -137,7 +137,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4841
                     currectControl = currentControl;
                     // When the entry starts a group but the control above is also ours, the
                     // separator between them is dropped.
-                    if (currectControl.BeginGroup)
+                    if (currectControl.BeginGroup && currentPos > 1)
                         if (IsGalsaZaControl(projectMenu.Controls[currentPos - 1]))
                             currectControl.BeginGroup = false;
                     break;
@@ -146,7 +146,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4841
             int newPosition = currentPos;
             // Walks down while the next control is ours and sorts before this caption, e.g. "Add
             // WebDAV ... 7.1.4841..." passes an older "Add WebDAV ... 7.0..." entry.
-            while (IsGalsaZaControl(projectMenu.Controls[newPosition + 1]) && commandText.CompareTo(projectMenu.Controls[newPosition + 1].Caption) > 0)
+            while (newPosition < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[newPosition + 1]) && commandText.CompareTo(projectMenu.Controls[newPosition + 1].Caption) > 0)
             {
                 newPosition++;
             }
@@ -161,8 +161,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4841
 
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
-            // Command bar controls are 1-based, so Controls[i - 1] at i = 1 reads index 0.
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            // Command bar controls are 1-based, and the first has no control before it.
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 CommandBarControl currentControl = projectMenu.Controls[i];
                 if (currentControl.BeginGroup && IsGalsaZaControl(currentControl) && IsGalsaZaControl(projectMenu.Controls[i - 1]))
@@ -355,6 +355,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4841
                         return null;
                     return projects.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as Project;
         }
@@ -404,6 +405,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4841
             }
             else if (project.Kind == @"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == @"{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 // Ends up false when System.Web or System.Web.Mvc is referenced; only then is the
                 // project accepted.
                 bool isWebProject = true;

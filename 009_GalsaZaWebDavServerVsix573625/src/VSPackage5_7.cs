@@ -109,8 +109,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3625 {
         if (control.Caption.Equals(commandText)) {
           initialItemIndex = control.Index;
           itemToSort = control;
-          // Controls are 1-based, so a match at index 1 makes this read index 0.
-          if (itemToSort.BeginGroup && IsGalsaZaControl(projectMenu.Controls[initialItemIndex - 1])) {
+          // Controls are 1-based, so a match at index 1 has no control above it.
+          if (itemToSort.BeginGroup && initialItemIndex > 1 && IsGalsaZaControl(projectMenu.Controls[initialItemIndex - 1])) {
             itemToSort.BeginGroup = false;
           }
           break;
@@ -121,9 +121,9 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3625 {
       int newItemIndex = initialItemIndex;
 
       // Walks forward while the next control also starts with the shared caption prefix and sorts
-      // after this text, so the item only moves within its own block. Reading past the last
-      // control throws, and the exception reaches the caller.
-      while (IsGalsaZaControl(projectMenu.Controls[newItemIndex + 1]) &&
+      // after this text, so the item only moves within its own block; it stops at the last
+      // control.
+      while (newItemIndex < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[newItemIndex + 1]) &&
         commandText.CompareTo(projectMenu.Controls[newItemIndex + 1].Caption) > 0) {
         newItemIndex++;
       }
@@ -144,9 +144,9 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3625 {
 
     private static void RemoveExtraSeparators(CommandBar projectMenu) {
       CommandBarControl controlToDragOut;
-      // Index 1 reads Controls[0] in the check below; with 1-based controls, that read relies on
-      // the collection's behavior at index 0.
-      for (int i = 1; i <= projectMenu.Controls.Count; i++) {
+      // Controls are 1-based, and the check below reads the previous control, so this starts
+      // at the second.
+      for (int i = 2; i <= projectMenu.Controls.Count; i++) {
         controlToDragOut = projectMenu.Controls[i];
         // Drops the separator between two adjacent controls that share the prefix, so entries
         // grouped by sorting show as one group.
@@ -304,6 +304,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3625 {
           // Uses Item(1) for the first project.
           return projects.Item(1);
         }
+        return dte.Solution.Item(projectsArray.GetValue(0)); // a startup project is named by its unique name
       }
       return projectsArray.GetValue(0) as Project;
     }
@@ -343,6 +344,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3625 {
         return ProjectStatus.WebDavCanBeAdded;
       }
       else if(project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") {
+        if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
         //C# project either in file system or in HTTP
         //Find references in the project
         //{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC} is a C# project guid

@@ -101,14 +101,14 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
                 if (button.Caption.Equals(commandText))
                 {
                     // CommandBarControl.Index is 1-based; when the command is first in the bar,
-                    // index - 1 is 0 and indexing Controls with it fails.
+                    // there is no control above it.
                     index = button.Index;
                     addButton = button;
 
                     // If this command starts a group but the control above it is also one of this
                     // package's commands, the separator would split the package's own commands, so
                     // it is dropped.
-                    if (addButton.BeginGroup && IsGalsaZaControl(root.Controls[index - 1]))
+                    if (addButton.BeginGroup && index > 1 && IsGalsaZaControl(root.Controls[index - 1]))
                         addButton.BeginGroup = false;
                     
                     break;
@@ -121,8 +121,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
 
             // Walks forward while the next control is also one of this package's commands and
             // sorts after commandText, so the commands end up in ordinal caption order within
-            // their group.
-            while (IsGalsaZaControl(root.Controls[insertToIndex + 1]) && commandText.CompareTo(root.Controls[insertToIndex + 1].Caption) > 0)
+            // their group, up to the last control.
+            while (insertToIndex < root.Controls.Count && IsGalsaZaControl(root.Controls[insertToIndex + 1]) && commandText.CompareTo(root.Controls[insertToIndex + 1].Caption) > 0)
             {
                 insertToIndex++;
             }
@@ -141,9 +141,9 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
 
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {            
-            // Controls is 1-based, so i runs from 1 to Count; for i == 1 the check reads
-            // Controls[0].
-            for (int i=1; i <= projectMenu.Controls.Count; i++)
+            // Controls is 1-based, and the check reads the previous control, so i runs from 2 to
+            // Count.
+            for (int i=2; i <= projectMenu.Controls.Count; i++)
             {
                 var control = projectMenu.Controls[i];
                 if(control.BeginGroup && IsGalsaZaControl(control) && IsGalsaZaControl(projectMenu.Controls[i-1]))
@@ -334,6 +334,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
                     // Projects.Item takes a 1-based index.
                     return projects.Item(1);
                 }
+                return dte.Solution.Item(a.GetValue(0)); // a startup project is named by its unique name
             }
             return a.GetValue(0) as Project;
         }
@@ -399,6 +400,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
             else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || 
                 project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 bool mvcCanBeAdded = true;
 
                 // tell whether or not the specified project is an MVC project:

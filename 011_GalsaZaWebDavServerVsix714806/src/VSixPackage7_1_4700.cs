@@ -129,7 +129,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
 
                     // Controls are indexed from 1, so index - 1 is the preceding control; a group
                     // break between two controls of this package is dropped.
-                    if (currentCommandBarControl.BeginGroup && IsGalsaZaControl(projectMenu.Controls[index - 1]))
+                    if (currentCommandBarControl.BeginGroup && index > 1 && IsGalsaZaControl(projectMenu.Controls[index - 1]))
                         currentCommandBarControl.BeginGroup = false;
                     break;
                 }
@@ -140,10 +140,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
             int place = index;
 
             // Search for place for sorting
-            while(IsGalsaZaControl(projectMenu.Controls[place + 1]) && string.Compare(commandText, projectMenu.Controls[place + 1].Caption) > 0)
+            while(place < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[place + 1]) && string.Compare(commandText, projectMenu.Controls[place + 1].Caption) > 0)
             {
-                // A menu whose last control is one of this package's makes place + 1 run past
-                // Count; the indexer then throws and Initialize reports it.
                 place++;
             }
 
@@ -168,8 +166,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
         /// <param name="projectMenu"></param>
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
-            // Starts at 1, so Controls[i - 1] for the first control asks for index 0.
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            // Starts at 2: the first control has no previous control.
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 CommandBarControl currentControl = projectMenu.Controls[i];
                 if (currentControl.BeginGroup && IsGalsaZaControl(currentControl) && IsGalsaZaControl(projectMenu.Controls[i - 1]))
@@ -390,6 +388,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
                     // EnvDTE Projects.Item uses 1-based indexes.
                     return projects.Item(1);
                 }
+                return (dte.Solution).Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as EnvDTE.Project;
         }
@@ -446,6 +445,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
                 if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" ||  // WebApplication 
                     project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")    // WebApplication
                 {
+                    if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                     // C# WebApplication
                     bool hasRequiredReferences = true;
                     // The cast throws when the project object is not a VSLangProj project, and the

@@ -126,16 +126,16 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3502
                     currentItem = control;
 
                     // Remove current item start of group flag only if GalsaZa item was first in the list
-                    if (currentItem.BeginGroup && IsGalsaZaControl(projectMenu.Controls[oldIndex - 1]))
+                    if (currentItem.BeginGroup && oldIndex > 1 && IsGalsaZaControl(projectMenu.Controls[oldIndex - 1]))
                         currentItem.BeginGroup = false;
 
                     break;
                 }
 
             int newIndex = oldIndex;
-            // Indexing past the last control throws, which the caller's catch reports; an item
-            // missing from the menu leaves oldIndex at 0 and nothing is moved.
-            while (IsGalsaZaControl(projectMenu.Controls[newIndex + 1]) && commandText.CompareTo(projectMenu.Controls[newIndex + 1].Caption) > 0)
+            // Stops at the last control; an item missing from the menu leaves oldIndex at 0 and
+            // nothing is moved.
+            while (newIndex < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[newIndex + 1]) && commandText.CompareTo(projectMenu.Controls[newIndex + 1].Caption) > 0)
             {
                 newIndex += 1;
             }
@@ -153,10 +153,10 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3502
             CommandBarControl control;
 
             // We cannot use for i = 0 to controls count, because items can be removed in process
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 control = projectMenu.Controls[i];
-                // With i = 1 the neighbour lookup uses index 0.
+                // The first control has no neighbour above it, so i starts at 2.
                 if (control.BeginGroup && IsGalsaZaControl(control) && IsGalsaZaControl(projectMenu.Controls[i - 1]))
                 {
                     control.BeginGroup = false;
@@ -342,6 +342,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3502
                     // Return first element.
                     return projects.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as Project;
         }
@@ -394,6 +395,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3502
             else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" ||
                         project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") // Web application or new-style web site
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 bool canBeAdded = true;
                 VSProject comprojectex = (VSProject)project.Object;
                 foreach (Reference reference in comprojectex.References)

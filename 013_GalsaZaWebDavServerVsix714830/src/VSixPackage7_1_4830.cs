@@ -94,16 +94,15 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4830
 
                     // Set BeginGroup to false (to remove line) for the first item if 
                     // previous element is also one of ours
-                    if (galsaZaMenu.BeginGroup && IsGalsaZaControl(projectMenu.Controls[galsaZaIndex - 1]))
+                    if (galsaZaMenu.BeginGroup && galsaZaIndex > 1 && IsGalsaZaControl(projectMenu.Controls[galsaZaIndex - 1]))
                         galsaZaMenu.BeginGroup = false;
                     break;
                 }
             }
 
             int targetIndex = galsaZaIndex;
-            // Reads one past the current index. When our item is last in the menu, the index goes
-            // past Count.
-            while (IsGalsaZaControl(projectMenu.Controls[targetIndex + 1]) &&
+            // Reads one past the current index, up to the last control in the menu.
+            while (targetIndex < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[targetIndex + 1]) &&
                     commandText.CompareTo(projectMenu.Controls[targetIndex + 1].Caption) > 0)
             {
                 targetIndex++;
@@ -124,8 +123,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4830
         /// </summary>
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
-            // Starting at 1 makes Controls[i - 1] read index 0 on the first pass.
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            // Starts at 2, since Controls[i - 1] is read and the first control has none before it.
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 CommandBarControl control = projectMenu.Controls[i];
                 if (control.BeginGroup && IsGalsaZaControl(control) &&
@@ -330,6 +329,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4830
                         return solutionProjects.Item(1);
                     }
                 }
+                return dte.Solution.Item(projects.GetValue(0)); // a startup project is named by its unique name
             }
 
             return projects.GetValue(0) as Project;
@@ -387,6 +387,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4830
             else if (project.Kind == EnvDTEProjectKind.CsharpProject ||
                 project.Kind == EnvDTEProjectKind.CsharpNetCore20Kind)
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 bool canBeAdded = false;
                 VSProject proj = (VSProject)project.Object;
 

@@ -101,17 +101,16 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4491
             if (controlToMove != null)
             {
                 newIndex = controlToMove.Index;
-                // Controls is 1-based, so Index 1 would read Controls[0] here; the group line is
-                // dropped only when the item above is also one of ours.
-                if (controlToMove.BeginGroup && IsGalsaZaControl(projectMenu.Controls[newIndex - 1]))
+                // Controls is 1-based, so Index 1 has no item above; the group line is dropped
+                // only when the item above is also one of ours.
+                if (controlToMove.BeginGroup && newIndex > 1 && IsGalsaZaControl(projectMenu.Controls[newIndex - 1]))
                     controlToMove.BeginGroup = false;
             }
 
             int currentIndex = newIndex;
             // Walks down past neighbouring items of ours that sort before commandText, so our
-            // items end up in ordinal caption order; if the item is the last control,
-            // Controls[currentIndex + 1] is past the end.
-            while (IsGalsaZaControl(projectMenu.Controls[currentIndex + 1]) && commandText.CompareTo(projectMenu.Controls[currentIndex + 1].Caption) > 0)
+            // items end up in ordinal caption order; the walk stops at the last control.
+            while (currentIndex < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[currentIndex + 1]) && commandText.CompareTo(projectMenu.Controls[currentIndex + 1].Caption) > 0)
             {
                 currentIndex++;
             }
@@ -129,8 +128,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4491
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
             CommandBarControl cur;
-            // Index 1 reads Controls[0], the same lower bound as the check above.
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            // Starts at 2, the same lower bound as the check above.
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 cur = projectMenu.Controls[i];
                 // Only a separator between two of our own items is removed; separators before
@@ -350,6 +349,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4491
                         return null;
                     return projs.Item(1);
                 }
+                return dte.Solution.Item(arrActiveProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return arrActiveProjects.GetValue(0) as EnvDTE.Project;
         }
@@ -401,6 +401,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4491
             }
             else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") //web application
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 bool webReferenceFound = false;
                 // The cast throws if project.Object is not a VSProject.
                 VSLangProj.VSProject vsproject = (VSLangProj.VSProject)project.Object;

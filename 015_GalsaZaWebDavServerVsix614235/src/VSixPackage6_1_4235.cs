@@ -96,8 +96,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4235
             CommandBars commandBars = (CommandBars)dte.CommandBars;
             CommandBar projectMenu = commandBars[commandBarName];
             // The first 15 characters of the caption become the family prefix that
-            // IsGalsaZaControl tests, so both menu captions must share those 15 characters. Any
-            // text shorter than 15 characters makes Remove throw.
+            // IsGalsaZaControl tests, so each command is sorted among the same command of the
+            // other versions. Any text shorter than 15 characters makes Remove throw.
             startOfCaption = commandText.Remove(15);
 
             // Get index of current item
@@ -113,10 +113,9 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4235
                     oldIndex = control.Index;
                     oldControl = control;
                     // When the matched entry starts a group but the entry above it belongs to the
-                    // same family, the separator would split the family, so it is cleared. If the
-                    // entry is at index 1, Controls[0] is read here, and also in
-                    // RemoveExtraSeparators when n is 1.
-                    if ((oldControl.BeginGroup) && IsGalsaZaControl(projectMenu.Controls[oldIndex - 1]))
+                    // same family, the separator would split the family, so it is cleared. An
+                    // entry at index 1 has no entry above it.
+                    if ((oldControl.BeginGroup) && oldIndex > 1 && IsGalsaZaControl(projectMenu.Controls[oldIndex - 1]))
                     {
                         oldControl.BeginGroup = false; // No separator bar above
                     }
@@ -129,8 +128,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4235
             // This advances past neighbouring entries of the same family whose captions sort
             // before commandText, so the entry ends up in ordinal caption order among them.
             // CommandBar controls are 1-based, so Controls[newIndex + 1] is the entry below
-            // position newIndex.
-            while (IsGalsaZaControl(projectMenu.Controls[newIndex + 1]) &&
+            // position newIndex, up to the last entry.
+            while (newIndex < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[newIndex + 1]) &&
                    commandText.CompareTo(projectMenu.Controls[newIndex + 1].Caption) > 0)
             {
                 newIndex++;
@@ -152,10 +151,10 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4235
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
             CommandBarControl control;
-            // Runs through every entry, 1-based, and clears the group separator between two
+            // Runs through every entry after the first, 1-based, and clears the group separator between two
             // adjacent entries of the same family, for example after an earlier entry has been
             // moved next to this one.
-            for (int n = 1; n <= projectMenu.Controls.Count; n++)
+            for (int n = 2; n <= projectMenu.Controls.Count; n++)
             {
                 control = projectMenu.Controls[n];
                 if (control.BeginGroup && IsGalsaZaControl(control) && IsGalsaZaControl(projectMenu.Controls[n - 1]))
@@ -340,6 +339,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4235
                     else
                         return projects.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as Project;
         }
@@ -386,6 +386,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4235
             }
             else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 // The name isMvc is inverted by the code: the flag turns false when System.Web or
                 // System.Web.Mvc is referenced, and only then can the server be added. A reference
                 // to GalsaZa.WebDAV.Server returns immediately, even if it appears after other

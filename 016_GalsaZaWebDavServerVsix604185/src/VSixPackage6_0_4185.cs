@@ -145,15 +145,15 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4185
                     curControl = control;
                     // Drops the separator when the preceding control is one of these commands, so
                     // they stay in one group.
-                    if (curControl.BeginGroup && IsGalsaZaControl(projectMenu.Controls[index-1]))
+                    if (curControl.BeginGroup && index > 1 && IsGalsaZaControl(projectMenu.Controls[index-1]))
                         curControl.BeginGroup = false;
                     break;
                 }
             }
             int newIndex = index;
             // Controls are indexed from 1; the loop stops on the first control that is not one of
-            // these commands or that sorts after commandText.
-            while (IsGalsaZaControl(projectMenu.Controls[newIndex + 1]) && commandText.CompareTo(projectMenu.Controls[newIndex + 1].Caption) > 0)
+            // these commands or that sorts after commandText, or at the last control.
+            while (newIndex < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[newIndex + 1]) && commandText.CompareTo(projectMenu.Controls[newIndex + 1].Caption) > 0)
             {
                 newIndex++;
             }
@@ -173,10 +173,10 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4185
         /// </summary>
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 CommandBarControl control = projectMenu.Controls[i];
-                // At i = 1 this reads Controls[0], below the 1-based range.
+                // Starts at 2: the first control has none before it in the 1-based range.
                 if (control.BeginGroup && IsGalsaZaControl(control) && IsGalsaZaControl(projectMenu.Controls[i - 1]))
                 {
                     control.BeginGroup = false;
@@ -388,6 +388,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4185
                         return null;
                     return projects.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as Project;
         }
@@ -445,6 +446,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4185
             else 
             if (project.Kind == PrjKind.prjKindCSharpProject || project.Kind == PrjKind.prjKindVBProject)
             {
+                if (project.Kind == PrjKind.prjKindVBProject) return ProjectStatus.WrongLanguage; // only C# projects are supported
                 // Inverted meaning: false once a System.Web or System.Web.Mvc reference is seen.
                 bool webRefFound = true;
                 VSProject vsProject = (VSProject)project.Object;

@@ -108,7 +108,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3515 {
                     
                     // A separator in front of this item is dropped when the item above it is also
                     // one of ours, so the group of our entries stays together.
-                    if (control.BeginGroup && IsGalsaZaControl(projectMenu.Controls[_currentIndex - 1])) {
+                    if (control.BeginGroup && _currentIndex > 1 && IsGalsaZaControl(projectMenu.Controls[_currentIndex - 1])) {
                         control.BeginGroup = false;
                     }
                     break;
@@ -118,9 +118,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3515 {
             // Walks down while the next control is ours and sorts before commandText; i ends at
             // the index where this item belongs.
             int i = _currentIndex;
-            // Controls is 1-based; this relies on a non-ours control (or none) stopping the loop
-            // before i + 1 runs past Count.
-            while (IsGalsaZaControl(projectMenu.Controls[i + 1]) && commandText.CompareTo(projectMenu.Controls[i + 1].Caption) > 0) {
+            // Controls is 1-based; the loop stops before i + 1 runs past Count.
+            while (i < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[i + 1]) && commandText.CompareTo(projectMenu.Controls[i + 1].Caption) > 0) {
                 i++;
             }
 
@@ -138,9 +137,9 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3515 {
         }
 
         private static void RemoveExtraSeparators(CommandBar projectMenu) {
-            // Starts at 1 because CommandBar controls are 1-based; for i = 1 the lookup of index 0
-            // is made before any check of the bounds.
-            for (int i = 1; i <= projectMenu.Controls.Count; i++) {
+            // Starts at 2 because CommandBar controls are 1-based and the first has no control
+            // before it.
+            for (int i = 2; i <= projectMenu.Controls.Count; i++) {
                 CommandBarControl control = projectMenu.Controls[i];
                 if (control.BeginGroup && IsGalsaZaControl(control) && IsGalsaZaControl(projectMenu.Controls[i-1])) {
                     control.BeginGroup = false;
@@ -321,6 +320,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3515 {
                     }
 
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as EnvDTE.Project;
         }
@@ -377,6 +377,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3515 {
                 }
 
             } else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
 
                 bool isWebReferenceOrMvcProject = false;
                 VSLangProj.VSProject proj = (VSLangProj.VSProject)project.Object;

@@ -122,8 +122,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3486
             CommandBars cmdBars = dte.CommandBars as CommandBars;
             CommandBar cmdBar = cmdBars[commandBarName];
             // Keeps the first 15 characters of the caption as the prefix that marks our controls,
-            // so both commands must share that prefix; a caption shorter than 15 characters throws
-            // here.
+            // so each command is sorted among the same command of the other versions; a caption
+            // shorter than 15 characters throws here.
             startOfCaption = commandText.Remove(15);
             int index = 0;
             CommandBarControl moveControl = null;
@@ -135,14 +135,14 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3486
                 index = ctrl.Index;
                 moveControl = ctrl;
                 //remove separator if it was set on the moved control
-                if (moveControl.BeginGroup && IsGalsaZaControl(cmdBar.Controls[index-1])) 
+                if (moveControl.BeginGroup && index > 1 && IsGalsaZaControl(cmdBar.Controls[index-1])) 
                   moveControl.BeginGroup = false;
                 break;
               }
             }
             int destIndex = index;
             //compare draged element caption with all elements moving draged element to its correct position
-            while (IsGalsaZaControl(cmdBar.Controls[destIndex + 1]) && commandText.CompareTo(cmdBar.Controls[destIndex + 1].Caption) > 0) {
+            while (destIndex < cmdBar.Controls.Count && IsGalsaZaControl(cmdBar.Controls[destIndex + 1]) && commandText.CompareTo(cmdBar.Controls[destIndex + 1].Caption) > 0) {
               destIndex++;
             }
             //if destIndex not changed than draged element is placed in correct position
@@ -163,8 +163,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3486
         private static void RemoveExtraSeparators(CommandBar projectMenu) {
           CommandBarControl control;
 
-          // Starts at 1 because Controls is 1-based; for i = 1 the check reads Controls[0].
-          for (int i = 1; i <= projectMenu.Controls.Count; i++)
+          // Starts at 2 because Controls is 1-based and the check reads the control before.
+          for (int i = 2; i <= projectMenu.Controls.Count; i++)
           {
               control = projectMenu.Controls[i];
               // A separator is dropped only when both this control and the one before it are ours,
@@ -386,6 +386,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3486
                     // Projects.Item is 1-based in the automation model.
                     return projs.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as Project;
         }
@@ -439,6 +440,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3486
             }
             else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") // Web Application 4.0 or 4.5
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 // Stays true, and the project is rejected, unless it references System.Web or
                 // System.Web.Mvc.
                 bool signalrDefined = true;

@@ -135,7 +135,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4450
                     ourItem = item;
                     // A product item that follows another product item loses its group separator
                     // so the items stay in one group.
-                    if (ourItem.BeginGroup && IsGalsaZaControl(projectMenu.Controls[ourItemPosition - 1]))
+                    if (ourItem.BeginGroup && ourItemPosition > 1 && IsGalsaZaControl(projectMenu.Controls[ourItemPosition - 1]))
                         ourItem.BeginGroup = false;
                     break;
                 }
@@ -174,8 +174,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4450
         {
             // Remove all extra separator/BeginGroup for BeginGroup or if the next is not our Control
             Microsoft.VisualStudio.CommandBars.CommandBarControl item;
-            // Controls are 1-based, so on the first pass the index i-1 is 0.
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            // Controls are 1-based, and the first control has no predecessor.
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 item = projectMenu.Controls[i];
 
@@ -408,6 +408,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4450
                     // Use the first project in the solution
                     return p.Item(1);
                 }
+                return dte.Solution.Item(selectedProjects.GetValue(0)); // a startup project is named by its unique name
             }
 
             // Use a startup or selected project, not the solution
@@ -484,6 +485,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4450
             if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" ||
                 project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 var hasReference = false;
                 var vsproj = (VSLangProj.VSProject) project.Object;
                 foreach (Reference item in vsproj.References)

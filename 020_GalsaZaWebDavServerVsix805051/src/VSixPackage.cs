@@ -153,7 +153,7 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
                     projectMenuItem = commandBarControl;
                     // Drops the separator above the item when the control just above also belongs
                     // to this package, so the group is not split.
-                    if (projectMenuItem.BeginGroup && IsGalsaZaControl(projectCommandBar.Controls[indexOfCurrentItem - 1]))
+                    if (projectMenuItem.BeginGroup && indexOfCurrentItem > 1 && IsGalsaZaControl(projectCommandBar.Controls[indexOfCurrentItem - 1]))
                         projectMenuItem.BeginGroup = false;
                     break;
                 }
@@ -163,7 +163,7 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
             int indexSaved = indexOfCurrentItem;
             // Walks down past adjacent items of this package whose captions sort before this one;
             // the new index is where the item belongs in ordinal-by-culture order.
-            while (IsGalsaZaControl(projectCommandBar.Controls[indexSaved + 1]) && (commandText.CompareTo(projectCommandBar.Controls[indexSaved + 1].Caption) > 0))
+            while (indexSaved < projectCommandBar.Controls.Count && IsGalsaZaControl(projectCommandBar.Controls[indexSaved + 1]) && (commandText.CompareTo(projectCommandBar.Controls[indexSaved + 1].Caption) > 0))
             {
                 indexSaved++;
             }
@@ -196,10 +196,10 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
             CommandBarControl projectMenuItem;
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 projectMenuItem = (CommandBarControl)projectMenu.Controls[i];
-                // At i = 1 this also reads Controls[0].
+                // Starts at 2: the first control has no control before it.
                 if (projectMenuItem.BeginGroup && IsGalsaZaControl(projectMenuItem) && IsGalsaZaControl((CommandBarControl)projectMenu.Controls[i - 1]))
                 {
                     projectMenuItem.BeginGroup = false;
@@ -424,6 +424,7 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
                     // return the first project in the solution.
                     return projects.Item(1);
                 }
+                return dte.Solution.Item(selectedProjects.GetValue(0)); // a startup project is named by its unique name
             }
             // return the first selected project
             return selectedProjects.GetValue(0) as Project;
@@ -490,6 +491,7 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
             }
             if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {   // C# Web Application, VB Web Application
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 // Despite the name, isAsp turns false when a System.Web or System.Web.Mvc
                 // reference is found, and false is the accepted case.
                 bool isAsp = true;

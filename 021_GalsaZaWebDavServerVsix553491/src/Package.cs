@@ -101,9 +101,9 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3491
             var commandBars = (CommandBars)dte.CommandBars;
             var bar = commandBars[commandBarName];
 
-            // Keeps only the first 15 characters of the caption, which both item texts share, so
-            // every control whose caption starts with that prefix counts as one of this package's
-            // items. IsGalsaZaControl reads this static field, so it must be set before any
+            // Keeps only the first 15 characters of the caption, which the same item of every
+            // version shares, so every control whose caption starts with that prefix counts as one
+            // of this package's items. IsGalsaZaControl reads this static field, so it must be set before any
             // comparison. A caption shorter than 15 characters would throw here.
             startOfCaption = commandText.Remove(15);
 
@@ -119,10 +119,10 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3491
                 {
                     pos = currControl.Index;
                     control = currControl;
-                    // pos is at least 1 here, so pos - 1 can be 0 for the first control. The
+                    // pos is at least 1 here; the first control has no previous control. The
                     // separator is dropped only when the previous control is a sibling item, so
                     // the two items stay in one group.
-                    if (control.BeginGroup &&
+                    if (control.BeginGroup && pos > 1 &&
                         IsGalsaZaControl(bar.Controls[pos - 1]))
                         control.BeginGroup = false; // Removing the separator.
                     break;
@@ -134,8 +134,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3491
             // CommandBar controls are 1-based. The loop walks down while the next control is also
             // one of this package's items and sorts before commandText, so the item ends up
             // ordinally placed among its siblings. If the item was not found, pos stays 0, and the
-            // loop starts by reading Controls[1].
-            while (IsGalsaZaControl(bar.Controls[newPos + 1]) &&
+            // loop starts by reading Controls[1]. It stops at the last control.
+            while (newPos < bar.Controls.Count && IsGalsaZaControl(bar.Controls[newPos + 1]) &&
                     commandText.CompareTo(bar.Controls[newPos + 1].Caption) > 0)
             {
                 newPos++;
@@ -165,9 +165,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3491
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
             CommandBarControl control;
-            // Starts at 1 because Controls is 1-based. Controls[i - 1] is therefore Controls[0] on
-            // the first pass.
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            // Starts at 2 because Controls is 1-based and Controls[i - 1] must be a control.
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 control = projectMenu.Controls[i];
                 if (control.BeginGroup && IsGalsaZaControl(control) &&
@@ -362,6 +361,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3491
                     // Not startup project, get the first one from the list.
                     return projects.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return (activeSolutionProjects.GetValue(0) as Project);
         }
@@ -426,6 +426,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3491
                 if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || // cs
                     project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") // vb
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 // In this branch the flag is cleared when a System.Web or System.Web.Mvc reference
                 // is found. Only then does the result become WebDavCanBeAdded. A server reference
                 // found first returns WebDavAlreadyAdded.

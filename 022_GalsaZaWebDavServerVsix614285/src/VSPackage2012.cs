@@ -165,9 +165,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
                     webDAVCBCForADD = aControl;
 
                     // A separator directly after another package entry is dropped so the package
-                    // entries form one group; an index of 0 would fail here, so the command is
-                    // expected not to be first in the menu.
-                    if (webDAVCBCForADD.BeginGroup && IsGalsaZaControl(cb.Controls[ind - 1]))
+                    // entries form one group; a command first in the menu has no entry above it.
+                    if (webDAVCBCForADD.BeginGroup && ind > 1 && IsGalsaZaControl(cb.Controls[ind - 1]))
                         webDAVCBCForADD.BeginGroup = false;
 
                     break;
@@ -177,10 +176,10 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
             // Command bar indexes are 1-based. When the caption is not found, ind stays 0 and the
             // loop starts from the first control.
             int order = ind;
-            // Walks past following package entries that sort before this caption. For example,
-            // "Add CalDAV..." compares lower than "Add WebDAV...", so the WebDAV entry moves below
-            // it.
-            while (IsGalsaZaControl(cb.Controls[order + 1]) &&
+            // Walks past following package entries that sort before this caption, up to the last
+            // control. For example, an older "Add WebDAV ... 5.x..." entry compares lower, so this
+            // WebDAV entry moves below it.
+            while (order < cb.Controls.Count && IsGalsaZaControl(cb.Controls[order + 1]) &&
                    commandText.CompareTo(cb.Controls[order + 1].Caption) > 0)
             {
                 order++;
@@ -202,10 +201,9 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
         /// </summary>
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
-            // The loop starts at 1 because indexes are 1-based. Reading index 0 for the first
-            // control depends on how the command bar handles that index, so a package entry is
-            // expected not to be first.
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            // The loop starts at 2 because indexes are 1-based and the first control has no
+            // entry before it.
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 CommandBarControl cbc = projectMenu.Controls[i];
                 if (cbc.BeginGroup && IsGalsaZaControl(cbc))
@@ -453,6 +451,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
 
                     return projects.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
 
             return activeSolutionProjects.GetValue(0) as Project;
@@ -519,6 +518,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
             else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}"   // C# project
                         || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")   // VB.NET project
             {
+                    if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                     bool isWeb = true;
                     VSLangProj.VSProject vsproj = (VSLangProj.VSProject)project.Object;
                     foreach (VSLangProj.Reference reference in vsproj.References)

@@ -131,7 +131,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3896
                     existingElement = innerControl;
                     // Controls are 1-based; drops the separator above this item when the item
                     // above is also one of ours, keeping our entries in one group.
-                    if (existingElement.BeginGroup && IsGalsaZaControl(projectMenu.Controls[indexOfFirstElement - 1]))
+                    if (existingElement.BeginGroup && indexOfFirstElement > 1 && IsGalsaZaControl(projectMenu.Controls[indexOfFirstElement - 1]))
                         existingElement.BeginGroup = false;
                     break;
                 }
@@ -141,7 +141,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3896
             // index 5 to 6 when the next item precedes alphabetically.
             int indexOfTheLastElement = indexOfFirstElement;
             //find right place for our new element to add it there. out task is not to perform this operation each time since it's a bit slow
-            while (IsGalsaZaControl(projectMenu.Controls[indexOfTheLastElement + 1]) &&
+            while (indexOfTheLastElement < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[indexOfTheLastElement + 1]) &&
                    commandText.CompareTo(projectMenu.Controls[indexOfTheLastElement + 1].Caption) > 0)
             {
                 ++indexOfTheLastElement;
@@ -166,10 +166,10 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3896
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
             //because sorting items not in sorted order was possible at the beginning - delete all extra separators
-            for (int i = 1; i <= projectMenu.Controls.Count; ++i)
+            for (int i = 2; i <= projectMenu.Controls.Count; ++i)
             {
                 CommandBarControl itemBefore = projectMenu.Controls[i];
-                // When i is 1, this reads Controls[0], below the 1-based range.
+                // Starts at 2, since the first control has no control before it.
                 if (itemBefore.BeginGroup && IsGalsaZaControl(itemBefore) && IsGalsaZaControl(projectMenu.Controls[i-1]))
                 {
                     //delete extra separator
@@ -397,6 +397,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3896
                     // Solution.Projects uses 1-based indexes.
                     return dte.Solution.Projects.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as Project;
         }
@@ -461,6 +462,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3896
             // For Web Applications
             else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 // Applies to C# project kinds only; a reference to System.Web or System.Web.Mvc
                 // marks it as a web project unless the engine is already referenced.
                 bool isAspNetOrMvcProject = false;

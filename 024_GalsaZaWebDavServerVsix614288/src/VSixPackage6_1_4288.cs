@@ -105,8 +105,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4288
             CommandBars bars = (CommandBars)dte.CommandBars;//localized way of accessing main menu
             CommandBar projectMenu = bars[commandBarName];
 
-            // Keeps the first 15 characters of the caption as the prefix shared by every item of
-            // this package; IsGalsaZaControl depends on it being set first.
+            // Keeps the first 15 characters of the caption as the prefix shared by this item in
+            // every version; IsGalsaZaControl depends on it being set first.
             startOfCaption = commandText.Remove(15);//The swc name must be the same in trial and release versions to identify GalsaZa controls.
 
             int from = 0;
@@ -119,7 +119,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4288
                     current = control;
                     // If the found item starts a group right after another item of this package,
                     // the separator is dropped so the group opens only once.
-                    if (current.BeginGroup)//separator before the first item of GalsaZa menu items
+                    if (current.BeginGroup && from > 1)//separator before the first item of GalsaZa menu items
                         if (IsGalsaZaControl(projectMenu.Controls[from - 1])) current.BeginGroup = false;//move separator
                     break;
                 }
@@ -128,7 +128,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4288
             int to = from;
             // Bubbles the item down past following items of this package whose captions sort
             // before it, giving alphabetical order within the group.
-            while (IsGalsaZaControl(projectMenu.Controls[to + 1]) && commandText.CompareTo(projectMenu.Controls[to + 1].Caption) > 0)
+            while (to < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[to + 1]) && commandText.CompareTo(projectMenu.Controls[to + 1].Caption) > 0)
             {
                 to++;
             }
@@ -143,8 +143,9 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4288
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
             CommandBarControl control;
-            // Command bar controls are indexed from 1; index i - 1 reaches the previous control.
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            // Command bar controls are indexed from 1; index i - 1 reaches the previous control,
+            // so the first control is skipped.
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 control = projectMenu.Controls[i];
                 if (control.BeginGroup)
@@ -329,6 +330,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4288
                     // Projects.Item is indexed from 1.
                     return solutionProjects.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
 
             return activeSolutionProjects.GetValue(0) as Project;
@@ -382,6 +384,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4288
                 if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" ||
                     project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
                 {
+                    if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                     bool folderCanBeUsed = true;
                     VSLangProj.VSProject vsProject = (VSLangProj.VSProject)project.Object;
                     foreach (VSLangProj.Reference r in vsProject.References)

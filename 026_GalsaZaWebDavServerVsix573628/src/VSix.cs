@@ -129,7 +129,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3628
                     itemToSort = control;
                     // Controls is 1-based, so this reads the entry just above; a group break
                     // between two entries of this group is removed.
-                    if (itemToSort.BeginGroup && IsGalsaZaControl(projectMenu.Controls[indexOfGalsaZa - 1]))
+                    if (itemToSort.BeginGroup && indexOfGalsaZa > 1 && IsGalsaZaControl(projectMenu.Controls[indexOfGalsaZa - 1]))
                         itemToSort.BeginGroup = false;
                     break;
                 }
@@ -137,8 +137,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3628
             // find the last GalsaZa menu item 
             int maxindex = indexOfGalsaZa;
             // Walks down while the next entry belongs to the group and sorts before this caption,
-            // e.g. "Add CalDAV..." stays above "Add WebDAV..." because 'C' < 'W'.
-            while (IsGalsaZaControl(projectMenu.Controls[maxindex + 1]) &&
+            // e.g. an older "Add WebDAV ... 5.5..." stays above, up to the last entry.
+            while (maxindex < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[maxindex + 1]) &&
                 commandText.CompareTo(projectMenu.Controls[maxindex + 1].Caption) > 0)
             {
                 ++maxindex;
@@ -162,7 +162,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3628
         /// </summary>
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
-            for (int i = 1; i <= projectMenu.Controls.Count; i++) // 1 based 
+            for (int i = 2; i <= projectMenu.Controls.Count; i++) // 1 based, the first has no previous 
             {
                 CommandBarControl control = projectMenu.Controls[i];
                 if (control.BeginGroup && IsGalsaZaControl(control) && IsGalsaZaControl(projectMenu.Controls[i - 1]))
@@ -364,6 +364,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3628
 
                     return projects.Item(1); // Should be simple heuristic for these cases...
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as Project;
         }
@@ -421,6 +422,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3628
             else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || // clr4 console
                      project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")  // clr3.5 console
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 bool canBeAdded = true;
                 // Project.Object is cast to VSProject to read references; a reference to the
                 // server assembly means it was already added.

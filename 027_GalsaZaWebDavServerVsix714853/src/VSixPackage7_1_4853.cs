@@ -112,7 +112,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
                     menuCommand = item;
 
                     // Remove extra separator if present
-                    if (menuCommand.BeginGroup && IsGalsaZaControl(commandBar.Controls[currentIndex - 1]))
+                    if (menuCommand.BeginGroup && currentIndex > 1 && IsGalsaZaControl(commandBar.Controls[currentIndex - 1]))
                         menuCommand.BeginGroup = false;
 
                     break;
@@ -122,9 +122,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
             // Move item if needed
             int i = currentIndex;
             // Shifts the item down past following group members whose captions sort before it, so
-            // each group ends up ordered by caption. This throws when the scan runs past the last
-            // control, and the exception is caught and shown in Initialize.
-            while (IsGalsaZaControl(commandBar.Controls[i + 1]) && commandText.CompareTo(commandBar.Controls[i + 1].Caption) > 0)
+            // each group ends up ordered by caption. The scan stops at the last control.
+            while (i < commandBar.Controls.Count && IsGalsaZaControl(commandBar.Controls[i + 1]) && commandText.CompareTo(commandBar.Controls[i + 1].Caption) > 0)
             {
                 i++;
             }
@@ -142,9 +141,9 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
 
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
-            // Starting at 1 reads Controls[0] for the first item; the loop bound is inclusive
-            // because indexes are 1-based.
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            // Starting at 2 skips the first item, which has no previous one; the loop bound is
+            // inclusive because indexes are 1-based.
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 CommandBarControl currentItem = projectMenu.Controls[i];
                 if (currentItem.BeginGroup && IsGalsaZaControl(currentItem) && IsGalsaZaControl(projectMenu.Controls[i - 1]))
@@ -337,6 +336,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
                     // DTE collections are 1-based.
                     return projects.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as Project;
         }
@@ -391,6 +391,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
             }
             else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 bool isValidWebSite = false;
                 VSProject vsProj = (VSProject)project.Object;
                 foreach (Reference localReference in vsProj.References)

@@ -97,13 +97,13 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
                 if (cbc.Caption.Equals(commandText))
                 {
                     // CommandBarControl.Index is 1-based, so Controls[indexStart - 1] is the entry
-                    // just above this one.
+                    // just above this one, if it is not the first.
                     indexStart = cbc.Index;
                     galsaZaMenu = cbc;
 
                     // A group separator is dropped when the entry above is also one of this
                     // package's entries, so the two stay in one group.
-                    if (galsaZaMenu.BeginGroup && IsGalsaZaControl(addinCommandBar.Controls[indexStart - 1]))
+                    if (galsaZaMenu.BeginGroup && indexStart > 1 && IsGalsaZaControl(addinCommandBar.Controls[indexStart - 1]))
                     {
                         galsaZaMenu.BeginGroup = false;
                     }
@@ -117,7 +117,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
             int indexEnd = indexStart;
             // Walks down while the next entry shares the prefix and sorts before commandText,
             // giving the last slot the entry should move past.
-            while (IsGalsaZaControl(addinCommandBar.Controls[indexEnd + 1]) && commandText.CompareTo(addinCommandBar.Controls[indexEnd + 1].Caption) > 0)
+            while (indexEnd < addinCommandBar.Controls.Count && IsGalsaZaControl(addinCommandBar.Controls[indexEnd + 1]) && commandText.CompareTo(addinCommandBar.Controls[indexEnd + 1].Caption) > 0)
             {
                 indexEnd++;
             }
@@ -136,8 +136,9 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
 
         private static void RemoveExtraSeparators(Microsoft.VisualStudio.CommandBars.CommandBar projectMenu)
         {
-            // Controls is 1-based, so the loop runs from 1 through Count.
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            // Controls is 1-based; the first entry has none above it, so the loop runs from 2
+            // through Count.
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 var control = projectMenu.Controls[i];
 
@@ -332,6 +333,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
                     else
                         return projects.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as EnvDTE.Project;
         }
@@ -386,6 +388,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
             }
             else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 // A C# project counts as web only if it references System.Web or System.Web.Mvc. A
                 // reference to the server assembly returns as soon as it is seen.
                 bool canBeAdded = false;

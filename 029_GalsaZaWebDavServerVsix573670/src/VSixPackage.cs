@@ -107,7 +107,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3670
                     worldPeaceControl = control;
                     // Drops the group separator when the control just above is also one of this
                     // package's entries, so the package's items form one group.
-                    if(worldPeaceControl.BeginGroup && IsGalsaZaControl(projectMenu.Controls[itemIndex - 1]))
+                    if(worldPeaceControl.BeginGroup && itemIndex > 1 && IsGalsaZaControl(projectMenu.Controls[itemIndex - 1]))
                         worldPeaceControl.BeginGroup = false;
 
                     break;
@@ -116,8 +116,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3670
 
             int newPosition = itemIndex;
             // Stops at the first neighbour that is not one of this package's entries or that sorts
-            // after commandText, keeping the block in ascending order.
-            while (IsGalsaZaControl(projectMenu.Controls[newPosition + 1]) &&
+            // after commandText, or at the last control, keeping the block in ascending order.
+            while (newPosition < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[newPosition + 1]) &&
                     commandText.CompareTo(projectMenu.Controls[newPosition + 1].Caption) > 0)
             {
                 newPosition++;
@@ -133,12 +133,12 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3670
         }
 
         /// <summary>
-        /// CommandBar controls are 1-based. At i = 1 the check also reads Controls[0].
+        /// CommandBar controls are 1-based. The check reads the previous control, so i starts at 2.
         /// </summary>
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
             CommandBarControl commandBarControl;
-            for (int i = 1; i <= projectMenu.Controls.Count; i++)
+            for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
                 commandBarControl = projectMenu.Controls[i];
                 // Keeps a separator only at the start of this package's block.
@@ -342,6 +342,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3670
                     // Passes 1, the first project, to Projects.Item.
                     return projects.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as Project;
 
@@ -402,6 +403,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3670
             else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" ||//C# project
                 project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")//VB project
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 // Despite its name, false means a System.Web or System.Web.Mvc reference was
                 // found; only then can the library be added.
                 bool hasSystemWeb = true;

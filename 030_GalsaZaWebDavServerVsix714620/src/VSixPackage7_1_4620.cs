@@ -111,8 +111,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4620 {
                     itemControl = ctrl;
 
                     // Clears the group separator when the preceding control has the same prefix;
-                    // if the item is first, index 0 is read.
-                    if (itemControl.BeginGroup && IsGalsaZaControl(projectMenu.Controls[from - 1]))
+                    // an item that is first has no preceding control.
+                    if (itemControl.BeginGroup && from > 1 && IsGalsaZaControl(projectMenu.Controls[from - 1]))
                         itemControl.BeginGroup = false; // remove extra separator
                     break;
                 }
@@ -140,10 +140,10 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4620 {
 
         static void RemoveExtraSeparators(CommandBar projectMenu) {
             // remove the separator between adjacent items of this package
-            for (int i = 1; i <= projectMenu.Controls.Count; i++) {
+            for (int i = 2; i <= projectMenu.Controls.Count; i++) {
                 CommandBarControl itemControl = projectMenu.Controls[i];
-                // With i = 1, Controls[0] is read; controls with the same prefix are kept under
-                // one separator.
+                // The first control has no previous one; controls with the same prefix are kept
+                // under one separator.
                 if (itemControl.BeginGroup && IsGalsaZaControl(itemControl) &&
                     IsGalsaZaControl(projectMenu.Controls[i - 1]))
                 {
@@ -313,6 +313,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4620 {
                     // Item(1) on the Projects collection, which is indexed from 1.
                     return projects.Item(1);
                 }
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as EnvDTE.Project;
         }
@@ -351,6 +352,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4620 {
                 }
                 return ProjectStatus.WebDavCanBeAdded;
             } else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 // Web application project.
                 bool hasWebReference = true;
                 var vsProj = (VSProject)project.Object;

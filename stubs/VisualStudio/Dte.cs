@@ -88,6 +88,12 @@ namespace VisualStudioStandIn
 
         public SolutionBuild SolutionBuild { get; private set; }
 
+        /// <summary>Solution.Item: a project by its 1-based index or its unique name.</summary>
+        public Project Item(object index)
+        {
+            return ProjectsModel.Item(index);
+        }
+
         /// <summary>
         /// Reads the projects of a .sln; a web site's entry gives its SlnRelativePath folder.
         /// </summary>

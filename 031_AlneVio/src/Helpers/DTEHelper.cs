@@ -39,6 +39,7 @@ namespace AlneVio.Helpers
 						return null;
 					return aProjects.Item(1);
 				}
+				return ((Solution)dte.Solution).Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
 			}
 
 			return activeSolutionProjects.GetValue(0) as Project;
@@ -94,10 +95,12 @@ namespace AlneVio.Helpers
                 return ProjectStatus.WrongProjectType;
             }
 
-            // Only these two project kinds go on to the reference scan. Any other kind is
-            // WrongProjectType even when it has the web application type GUID.
+            // Only the C# project kind goes on to the reference scan; the VB kind is
+            // WrongLanguage. Any other kind is WrongProjectType even when it has the web
+            // application type GUID.
             if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {
+                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 bool bNotWeb = true;
                 VSLangProj.VSProject vsPrj = (VSLangProj.VSProject)project.Object;
                 // An GalsaZa.WebDAV.Server reference returns at once, whatever comes before it.
