@@ -30,9 +30,9 @@ namespace GalsaZaWebDav.Tests
         {
             Type package = PackageStatusTests.PackageType(assemblyName);
             Assembly assembly = package.Assembly;
-            string folder = Directory.GetDirectories(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."), "*_" + assemblyName).Single();
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src", package.Namespace);
             XNamespace ns = "http://schemas.microsoft.com/VisualStudio/2005-10-18/CommandTable";
-            XDocument vsct = XDocument.Load(Path.Combine(folder, "src", "Menus.vsct"));
+            XDocument vsct = XDocument.Load(Path.Combine(folder, "Menus.vsct"));
             Func<string, XElement> symbol = name => vsct.Descendants(ns + "GuidSymbol").Single(e => (string)e.Attribute("name") == name);
 
             Assert.Equal(new Guid(package.GetCustomAttribute<System.Runtime.InteropServices.GuidAttribute>().Value),
@@ -40,7 +40,7 @@ namespace GalsaZaWebDav.Tests
             XElement commandSet = symbol("guidVSPackage2012CmdSet");
             Assert.Equal((Guid)Constant(assembly, "GuidList", "guidWizardPackage2010Project"), new Guid((string)commandSet.Attribute("value")));
 
-            string source = string.Concat(Directory.GetFiles(Path.Combine(folder, "src"), "*.cs").Select(File.ReadAllText));
+            string source = string.Concat(Directory.GetFiles(folder, "*.cs").Select(File.ReadAllText));
             string[] captions = Regex.Matches(source, @"SortCurrentItem\(\w+, ""Project"", @?""([^""]+)""\)").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
             foreach (XElement button in vsct.Descendants(ns + "Button"))
             {

@@ -18,7 +18,7 @@ namespace GalsaZaWebDav.Tests
         public static IEnumerable<object[]> Packages()
         {
             string folder = System.AppDomain.CurrentDomain.BaseDirectory;
-            return Directory.GetFiles(folder, "GalsaZaWebDavServerVsix*.dll").OrderBy(f => f)
+            return Directory.GetFiles(folder, "GalsaZa.WebDav.Server.Vsix*.dll").OrderBy(f => f)
                 .Select(f => new object[] { Path.GetFileNameWithoutExtension(f) });
         }
 

@@ -121,7 +121,7 @@ namespace GalsaZaWebDav.Tests
         [Fact]
         public void AddToExistingProjectsLeavesThemWithAServer()
         {
-            Type package = PackageStatusTests.PackageType("GalsaZaWebDavServerVsix604108");
+            Type package = PackageStatusTests.PackageType("GalsaZa.WebDav.Server.Vsix6_0_4108");
             using (Workspace ws = new Workspace())
             {
                 string projectFile = ws.Project("Web", Workspace.WebApplicationGuids, "System", "System.Web");
