@@ -24,7 +24,7 @@ namespace GalsaZaWebDav.Tests
     [Collection("Registry and windows")]
     public class AlneVioTests
     {
-        private static readonly string Templates = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../031_AlneVio/ProjectTemplates");
+        private static readonly string Templates = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/AlneVio/ProjectTemplates");
 
         private static ProjectStatus Status(string projectFile)
         {
@@ -122,7 +122,7 @@ namespace GalsaZaWebDav.Tests
         public void MenuResourceMatchesTheCommands()
         {
             XNamespace ns = "http://schemas.microsoft.com/VisualStudio/2005-10-18/CommandTable";
-            XDocument vsct = XDocument.Load(Path.Combine(Templates, "../src/Menus.vsct"));
+            XDocument vsct = XDocument.Load(Path.Combine(Templates, "../Menus.vsct"));
             Func<string, XElement> symbol = name => vsct.Descendants(ns + "GuidSymbol").Single(e => (string)e.Attribute("name") == name);
             Assert.Equal(new Guid(AlneVioVsixPackage.PackageGuidString), new Guid((string)symbol((string)vsct.Root.Element(ns + "Commands").Attribute("package")).Attribute("value")));
             XElement commandSet = symbol("guidPkgCmdSet");
