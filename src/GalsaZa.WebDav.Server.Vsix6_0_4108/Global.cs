@@ -26,7 +26,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4108
     }
 
     /// <summary>
-    /// Command IDs inside the command set; RunMethod maps 256 to the WebDAV action.
+    /// Command IDs inside the command set; RunMethod maps AddGalsaZaWebDAVServerImpl to the WebDAV action.
     /// </summary>
     static class PkgCmdIDList
     {

@@ -335,7 +335,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4108
                 foreach (Type t in types)
                 {
                     if (t.FullName.StartsWith("GalsaZa.WebDAV.Server.Wizard") && t.FullName.EndsWith("Connect"))
-                        RunMethod(t, "RunVsix", ((MenuCommand)(sender as OleMenuCommand)).CommandID.ID);
+                        RunMethod(t, "RunVsix", (sender as OleMenuCommand).CommandID.ID);
                 }
             }
             catch (Exception ex)
@@ -345,15 +345,15 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4108
         }
 
         /// <summary>
-        /// The command ID becomes the action name passed to the wizard: 256 gives the WebDAV action
-        /// and any other ID gives the CalDAV/CardDAV action.
+        /// The command ID becomes the action name passed to the wizard: the WebDAV command's ID gives
+        /// the WebDAV action and any other ID gives the CalDAV/CardDAV action.
         /// </summary>
         private void RunMethod(Type t, string methodName, int commandId)
         {
             MethodInfo method = t.GetMethod(methodName);
             object o = Activator.CreateInstance(t);
             method.Invoke(o, new object[]{Package.GetGlobalService(typeof(DTE)) as DTE2
-            , commandId == 256 ? "AddGalsaZaWebDAVServerImpl" : "AddGalsaZaCalDAVCardDAVServerImpl" });
+            , commandId == PkgCmdIDList.AddGalsaZaWebDAVServerImpl ? "AddGalsaZaWebDAVServerImpl" : "AddGalsaZaCalDAVCardDAVServerImpl" });
         }
         #endregion
 
@@ -464,7 +464,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4108
                     // A project file qualifies only when it references System.Web or
                     // System.Web.Mvc. An existing server reference takes priority and is returned
                     // at once.
-                    bool contForFind = true;
+                    bool noWebReference = true;
                     VSProject vsProj = (VSProject)project.Object;
                     foreach (Reference r in vsProj.References)
                     {
@@ -472,10 +472,10 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4108
                         {
                             return ProjectStatus.WebDavAlreadyAdded;
                         }
-                        if (r.Name == "System.Web" || r.Name == "System.Web.Mvc") { contForFind = false; }
+                        if (r.Name == "System.Web" || r.Name == "System.Web.Mvc") { noWebReference = false; }
                     }
 
-                    if (!contForFind) return ProjectStatus.WebDavCanBeAdded;
+                    if (!noWebReference) return ProjectStatus.WebDavCanBeAdded;
                 }
 
                 return ProjectStatus.WrongProjectType;
@@ -499,15 +499,13 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4108
             // Stays empty when the hierarchy cannot be aggregated, which gives an empty list and
             // so "wrong project type".
             string projectTypeGuids = "";
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
 
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
 
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
             if (result == 0 && hierarchy is IVsAggregatableProject)
@@ -535,7 +533,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4108
         {
             object service = null;
             Microsoft.VisualStudio.OLE.Interop.IServiceProvider serviceProvider = null;
-            IntPtr service1;
+            IntPtr servicePointer;
 
             int retval = 0;
             System.Guid sidGuid = guid;
@@ -544,17 +542,17 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4108
             System.Guid iidGuid = sidGuid;
 
             serviceProvider = (Microsoft.VisualStudio.OLE.Interop.IServiceProvider)serviceProviderObject;
-            retval = serviceProvider.QueryService(ref sidGuid, ref iidGuid, out service1);
+            retval = serviceProvider.QueryService(ref sidGuid, ref iidGuid, out servicePointer);
             if (retval != 0)
             {
                 // A failed HRESULT is thrown as an exception. A successful query with a null
                 // pointer returns null.
                 Marshal.ThrowExceptionForHR(retval);
             }
-            else if (!service1.Equals(IntPtr.Zero))
+            else if (!servicePointer.Equals(IntPtr.Zero))
             {
-                service = Marshal.GetObjectForIUnknown(service1);
-                Marshal.Release(service1);
+                service = Marshal.GetObjectForIUnknown(servicePointer);
+                Marshal.Release(servicePointer);
             }
 
             return service;
