@@ -18,7 +18,6 @@ using Microsoft.VisualStudio.OLE.Interop;
 
 namespace GalsaZa.WebDav.Server.Vsix6_0_3890
 {
-    // Guids.cs
     /// <summary>
     /// Helper class that exposes all GUIDs used across VS Package.
     /// </summary>
@@ -355,7 +354,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3890
             object o = Activator.CreateInstance(t);
             // The wizard receives the DTE and a command name; any command ID other than the WebDAV
             // one selects the CalDAV/CardDAV action.
-            object result = mi.Invoke(o, new object[] { GetGlobalService(typeof(DTE)) as DTE2, commandId == (int)PkgCmdIDList.AddGalsaZaWebDAVServerImpl ? "AddGalsaZaWebDAVServerImpl" : "AddGalsaZaCalDAVCardDAVServerImpl" });
+            mi.Invoke(o, new object[] { GetGlobalService(typeof(DTE)) as DTE2, commandId == (int)PkgCmdIDList.AddGalsaZaWebDAVServerImpl ? "AddGalsaZaWebDAVServerImpl" : "AddGalsaZaCalDAVCardDAVServerImpl" });
         }
 
         /// <summary>
@@ -466,9 +465,9 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3890
                             if (line.Contains("SlnRelativePath"))
                             {
                                 string webSiteRelativePath = line.Split('"')[1];
-                                string webSiteRoot2 = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), webSiteRelativePath);
+                                string webSiteRoot = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), webSiteRelativePath);
 
-                                if (Directory.EnumerateFiles(webSiteRoot2, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
+                                if (Directory.EnumerateFiles(webSiteRoot, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
                                     return ProjectStatus.WebDavAlreadyAdded;
                             }
                         }
@@ -478,8 +477,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3890
                 }
             }
             else if (
-                /*CSharp Website*/ project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" ||
-                  project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}" /*VS2005 CSharp Web Application*/
+                /*CSharp project*/ project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" ||
+                  project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}" /*VB project*/
                   )
             {
                 if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
@@ -522,14 +521,12 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3890
             // Starts empty so that a failed hierarchy lookup or a non-aggregatable project yields
             // an empty list instead of null.
             string typeGuidString = "";
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
             if ((result == VSConstants.S_OK))
@@ -575,13 +572,13 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3890
 
             IntPtr servicePtr = IntPtr.Zero;
             int hr = 0;
-            Guid tmpGuid = guid;
+            Guid serviceGuid = guid;
             // The same GUID is used as both service ID and interface ID.
-            Guid iid = tmpGuid;
+            Guid iid = serviceGuid;
 
             serviceProvider = (Microsoft.VisualStudio.OLE.Interop.IServiceProvider)serviceProviderObject;
 
-            hr = serviceProvider.QueryService(ref tmpGuid, ref iid, out servicePtr);
+            hr = serviceProvider.QueryService(ref serviceGuid, ref iid, out servicePtr);
 
             // A failing HRESULT is thrown as an exception; a null pointer with S_OK returns null.
             if (hr != VSConstants.S_OK)
@@ -629,7 +626,6 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3890
     }
 
 
-    // Menus.cs    
     // These are the values of the buttons. The values sould be used in calls to GetService(typeof(IMenuCommandService)).FindCommand(id)
     internal static class PkgCmdIDList
     {
@@ -644,7 +640,6 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3890
     }
 
 
-    // ProjectStatus.cs
     /// <summary>
     /// ProjectStatus enumeration
     /// </summary>
@@ -673,7 +668,6 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3890
 
 
 
-    // EnvDTEProjectType.cs
     internal static class EnvDTEProjectType
     {
         /// <summary>
