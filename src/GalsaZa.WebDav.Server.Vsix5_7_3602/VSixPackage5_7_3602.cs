@@ -124,7 +124,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3602
 		private static void SortCurrentItem(DTE2 dte, string commandBarName, string commandText)
 		{
 			CommandBars commandBars = (CommandBars)dte.CommandBars;
-			CommandBar webProjectFolderMenu = commandBars[commandBarName];
+			CommandBar commandBar = commandBars[commandBarName];
 
 			// Keeps the first 15 characters, "Add WebDAV Serv" or "Add CalDAV/Card", as the shared
 			// prefix. IsGalsaZaControl reads this static field, so it must be set before any
@@ -133,14 +133,14 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3602
 
 			int indexItem = 0;
 			CommandBarControl webDavServerControlToMove = null;
-			foreach (CommandBarControl control in webProjectFolderMenu.Controls)
+			foreach (CommandBarControl control in commandBar.Controls)
 			{
 				if (control.Caption.Equals(commandText))
 				{
 					indexItem = control.Index;
 					webDavServerControlToMove = control;
 					// CommandBar controls are 1-based; an item first in the menu has none above it.
-					if (webDavServerControlToMove.BeginGroup && indexItem > 1 && IsGalsaZaControl(webProjectFolderMenu.Controls[indexItem - 1]))
+					if (webDavServerControlToMove.BeginGroup && indexItem > 1 && IsGalsaZaControl(commandBar.Controls[indexItem - 1]))
 					{
 						webDavServerControlToMove.BeginGroup = false;
 					}
@@ -152,21 +152,21 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3602
 			// This walks past the following package items while this caption sorts after them, so
 			// the item ends up in ordinal order among them. It stops at the first control whose
 			// caption has a different prefix, or at the last control.
-			while (indexItemToMove < webProjectFolderMenu.Controls.Count && IsGalsaZaControl(webProjectFolderMenu.Controls[indexItemToMove + 1])
-					&& commandText.CompareTo(webProjectFolderMenu.Controls[indexItemToMove + 1].Caption) > 0)
+			while (indexItemToMove < commandBar.Controls.Count && IsGalsaZaControl(commandBar.Controls[indexItemToMove + 1])
+					&& commandText.CompareTo(commandBar.Controls[indexItemToMove + 1].Caption) > 0)
 			{
 				indexItemToMove++;
 			}
 			if (indexItem != indexItemToMove)
 			{
-				webDavServerControlToMove?.Move(webProjectFolderMenu, indexItemToMove);
+				webDavServerControlToMove?.Move(commandBar, indexItemToMove);
 
 			}
 
 			// Sorting runs once per Visual Studio version. The registry marker for this version is
 			// removed after the first sort, so later loads skip it.
 			SetMenuWasCustomized(dte.Version);
-			RemoveExtraSeparators(webProjectFolderMenu);
+			RemoveExtraSeparators(commandBar);
 		}
 
 		private static void RemoveExtraSeparators(CommandBar projectMenu)
@@ -305,13 +305,13 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3602
 
 				Assembly assembly = Assembly.LoadFrom(componentPath);
 
-				foreach (Type jsc in assembly.GetTypes())
+				foreach (Type type in assembly.GetTypes())
 				{
 					// Every type whose full name starts with the wizard namespace and ends in
 					// "Connect" gets RunVsix called on it, so more than one match means more than
 					// one run.
-					if (jsc.FullName.StartsWith("GalsaZa.WebDAV.Server.Wizard") && jsc.FullName.EndsWith("Connect"))
-						RunMethod(jsc, "RunVsix", (sender as OleMenuCommand).CommandID.ID);
+					if (type.FullName.StartsWith("GalsaZa.WebDAV.Server.Wizard") && type.FullName.EndsWith("Connect"))
+						RunMethod(type, "RunVsix", (sender as OleMenuCommand).CommandID.ID);
 				}
 			}
 			catch (Exception exc)
@@ -439,7 +439,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3602
 				if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
 				{
 					if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
-					bool allowed = true;
+					bool noWebReference = true;
 					VSLangProj.VSProject cSharpProject = (VSLangProj.VSProject)project.Object;
 					foreach (VSLangProj.Reference reference in cSharpProject.References)
 					{
@@ -447,16 +447,16 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3602
 						{
 							return ProjectStatus.WebDavAlreadyAdded;
 						}
-						// Despite its name, "allowed" becomes false when System.Web or
-						// System.Web.Mvc is referenced. Only such projects count as addable here.
+						// Only projects that reference System.Web or System.Web.Mvc count as
+						// addable here.
 						if (reference.Name == "System.Web" || reference.Name == "System.Web.Mvc")
 						{
-							allowed = false;
+							noWebReference = false;
 						}
 					}
 
 					// A web application with neither reference falls through to WrongProjectType.
-					if (!allowed) return ProjectStatus.WebDavCanBeAdded;
+					if (!noWebReference) return ProjectStatus.WebDavCanBeAdded;
 				}
 			}
 
@@ -470,14 +470,12 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3602
 				return null;
 			}
 			string projectTypeGuids = "";
-			object service = null;
 			IVsSolution solution = null;
 			IVsHierarchy hierarchy = null;
 			IVsAggregatableProject aggregatableProject = null;
 			int result = 0;
 
-			service = GetService(proj.DTE, typeof(IVsSolution));
-			solution = (IVsSolution)service;
+			solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
 
 			result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
