@@ -145,14 +145,14 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
             startOfCaption = commandText.Remove(15);
             int commandStartIndex = 0; // marks start of WebDAV Server commands
             CommandBarControl itemControl = null; // WebDAV command to move
-            foreach (CommandBarControl conrol in projectMenu.Controls)
+            foreach (CommandBarControl control in projectMenu.Controls)
             {
-                if (conrol.Caption.Equals(commandText))
+                if (control.Caption.Equals(commandText))
                 {
                     // CommandBar control indices are 1-based; with no match this stays 0 and
                     // nothing is moved.
-                    commandStartIndex = conrol.Index;
-                    itemControl = conrol;
+                    commandStartIndex = control.Index;
+                    itemControl = control;
 
                     // Only the first command of the group should open a separator, so a command
                     // that follows another in the group drops its group start.
@@ -202,11 +202,11 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
 
         private static bool IsConfiguredDuringFirstRun(string dteversion)
         {
-            using (RegistryKey ithitkey = Registry.CurrentUser.OpenSubKey(regVersionKey))
+            using (RegistryKey regKey = Registry.CurrentUser.OpenSubKey(regVersionKey))
             {
                 // A missing key counts as already configured, so sorting is skipped.
-                if (ithitkey == null) return true;
-                return ithitkey.GetValue(dteversion) == null;
+                if (regKey == null) return true;
+                return regKey.GetValue(dteversion) == null;
             }
         }
 
@@ -215,12 +215,12 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
             // The version key is deleted only after its last value goes, so no empty key is left
             // behind.
             bool removeSubkey = false;
-            using (RegistryKey ithitkey = Registry.CurrentUser.CreateSubKey(regVersionKey))
+            using (RegistryKey regKey = Registry.CurrentUser.CreateSubKey(regVersionKey))
             {
-                if (ithitkey != null)
+                if (regKey != null)
                 {
-                    if (ithitkey.GetValue(dteversion) != null) ithitkey.DeleteValue(dteversion);
-                    removeSubkey = ithitkey.GetValueNames().Length == 0;
+                    if (regKey.GetValue(dteversion) != null) regKey.DeleteValue(dteversion);
+                    removeSubkey = regKey.GetValueNames().Length == 0;
                 }
             }
 
@@ -231,9 +231,9 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
                 int index = regVersionKey.LastIndexOf('\\');
                 string parentKey = regVersionKey.Remove(index);
                 string versionKey = regVersionKey.Substring(index + 1);
-                using (RegistryKey ithitkey = Registry.CurrentUser.OpenSubKey(parentKey, true))
+                using (RegistryKey regKey = Registry.CurrentUser.OpenSubKey(parentKey, true))
                 {
-                    if (ithitkey != null) ithitkey.DeleteSubKey(versionKey);
+                    if (regKey != null) regKey.DeleteSubKey(versionKey);
                 }
             }
         }
@@ -251,10 +251,10 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
             try{
                 // Checked again when the command runs, because the active project may have changed
                 // since the status query.
-                ProjectStatus wavailable = WebDavCanBeAdded();
-                if (wavailable != ProjectStatus.WebDavCanBeAdded)
+                ProjectStatus status = WebDavCanBeAdded();
+                if (status != ProjectStatus.WebDavCanBeAdded)
                 {
-                    switch (wavailable)
+                    switch (status)
                     {
                         case ProjectStatus.WebDavAlreadyAdded:
                             MessageBox.Show("WebDAV server implementation cannot be added to this project because it was already added." , "GalsaZa WebDAV Server Engine v6.0.4012");
@@ -270,23 +270,23 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
                     
                 }
                 string installPath;
-                using (RegistryKey ithitkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GalsaZa\WebDAV Server Engine .NET"))
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GalsaZa\WebDAV Server Engine .NET"))
                 {
                     // Chooses the wizard folder from the hive name, e.g. a root containing "14.0"
                     // maps to "<InstallPath>v6.0.4012\VSWizard14"; other versions read a value
                     // named after the version.
-                    if (ithitkey == null)
+                    if (regKey == null)
                         installPath = null;
                     else if (this.ApplicationRegistryRoot.Name.IndexOf("15.0") != -1)
-                        installPath = (string) ithitkey.GetValue("InstallPath") + @"v6.0.4012\VSWizard15";
+                        installPath = (string) regKey.GetValue("InstallPath") + @"v6.0.4012\VSWizard15";
                     else if (this.ApplicationRegistryRoot.Name.IndexOf("14.0") != -1)
-                        installPath = (string) ithitkey.GetValue("InstallPath") + @"v6.0.4012\VSWizard14";
+                        installPath = (string) regKey.GetValue("InstallPath") + @"v6.0.4012\VSWizard14";
                     else if (this.ApplicationRegistryRoot.Name.IndexOf("12.0") != -1)
-                        installPath = (string) ithitkey.GetValue("InstallPath") + @"v6.0.4012\VSWizard12";
+                        installPath = (string) regKey.GetValue("InstallPath") + @"v6.0.4012\VSWizard12";
                     else if (this.ApplicationRegistryRoot.Name.IndexOf("11.0") != -1)
-                        installPath = (string) ithitkey.GetValue("InstallPath") + @"v6.0.4012\VSWizard11";
+                        installPath = (string) regKey.GetValue("InstallPath") + @"v6.0.4012\VSWizard11";
                     else
-                        installPath = (string) ithitkey.GetValue("6.0.4012");                    
+                        installPath = (string) regKey.GetValue("6.0.4012");                    
                 }
                 if (installPath == null)
                 {
@@ -359,17 +359,17 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
             Array activeSolutionProjects = dte.ActiveSolutionProjects as Array;
             if (activeSolutionProjects == null || activeSolutionProjects.Length == 0)
             {
-                activeSolutionProjects = ((_Solution)dte.Solution).SolutionBuild.StartupProjects as Array;
+                activeSolutionProjects = dte.Solution.SolutionBuild.StartupProjects as Array;
                 if (activeSolutionProjects == null || activeSolutionProjects.Length == 0)
                 {
-                    Projects pp = ((_Solution)dte.Solution).Projects;
-                    if (pp == null || pp.Count == 0)
+                    Projects projects = dte.Solution.Projects;
+                    if (projects == null || projects.Count == 0)
                         return null;
                     // Projects.Item here is passed 1, the first project.
-                    return pp.Item(1);
+                    return projects.Item(1);
 
                 }
-                return ((_Solution)dte.Solution).Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
             return activeSolutionProjects.GetValue(0) as Project;
         }
@@ -403,11 +403,11 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
                     // When the project path is not a folder, each SlnRelativePath entry in the
                     // solution file is taken as the text between its first pair of quotes and
                     // searched recursively for the server DLL.
-                    foreach (string line in File.ReadAllLines(((_Solution)dte.Solution).FullName))
+                    foreach (string line in File.ReadAllLines(dte.Solution.FullName))
                         if (line.Contains("SlnRelativePath"))
                         {
                             string slnRelativeUnitPath = line.Split('"')[1];
-                            string projectPath = Path.Combine(Path.GetDirectoryName(((_Solution)dte.Solution).FullName), slnRelativeUnitPath);
+                            string projectPath = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), slnRelativeUnitPath);
                             if (Directory.EnumerateFiles(projectPath, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
                                 return ProjectStatus.WebDavAlreadyAdded;
                         }
@@ -450,14 +450,12 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
             {
                 return null;
             }
-            string temp = "";
-            object service = null;
+            string projectTypeGuids = "";
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
             // Requery for the interface since the hierarchy object can change between 
             // calls.
@@ -466,13 +464,13 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
                 if (hierarchy is IVsAggregatableProject)
                 {
                     aggregatableProject = (IVsAggregatableProject)hierarchy;
-                    result = aggregatableProject.GetAggregateProjectTypeGuids(out temp);
+                    result = aggregatableProject.GetAggregateProjectTypeGuids(out projectTypeGuids);
                 }
             }
 
             // The aggregate type GUIDs come as one string separated by semicolons; empty entries
             // are skipped.
-            string[] guidsAsStrings = temp.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] guidsAsStrings = projectTypeGuids.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             List<Guid> guids = new List<Guid>(guidsAsStrings.Length);
             foreach (string guidString in guidsAsStrings)
                 guids.Add(new Guid(guidString));
