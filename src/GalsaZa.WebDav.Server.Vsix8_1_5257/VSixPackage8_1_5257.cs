@@ -71,15 +71,15 @@ namespace GalsaZa.WebDav.Server.Vsix8_1_5257
 
                 try
                 {
-                    DTE2 DTE = GetGlobalService(typeof(DTE)) as DTE2;
-                    // The registry value named after DTE.Version marks that sorting is still
+                    DTE2 dte = GetGlobalService(typeof(DTE)) as DTE2;
+                    // The registry value named after dte.Version marks that sorting is still
                     // pending; SetMenuWasCustomized clears it after the first pass.
-                    if (!IsConfiguredDuringFirstRun(DTE.Version))
+                    if (!IsConfiguredDuringFirstRun(dte.Version))
                     {
-                        SortCurrentItem(DTE, "Project", "Add WebDAV Server Implementation 8.1.5257...");
-                        SortCurrentItem(DTE, "Web Project Folder", "Add WebDAV Server Implementation 8.1.5257...");
-                        SortCurrentItem(DTE, "Project", "Add CalDAV/CardDAV Server Implementation 8.1.5257...");
-                        SortCurrentItem(DTE, "Web Project Folder", "Add CalDAV/CardDAV Server Implementation 8.1.5257...");
+                        SortCurrentItem(dte, "Project", "Add WebDAV Server Implementation 8.1.5257...");
+                        SortCurrentItem(dte, "Web Project Folder", "Add WebDAV Server Implementation 8.1.5257...");
+                        SortCurrentItem(dte, "Project", "Add CalDAV/CardDAV Server Implementation 8.1.5257...");
+                        SortCurrentItem(dte, "Web Project Folder", "Add CalDAV/CardDAV Server Implementation 8.1.5257...");
                     }
                 }
                 catch (Exception e)
@@ -188,8 +188,8 @@ namespace GalsaZa.WebDav.Server.Vsix8_1_5257
             }
             if (isEmpty)
             {
-                // Splits the key path at the last backslash, for example parent "SOFTWARE\IT
-                // Hit\WebDAV Server Engine .NET" and child "8.1.5257".
+                // Splits the key path at the last backslash, for example parent
+                // "SOFTWARE\GalsaZa\WebDAV Server Engine .NET" and child "8.1.5257".
                 int pos = regVersionKey.LastIndexOf('\\');
                 string parent = regVersionKey.Remove(pos);
                 string key = regVersionKey.Substring(pos + 1);
@@ -338,7 +338,7 @@ namespace GalsaZa.WebDav.Server.Vsix8_1_5257
 
         /// <summary>
         /// A web site is accepted only when it uses this language GUID and holds no server assembly
-        /// yet; a C# or VB project is accepted only with a System.Web or System.Web.Mvc reference
+        /// yet; a C# project is accepted only with a System.Web or System.Web.Mvc reference
         /// and without a GalsaZa.WebDAV.Server reference.
         /// </summary>
         public static ProjectStatus GetProjectStatus(Project project, DTE2 dte)
@@ -390,7 +390,7 @@ namespace GalsaZa.WebDav.Server.Vsix8_1_5257
                 || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")  // VB
             {
                 if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
-                bool valid = true;
+                bool noWebReference = true;
 
                 VSProject proj = (VSProject)project.Object;
                 foreach (Reference reference in proj.References)
@@ -401,12 +401,10 @@ namespace GalsaZa.WebDav.Server.Vsix8_1_5257
                     }
                     else if (reference.Name == "System.Web" || reference.Name == "System.Web.Mvc")
                     {
-                        // Here false means a web reference was found, and the result below is
-                        // reversed accordingly.
-                        valid = false;
+                        noWebReference = false;
                     }
                 }
-                if (!valid)
+                if (!noWebReference)
                     return ProjectStatus.WebDavCanBeAdded;
                 return ProjectStatus.WrongProjectType;
             }
@@ -429,14 +427,12 @@ namespace GalsaZa.WebDav.Server.Vsix8_1_5257
 
             string projectTypeGuids = "";
 
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int returnValue = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
 
             returnValue = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
             if (returnValue == VSConstants.S_OK && hierarchy is IVsAggregatableProject)
