@@ -208,8 +208,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3893
             }
             if (allDeleted)
             {
-                // Splits the key path at its last backslash, for example parent "SOFTWARE\IT
-                // Hit\WebDAV Server Engine .NET" and child "6.0.3893".
+                // Splits the key path at its last backslash, for example parent
+                // "SOFTWARE\GalsaZa\WebDAV Server Engine .NET" and child "6.0.3893".
                 int keyNameLoc = regVersionKey.LastIndexOf('\\');
                 string parentKey = regVersionKey.Remove(keyNameLoc);
                 string keyName = regVersionKey.Substring(keyNameLoc + 1);
@@ -258,34 +258,34 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3893
                     return;
                 }
 
-                String connectToolName;
+                String wizardFolder;
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GalsaZa\WebDAV Server Engine .NET"))
                 {
                     // Picks the wizard folder by matching the Visual Studio registry root's
                     // version text. Versions it does not list fall back to a value named after the
                     // package version.
                     if (key == null)
-                        connectToolName = null;
+                        wizardFolder = null;
                     else if (this.ApplicationRegistryRoot.Name.IndexOf("15.0") != -1)
-                        connectToolName = (String)key.GetValue("InstallPath") + @"v6.0.3893\VSWizard15";
+                        wizardFolder = (String)key.GetValue("InstallPath") + @"v6.0.3893\VSWizard15";
                     else if (this.ApplicationRegistryRoot.Name.IndexOf("14.0") != -1)
-                        connectToolName = (String)key.GetValue("InstallPath") + @"v6.0.3893\VSWizard14";
+                        wizardFolder = (String)key.GetValue("InstallPath") + @"v6.0.3893\VSWizard14";
                     else if (this.ApplicationRegistryRoot.Name.IndexOf("12.0") != -1)
-                        connectToolName = (String)key.GetValue("InstallPath") + @"v6.0.3893\VSWizard12";
+                        wizardFolder = (String)key.GetValue("InstallPath") + @"v6.0.3893\VSWizard12";
                     else if (this.ApplicationRegistryRoot.Name.IndexOf("11.0") != -1)
-                        connectToolName = (String)key.GetValue("InstallPath") + @"v6.0.3893\VSWizard11";
+                        wizardFolder = (String)key.GetValue("InstallPath") + @"v6.0.3893\VSWizard11";
                     else
-                        connectToolName = (String)key.GetValue("6.0.3893");
+                        wizardFolder = (String)key.GetValue("6.0.3893");
                 }
                 // This covers a missing HKLM key and also a missing value, because GetValue
                 // returns null.
-                if (connectToolName == null)
+                if (wizardFolder == null)
                 {
                     MessageBox.Show("Registry record cannot be found: " + @"HKLM\SOFTWARE\GalsaZa\WebDAV Server Engine .NET key: 6.0.3893" + Environment.NewLine+  "Please reinstall.", "GalsaZa WebDAV Wizard");
                     return;
                 }
 
-                string path = Path.Combine(connectToolName, "bin\\GalsaZa.WebDAV.Server.Wizard.dll");
+                string path = Path.Combine(wizardFolder, "bin\\GalsaZa.WebDAV.Server.Wizard.dll");
 
                 if (!File.Exists(path))
                 {
@@ -299,7 +299,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3893
                     // Every type in the wizard assembly whose full name ends in "Connect" is run,
                     // so if several types match, the wizard starts more than once.
                     if (t.FullName.StartsWith("GalsaZa.WebDAV.Server.Wizard") && t.FullName.EndsWith("Connect"))
-                        RunMethod(t, "RunVsix", (((MenuCommand)(sender as OleMenuCommand)).CommandID.ID));
+                        RunMethod(t, "RunVsix", (sender as OleMenuCommand).CommandID.ID);
                 }
                 
             }
@@ -359,12 +359,12 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3893
                 activeSolutionProjects = dte.Solution.SolutionBuild.StartupProjects as Array;
                 if (activeSolutionProjects == null || activeSolutionProjects.Length == 0)
                 {
-                    Projects ends = dte.Solution.Projects;
-                    if (ends == null || ends.Count == 0)
+                    Projects projects = dte.Solution.Projects;
+                    if (projects == null || projects.Count == 0)
                         return null;
 
                     // DTE collections are 1-based, so Item(1) is the first project.
-                    return ends.Item(1);
+                    return projects.Item(1);
                 }
                 return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
@@ -460,14 +460,12 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3893
             if (proj == null) { return null; }
 
             string projectTypeGuidString = "";
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
 
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
             // On failure, or when the hierarchy is not aggregatable, the string stays empty and an
@@ -528,18 +526,18 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3893
 
         public static string GetFullPath(EnvDTE.Project project)
         {
-            string fullname = project.Properties.Item("FullPath").Value.ToString();
+            string fullPath = project.Properties.Item("FullPath").Value.ToString();
             if (project.FullName.EndsWith(".csproj", StringComparison.InvariantCultureIgnoreCase)) 
             {
                 // For .csproj projects, FullPath is the folder, so the project file name is
                 // appended. Otherwise the result is a folder path ending in exactly one backslash.
-                fullname = Path.Combine(fullname, Path.GetFileName(project.FullName));
+                fullPath = Path.Combine(fullPath, Path.GetFileName(project.FullName));
             }
             else
             { //it's a web site and folder
-                fullname = fullname.TrimEnd('\\') + "\\";
+                fullPath = fullPath.TrimEnd('\\') + "\\";
             }
-            return fullname;
+            return fullPath;
         }
     }
 }
