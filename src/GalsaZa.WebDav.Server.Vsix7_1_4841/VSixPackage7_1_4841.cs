@@ -128,18 +128,18 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4841
             // entries of the same kind count as ours.
             startOfCaption = commandText.Remove(15);
             int currentPos = 0;
-            CommandBarControl currectControl = null;
+            CommandBarControl foundControl = null;
             foreach (CommandBarControl currentControl in projectMenu.Controls)
             {
                 if (currentControl.Caption.Equals(commandText))
                 {
                     currentPos = currentControl.Index;
-                    currectControl = currentControl;
+                    foundControl = currentControl;
                     // When the entry starts a group but the control above is also ours, the
                     // separator between them is dropped.
-                    if (currectControl.BeginGroup && currentPos > 1)
+                    if (foundControl.BeginGroup && currentPos > 1)
                         if (IsGalsaZaControl(projectMenu.Controls[currentPos - 1]))
-                            currectControl.BeginGroup = false;
+                            foundControl.BeginGroup = false;
                     break;
                 }
             }
@@ -151,8 +151,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4841
                 newPosition++;
             }
             if (currentPos != newPosition)
-                if (currectControl != null)
-                    currectControl.Move(projectMenu, newPosition);
+                if (foundControl != null)
+                    foundControl.Move(projectMenu, newPosition);
             // Called on every sort, even when nothing moved, so the first-run flag is cleared for
             // this version.
             SetMenuWasCustomized(dte.Version);
@@ -291,8 +291,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4841
 
 				// Every type whose name starts with the wizard namespace and ends with "Connect"
 				// gets RunVsix invoked.
-				Assembly asembl = Assembly.LoadFrom(dllName);
-				Type[] types = asembl.GetTypes();
+				Assembly assembly = Assembly.LoadFrom(dllName);
+				Type[] types = assembly.GetTypes();
 				foreach (Type t in types)
 				{
 					if (t.FullName.StartsWith(@"GalsaZa.WebDAV.Server.Wizard") && t.FullName.EndsWith(@"Connect"))
@@ -388,13 +388,13 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4841
                 }
                 else //checking a file based web-site 4.0 and above
                 {
-                    var directories = File.ReadAllLines(dte.Solution.FullName);
-                    foreach (var line in directories)
+                    var lines = File.ReadAllLines(dte.Solution.FullName);
+                    foreach (var line in lines)
                         if (line.Contains(@"SlnRelativePath"))
                         {
                             //selecting a substring that equals a directory of a web site and checking if a relevant file exist there
-                            string substring = line.Split('"')[1];
-                            string siteDir = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), substring);
+                            string relativePath = line.Split('"')[1];
+                            string siteDir = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), relativePath);
                             // Searches all subfolders, so a large site folder makes the menu
                             // status check slower.
                             if (Directory.EnumerateFiles(siteDir, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
@@ -406,25 +406,24 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4841
             else if (project.Kind == @"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == @"{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {
                 if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
-                // Ends up false when System.Web or System.Web.Mvc is referenced; only then is the
-                // project accepted.
-                bool isWebProject = true;
+                // Only a project that references System.Web or System.Web.Mvc is accepted.
+                bool noWebReference = true;
 
                 VSProject prj = (VSProject) project.Object;
-                foreach (VSLangProj.Reference ref1 in prj.References)
+                foreach (VSLangProj.Reference reference in prj.References)
                 {
-                    if (ref1.Name == @"GalsaZa.WebDAV.Server")
+                    if (reference.Name == @"GalsaZa.WebDAV.Server")
                     {
                         return ProjectStatus.WebDavAlreadyAdded;
                     }
-                    if (ref1.Name == @"System.Web" || ref1.Name == @"System.Web.Mvc")
+                    if (reference.Name == @"System.Web" || reference.Name == @"System.Web.Mvc")
                     {
-                        isWebProject = false;
+                        noWebReference = false;
                     }
 
                 }
 
-                if (!isWebProject)
+                if (!noWebReference)
                     return ProjectStatus.WebDavCanBeAdded;
             }
             
@@ -443,14 +442,12 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4841
             }
 
             string projectTypeGuids = "";
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
 
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
