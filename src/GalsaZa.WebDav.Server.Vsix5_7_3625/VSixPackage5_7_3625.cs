@@ -143,15 +143,15 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3625 {
     }
 
     private static void RemoveExtraSeparators(CommandBar projectMenu) {
-      CommandBarControl controlToDragOut;
+      CommandBarControl control;
       // Controls are 1-based, and the check below reads the previous control, so this starts
       // at the second.
       for (int i = 2; i <= projectMenu.Controls.Count; i++) {
-        controlToDragOut = projectMenu.Controls[i];
+        control = projectMenu.Controls[i];
         // Drops the separator between two adjacent controls that share the prefix, so entries
         // grouped by sorting show as one group.
-        if (controlToDragOut.BeginGroup && (IsGalsaZaControl(controlToDragOut) && IsGalsaZaControl(projectMenu.Controls[i - 1]))) {
-          controlToDragOut.BeginGroup = false;
+        if (control.BeginGroup && (IsGalsaZaControl(control) && IsGalsaZaControl(projectMenu.Controls[i - 1]))) {
+          control.BeginGroup = false;
         }
       }
     }
@@ -207,10 +207,10 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3625 {
       try {
         // Checks the project again on click, because the status seen when the menu was shown can
         // be out of date.
-        ProjectStatus prj = WebDavCanBeAdded();
+        ProjectStatus status = WebDavCanBeAdded();
 
-        if (prj != ProjectStatus.WebDavCanBeAdded) {
-          switch (prj) {
+        if (status != ProjectStatus.WebDavCanBeAdded) {
+          switch (status) {
             case ProjectStatus.WebDavAlreadyAdded:
               System.Windows.Forms.MessageBox.Show("WebDAV server implementation cannot be added to this project because it was already added.", "GalsaZa WebDAV Server Engine v5.7.3625");
               break;
@@ -336,8 +336,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3625 {
             if (line.Contains("SlnRelativePath")) {
               // Takes the text between the first pair of double quotes on the line.
               string slnRelativePath = line.Split('"')[1];
-              string prjFile = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), slnRelativePath);
-              if (Directory.EnumerateFiles(prjFile, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any()) return ProjectStatus.WebDavAlreadyAdded;
+              string siteFolder = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), slnRelativePath);
+              if (Directory.EnumerateFiles(siteFolder, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any()) return ProjectStatus.WebDavAlreadyAdded;
             }
           }
         }
@@ -348,8 +348,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3625 {
         //C# project either in file system or in HTTP
         //Find references in the project
         //{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC} is a C# project guid
-        //{F184B08F-C81C-45F6-A57F-5ABD9991F28F} - Mvc
-        bool serverCanBeAdded = true;
+        //{F184B08F-C81C-45F6-A57F-5ABD9991F28F} is a VB project guid
+        bool noWebReference = true;
         VSLangProj.VSProject prj = (VSLangProj.VSProject)project.Object;
         foreach (VSLangProj.Reference reference in prj.References) {
           if (reference.Name == "GalsaZa.WebDAV.Server") {
@@ -357,13 +357,11 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3625 {
           }
           // The implementation can be added only to projects that reference System.Web or System.Web.Mvc
           if(reference.Name == "System.Web" || reference.Name == "System.Web.Mvc") {
-            // The flag is set to false when a System.Web or System.Web.Mvc reference is found, and
-            // false means the server can be added.
-            serverCanBeAdded = false;
+            noWebReference = false;
           }
         }
         // A C# project with neither reference falls through to WrongProjectType.
-        if (!serverCanBeAdded) return ProjectStatus.WebDavCanBeAdded;
+        if (!noWebReference) return ProjectStatus.WebDavCanBeAdded;
       }
       return ProjectStatus.WrongProjectType;
     }
@@ -374,13 +372,11 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3625 {
         return null;
       }
       string projectTypeGuids = "";
-      object service = null;
       IVsSolution solution = null;
       IVsHierarchy hierarchy = null;
       IVsAggregatableProject aggregatableProject = null;
       int result = 0;
-      service = GetService(proj.DTE, typeof(IVsSolution));
-      solution = (IVsSolution)service;
+      solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
       result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
       if (result == VSConstants.S_OK) {
         if (hierarchy is IVsAggregatableProject) {
