@@ -87,7 +87,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
         {
             var commandBars = (CommandBars)dte.CommandBars;
 
-            var root = commandBars[commandBarName];
+            var commandBar = commandBars[commandBarName];
 
             // Keeps the first 15 characters of the caption as the shared prefix that
             // IsGalsaZaControl matches; commandText shorter than 15 characters throws. This is
@@ -96,7 +96,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
             int index = 0;
             CommandBarControl addButton = null;
 
-            foreach (CommandBarControl button in root.Controls)
+            foreach (CommandBarControl button in commandBar.Controls)
             {
                 if (button.Caption.Equals(commandText))
                 {
@@ -108,7 +108,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
                     // If this command starts a group but the control above it is also one of this
                     // package's commands, the separator would split the package's own commands, so
                     // it is dropped.
-                    if (addButton.BeginGroup && index > 1 && IsGalsaZaControl(root.Controls[index - 1]))
+                    if (addButton.BeginGroup && index > 1 && IsGalsaZaControl(commandBar.Controls[index - 1]))
                         addButton.BeginGroup = false;
                     
                     break;
@@ -122,7 +122,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
             // Walks forward while the next control is also one of this package's commands and
             // sorts after commandText, so the commands end up in ordinal caption order within
             // their group, up to the last control.
-            while (insertToIndex < root.Controls.Count && IsGalsaZaControl(root.Controls[insertToIndex + 1]) && commandText.CompareTo(root.Controls[insertToIndex + 1].Caption) > 0)
+            while (insertToIndex < commandBar.Controls.Count && IsGalsaZaControl(commandBar.Controls[insertToIndex + 1]) && commandText.CompareTo(commandBar.Controls[insertToIndex + 1].Caption) > 0)
             {
                 insertToIndex++;
             }
@@ -131,12 +131,12 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
             // bar.
             if (index != insertToIndex)
                 if (addButton != null)
-                    addButton.Move(root, insertToIndex);
+                    addButton.Move(commandBar, insertToIndex);
 
             // Runs on every call even when nothing moved, so the registry marker is cleared after
             // the first sort pass.
             SetMenuWasCustomized(dte.Version);
-            RemoveExtraSeparators(root);
+            RemoveExtraSeparators(commandBar);
         }
 
         private static void RemoveExtraSeparators(CommandBar projectMenu)
@@ -270,11 +270,11 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
                 }                
 
                 Assembly wizardAssembly = Assembly.LoadFrom(wizardPath);
-                Type[] exportedTypes = wizardAssembly.GetTypes();
+                Type[] types = wizardAssembly.GetTypes();
 
                 // Every type whose full name matches the namespace prefix and ends with "Connect"
                 // gets RunVsix invoked, so several matches would run the wizard more than once.
-                foreach (Type t in exportedTypes)
+                foreach (Type t in types)
                     if (t.FullName.StartsWith("GalsaZa.WebDAV.Server.Wizard") && t.FullName.EndsWith("Connect"))
                         RunMethod(t, "RunVsix", (sender as OleMenuCommand).CommandID.ID);
 
@@ -322,11 +322,11 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
         {
             // Falls back from the selected projects to the startup projects, then to the
             // solution's first project.
-            Array a = dte.ActiveSolutionProjects as Array;
-            if (a == null || a.Length == 0)
+            Array activeSolutionProjects = dte.ActiveSolutionProjects as Array;
+            if (activeSolutionProjects == null || activeSolutionProjects.Length == 0)
             {
-                a = dte.Solution.SolutionBuild.StartupProjects as Array;
-                if (a == null || a.Length == 0)
+                activeSolutionProjects = dte.Solution.SolutionBuild.StartupProjects as Array;
+                if (activeSolutionProjects == null || activeSolutionProjects.Length == 0)
                 {
                     Projects projects = dte.Solution.Projects;
                     if (projects == null || projects.Count == 0)
@@ -334,9 +334,9 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
                     // Projects.Item takes a 1-based index.
                     return projects.Item(1);
                 }
-                return dte.Solution.Item(a.GetValue(0)); // a startup project is named by its unique name
+                return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
             }
-            return a.GetValue(0) as Project;
+            return activeSolutionProjects.GetValue(0) as Project;
         }
 
 
@@ -370,8 +370,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
                     if (System.IO.Directory.Exists(project.FullName))
                     {
                         // Looks for bin under the folder containing project.FullName.
-                        string projectPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(project.FullName), "bin");
-                        if (System.IO.File.Exists(Path.Combine(projectPath, "GalsaZa.WebDAV.Server.dll")))
+                        string binPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(project.FullName), "bin");
+                        if (System.IO.File.Exists(Path.Combine(binPath, "GalsaZa.WebDAV.Server.dll")))
                         {
                             return ProjectStatus.WebDavAlreadyAdded;
                         }
@@ -386,9 +386,9 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
                             if (line.Contains("SlnRelativePath"))
                             {
                                 string projectFolderName = line.Split('"')[1];
-                                string solutionFolder = System.IO.Path.Combine(
+                                string siteFolder = System.IO.Path.Combine(
                                     System.IO.Path.GetDirectoryName(dte.Solution.FullName), projectFolderName);
-                                if(System.IO.Directory.EnumerateFiles(solutionFolder,
+                                if(System.IO.Directory.EnumerateFiles(siteFolder,
                                     "GalsaZa.WebDAV.Server.dll", System.IO.SearchOption.AllDirectories).Any())
                                     return ProjectStatus.WebDavAlreadyAdded;
                             }
@@ -401,7 +401,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
                 project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {
                 if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
-                bool mvcCanBeAdded = true;
+                bool noWebReference = true;
 
                 // tell whether or not the specified project is an MVC project:
                 VSLangProj.VSProject vsproject = (VSLangProj.VSProject)project.Object;
@@ -418,11 +418,11 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
                     // WrongProjectType.
                     if (r.Name == "System.Web" || r.Name == "System.Web.Mvc")
                     {
-                        mvcCanBeAdded = false;
+                        noWebReference = false;
                     }
                 }
 
-                if (!mvcCanBeAdded) return ProjectStatus.WebDavCanBeAdded;
+                if (!noWebReference) return ProjectStatus.WebDavCanBeAdded;
             }
             return ProjectStatus.WrongProjectType;
         }
@@ -441,14 +441,12 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
             }
 
             string projectTypeGuidString = string.Empty;
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
             // First, we check whether the project is an aggregatable project. If so, it's
