@@ -64,15 +64,15 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
             if (null != mcs)
             {
                 // Create the command for the menu item.
-                CommandID menuImplCommandIDProject = new CommandID(GuidList.guidWizardPackage2010Project, (int)PkgCmdIDList.AddGalsaZaWebDAVServerImpl);
-                OleMenuCommand menuImplItemProject = new OleMenuCommand(new EventHandler(MenuItemCallback), menuImplCommandIDProject);
-                menuImplItemProject.BeforeQueryStatus += new EventHandler(queryStatusMenuCommand_BeforeQueryStatus);
-                mcs.AddCommand(menuImplItemProject);
+                CommandID menuImplCommandIDWebDav = new CommandID(GuidList.guidWizardPackage2010Project, (int)PkgCmdIDList.AddGalsaZaWebDAVServerImpl);
+                OleMenuCommand menuImplItemWebDav = new OleMenuCommand(new EventHandler(MenuItemCallback), menuImplCommandIDWebDav);
+                menuImplItemWebDav.BeforeQueryStatus += new EventHandler(queryStatusMenuCommand_BeforeQueryStatus);
+                mcs.AddCommand(menuImplItemWebDav);
 
-                CommandID menuImplCommandIDProjectFolder = new CommandID(GuidList.guidWizardPackage2010Project, (int)PkgCmdIDList.AddGalsaZaCalDAVCardDAVServerImpl);
-                OleMenuCommand menuImplItemProjectFolder = new OleMenuCommand(new EventHandler(MenuItemCallback), menuImplCommandIDProjectFolder);
-                menuImplItemProjectFolder.BeforeQueryStatus += new EventHandler(queryStatusMenuCommand_BeforeQueryStatus);
-                mcs.AddCommand(menuImplItemProjectFolder);
+                CommandID menuImplCommandIDCalDav = new CommandID(GuidList.guidWizardPackage2010Project, (int)PkgCmdIDList.AddGalsaZaCalDAVCardDAVServerImpl);
+                OleMenuCommand menuImplItemCalDav = new OleMenuCommand(new EventHandler(MenuItemCallback), menuImplCommandIDCalDav);
+                menuImplItemCalDav.BeforeQueryStatus += new EventHandler(queryStatusMenuCommand_BeforeQueryStatus);
+                mcs.AddCommand(menuImplItemCalDav);
 
                 try
                 {
@@ -178,8 +178,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
         }
 
         /// <summary>
-        /// True when the key or this version's value exists-check fails, so a missing key counts as
-        /// "not yet configured"; Initialize negates this to decide on sorting.
+        /// True when the key or this version's value is missing, so a missing key counts as already
+        /// configured; Initialize negates this to decide on sorting.
         /// </summary>
         private static bool IsConfiguredDuringFirstRun(string dteversion)
         {
@@ -199,8 +199,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
         /// <param name="dteversion"></param>
         private static void SetMenuWasCustomized(string dteversion)
         {
-            // Despite the name, this is true when no version values remain under the key.
-            bool setupWasConfiguredEarlier = false;
+            bool noVersionsLeft = false;
 
             using (RegistryKey k = Registry.CurrentUser.CreateSubKey(regVersionKey))
             {
@@ -212,11 +211,11 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
 
                     // After removing this version's value, an empty key means every version is
                     // done and the whole key is removed.
-                    setupWasConfiguredEarlier = k.GetValueNames().Length == 0;
+                    noVersionsLeft = k.GetValueNames().Length == 0;
                 }
             }
 
-            if (setupWasConfiguredEarlier)
+            if (noVersionsLeft)
             {
                 // delete entire key because Vsix Upgrade tool skips keys marked as REG_NONE
                 int index = regVersionKey.LastIndexOf('\\');
@@ -255,11 +254,11 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
         {
             try
             {
-                ProjectStatus webDavAvaliable = WebDavCanBeAdded();
+                ProjectStatus status = WebDavCanBeAdded();
 
-                if (webDavAvaliable != ProjectStatus.WebDavCanBeAdded)
+                if (status != ProjectStatus.WebDavCanBeAdded)
                 {
-                    switch (webDavAvaliable)
+                    switch (status)
                     {
                         case (ProjectStatus.WebDavAlreadyAdded):
                             MessageBox.Show("WebDAV server implementation cannot be added to this project because it was already added.", "GalsaZa WebDAV Server Engine v7.1.4806");
@@ -322,9 +321,9 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
                     return;
                 }
 
-                Assembly a = Assembly.LoadFrom(dllPathWizard);
-                Type[] t = a.GetTypes();
-                foreach (Type type in t)
+                Assembly assembly = Assembly.LoadFrom(dllPathWizard);
+                Type[] types = assembly.GetTypes();
+                foreach (Type type in types)
                 {
                     // Every loaded type whose full name fits this prefix and suffix gets RunVsix
                     // invoked, so several matches run the wizard several times.
@@ -430,10 +429,10 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
                             if (line.Contains("SlnRelativePath"))
                             {
                                 string projectPath = line.Split('"')[1];
-                                string fullReference = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), projectPath);
+                                string siteFolder = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), projectPath);
                                 // A search through every subfolder, so a large site makes the menu
                                 // slow to open.
-                                if (Directory.EnumerateFiles(fullReference, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
+                                if (Directory.EnumerateFiles(siteFolder, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
                                     return ProjectStatus.WebDavAlreadyAdded; 
                             }
                     }
@@ -443,11 +442,11 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
             else
             {
                 if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" ||  // WebApplication 
-                    project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")    // WebApplication
+                    project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")    // VB project
                 {
                     if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                     // C# WebApplication
-                    bool hasRequiredReferences = true;
+                    bool noWebReference = true;
                     // The cast throws when the project object is not a VSLangProj project, and the
                     // exception reaches the caller.
                     VSLangProj.VSProject vsProject = (VSLangProj.VSProject)project.Object;
@@ -459,12 +458,12 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
                         }
                         if (reference.Name == "System.Web" || reference.Name == "System.Web.Mvc")
                         {
-                            hasRequiredReferences = false;
+                            noWebReference = false;
                         }
                     }
-                    // The flag is cleared when System.Web or System.Web.Mvc is referenced, so only
-                    // such projects are offered the server.
-                    if (!hasRequiredReferences) // C# with System.Web or System.Web.Mvc reference
+                    // Only projects that reference System.Web or System.Web.Mvc are offered the
+                    // server.
+                    if (!noWebReference) // C# with System.Web or System.Web.Mvc reference
                         return ProjectStatus.WebDavCanBeAdded; // C# WebApplication, no WebDAV Server
                 }
                 return ProjectStatus.WrongProjectType; // We don't suggest to add WebDAV to this type of WebApplication
@@ -480,14 +479,12 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
             }
 
             string projectTypeGuids = "";
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
 
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
@@ -500,11 +497,11 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
 
             // When the hierarchy is not aggregatable the string stays empty and an empty list is
             // returned.
-            string[] arr = projectTypeGuids.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-            List<Guid> ret = new List<Guid>(arr.Length);
-            foreach (string sGuid in arr)
-                ret.Add(new Guid(sGuid));
-            return ret;
+            string[] guidStrings = projectTypeGuids.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            List<Guid> guids = new List<Guid>(guidStrings.Length);
+            foreach (string guidString in guidStrings)
+                guids.Add(new Guid(guidString));
+            return guids;
         }
 
         private static object GetService(object serviceProvider, Type type)
