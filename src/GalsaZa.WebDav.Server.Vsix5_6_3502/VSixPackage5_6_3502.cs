@@ -60,36 +60,36 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3502
             OleMenuCommandService mcs = GetService(typeof(IMenuCommandService)) as OleMenuCommandService;
             if (null != mcs)
             {
-                CommandID projectCmd = new CommandID(
+                CommandID webDavCmd = new CommandID(
                     GuidList.guidWizardPackage2010Project,
                     (int)PkgCmdIDList.AddGalsaZaWebDAVServerImpl);
-                OleMenuCommand projectMenu = new OleMenuCommand(MenuItemCallback, projectCmd);
+                OleMenuCommand webDavMenu = new OleMenuCommand(MenuItemCallback, webDavCmd);
                 // Both commands share one status handler, so both are enabled or disabled by the
                 // same project check.
-                projectMenu.BeforeQueryStatus += new EventHandler(queryStatusMenuCommand_BeforeQueryStatus);
-                mcs.AddCommand(projectMenu);
+                webDavMenu.BeforeQueryStatus += new EventHandler(queryStatusMenuCommand_BeforeQueryStatus);
+                mcs.AddCommand(webDavMenu);
 
-                CommandID itemCmd = new CommandID(
+                CommandID calDavCmd = new CommandID(
                     GuidList.guidWizardPackage2010Project,
                     (int)PkgCmdIDList.AddGalsaZaCalDAVCardDAVServerImpl);
-                OleMenuCommand itemMenu = new OleMenuCommand(MenuItemCallback, itemCmd);
-                itemMenu.BeforeQueryStatus += new EventHandler(queryStatusMenuCommand_BeforeQueryStatus);
-                mcs.AddCommand(itemMenu);
+                OleMenuCommand calDavMenu = new OleMenuCommand(MenuItemCallback, calDavCmd);
+                calDavMenu.BeforeQueryStatus += new EventHandler(queryStatusMenuCommand_BeforeQueryStatus);
+                mcs.AddCommand(calDavMenu);
 
                 // Any failure while reordering menus is shown to the user instead of aborting
                 // package initialization.
                 try
                 {
-                    DTE2 testService = GetGlobalService(typeof(EnvDTE.DTE)) as DTE2;
+                    DTE2 dte = GetGlobalService(typeof(EnvDTE.DTE)) as DTE2;
                     // Sorting runs only when the registry holds a value named after this Visual
                     // Studio version; once sorted, the value is deleted so later loads skip this
                     // block.
-                    if (!IsConfiguredDuringFirstRun(testService.Version))
+                    if (!IsConfiguredDuringFirstRun(dte.Version))
                     {
-                        SortCurrentItem(testService, "Project", "Add WebDAV Server Implementation 5.6.3502...");
-                        SortCurrentItem(testService, "Web Project Folder", "Add WebDAV Server Implementation 5.6.3502...");
-                        SortCurrentItem(testService, "Project", "Add CalDAV/CardDAV Server Implementation 5.6.3502...");
-                        SortCurrentItem(testService, "Web Project Folder", "Add CalDAV/CardDAV Server Implementation 5.6.3502...");
+                        SortCurrentItem(dte, "Project", "Add WebDAV Server Implementation 5.6.3502...");
+                        SortCurrentItem(dte, "Web Project Folder", "Add WebDAV Server Implementation 5.6.3502...");
+                        SortCurrentItem(dte, "Project", "Add CalDAV/CardDAV Server Implementation 5.6.3502...");
+                        SortCurrentItem(dte, "Web Project Folder", "Add CalDAV/CardDAV Server Implementation 5.6.3502...");
                     }
                 }
                 catch (Exception ex)
@@ -297,9 +297,9 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3502
 
             // The command id becomes a command name string; any id other than the WebDAV one maps
             // to the CalDAV/CardDAV command.
-            string language = commandId == (int)PkgCmdIDList.AddGalsaZaWebDAVServerImpl ? "AddGalsaZaWebDAVServerImpl" : "AddGalsaZaCalDAVCardDAVServerImpl";
+            string action = commandId == (int)PkgCmdIDList.AddGalsaZaWebDAVServerImpl ? "AddGalsaZaWebDAVServerImpl" : "AddGalsaZaCalDAVCardDAVServerImpl";
 
-            mi.Invoke(o, new object[] { GetGlobalService(typeof(EnvDTE.DTE)) as DTE2, language });
+            mi.Invoke(o, new object[] { GetGlobalService(typeof(EnvDTE.DTE)) as DTE2, action });
         }
 
         private void queryStatusMenuCommand_BeforeQueryStatus(object sender, EventArgs e)
@@ -377,15 +377,15 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3502
                 {
                     // Scans the solution file for SlnRelativePath lines and searches each
                     // referenced folder recursively for the server assembly.
-                    string[] solutionLegacy = File.ReadAllLines(dte.Solution.FullName);
-                    foreach (string line in solutionLegacy)
+                    string[] solutionLines = File.ReadAllLines(dte.Solution.FullName);
+                    foreach (string line in solutionLines)
                     {
                         if (line.Contains("SlnRelativePath"))
                         {
                             // Takes the text between the first pair of double quotes on the line.
                             string relative = line.Split('"')[1];
-                            string fullName = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), relative);
-                            if (Directory.EnumerateFiles(fullName, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
+                            string siteFolder = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), relative);
+                            if (Directory.EnumerateFiles(siteFolder, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
                                 return ProjectStatus.WebDavAlreadyAdded;
                         }
                     }
@@ -396,9 +396,9 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3502
                         project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") // Web application or new-style web site
             {
                 if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
-                bool canBeAdded = true;
-                VSProject comprojectex = (VSProject)project.Object;
-                foreach (Reference reference in comprojectex.References)
+                bool noWebReference = true;
+                VSProject vsProject = (VSProject)project.Object;
+                foreach (Reference reference in vsProject.References)
                 {
                     if (reference.Name == "GalsaZa.WebDAV.Server")
                     {
@@ -408,10 +408,10 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3502
                     // reference exists; without one the project counts as the wrong type.
                     if (reference.Name == "System.Web" || reference.Name == "System.Web.Mvc")
                     {
-                        canBeAdded = false;
+                        noWebReference = false;
                     }
                 }
-                if (!canBeAdded)
+                if (!noWebReference)
                     return ProjectStatus.WebDavCanBeAdded;
             }
             return ProjectStatus.WrongProjectType;
@@ -425,13 +425,11 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3502
                 return null;
             }
             string projectTypeGuids = "";
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
             // On failure, or for a hierarchy that is not aggregatable, the GUID string stays empty
             // and an empty list is returned.
@@ -462,8 +460,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3502
             IntPtr objPtr = default(IntPtr);
             int hr = 0;
             // The same GUID is used as both service id and interface id.
-            Guid IID_IUnknown = guid;
-            Guid iid = IID_IUnknown;
+            Guid iid = guid;
             serviceProvider = (Microsoft.VisualStudio.OLE.Interop.IServiceProvider)serviceProviderObject;
             hr = serviceProvider.QueryService(ref guid, ref iid, out objPtr);
             if ((hr != 0))
