@@ -259,7 +259,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4830
                 {
                     if (t.FullName.StartsWith(@"GalsaZa.WebDAV.Server.Wizard") &&
                         t.FullName.EndsWith("Connect"))
-                        RunMethod(t, "RunVsix", ((sender as OleMenuCommand).CommandID as CommandID).ID);
+                        RunMethod(t, "RunVsix", (sender as OleMenuCommand).CommandID.ID);
                 }
             }
             catch (Exception ex)
@@ -344,8 +344,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4830
         public static ProjectStatus GetProjectStatus(Project project, DTE2 dte)
         {
             // Returns null when project is null, which would throw on Contains.
-            var kinds = GetProjectTypeGuids(project);
-            if (!(kinds.Contains(EnvDTEProjectType.WebSite) || kinds.Contains(EnvDTEProjectType.WebApplication)))
+            var projectTypeGuids = GetProjectTypeGuids(project);
+            if (!(projectTypeGuids.Contains(EnvDTEProjectType.WebSite) || projectTypeGuids.Contains(EnvDTEProjectType.WebApplication)))
                 return ProjectStatus.WrongProjectType;
             else if (project.Kind == EnvDTEProjectKind.WebSite)
             {
@@ -359,25 +359,25 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4830
                     {
                         // Looks for bin beside the parent of FullName, not inside the site folder
                         // itself.
-                        var itemsFolder = Path.Combine(Path.GetDirectoryName(project.FullName), "bin");
-                        if (File.Exists(Path.Combine(itemsFolder, "GalsaZa.WebDAV.Server.dll")))
+                        var binFolder = Path.Combine(Path.GetDirectoryName(project.FullName), "bin");
+                        if (File.Exists(Path.Combine(binFolder, "GalsaZa.WebDAV.Server.dll")))
                         {
                             return ProjectStatus.WebDavAlreadyAdded;
                         }
                     }
                     else
                     {
-                        // Find in the project, slnx solution only
-                        var slnFile = File.ReadAllLines(dte.Solution.FullName);
-                        foreach (var line in slnFile)
+                        // Find in the site folders that the solution file lists
+                        var slnLines = File.ReadAllLines(dte.Solution.FullName);
+                        foreach (var line in slnLines)
                             if (line.Contains("SlnRelativePath"))
                             {
                                 var relPath = line.Split(new char[] { '"' })[1];
                                 var slnDir = Path.GetDirectoryName(dte.Solution.FullName);
-                                var slnxDir = Path.Combine(slnDir, relPath);
+                                var siteDir = Path.Combine(slnDir, relPath);
                                 // Searches every subfolder under that path. A missing folder
                                 // throws, and the caller shows the error.
-                                if (Directory.EnumerateFiles(slnxDir, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
+                                if (Directory.EnumerateFiles(siteDir, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
                                     return ProjectStatus.WebDavAlreadyAdded;
                             }
                     }
@@ -385,21 +385,21 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4830
                 }
             }
             else if (project.Kind == EnvDTEProjectKind.CsharpProject ||
-                project.Kind == EnvDTEProjectKind.CsharpNetCore20Kind)
+                project.Kind == EnvDTEProjectKind.VBProject)
             {
-                if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
+                if (project.Kind == EnvDTEProjectKind.VBProject) return ProjectStatus.WrongLanguage; // only C# projects are supported
                 bool canBeAdded = false;
                 VSProject proj = (VSProject)project.Object;
 
                 // The first matching server reference returns immediately, whatever references
                 // come after it.
-                foreach (Reference hit in ((VSLangProj.VSProject)proj).References)
+                foreach (Reference reference in proj.References)
                 {
-                    if (hit.Name == @"GalsaZa.WebDAV.Server")
+                    if (reference.Name == @"GalsaZa.WebDAV.Server")
                     {
                         return ProjectStatus.WebDavAlreadyAdded;
                     }
-                    else if (hit.Name == @"System.Web" || hit.Name == @"System.Web.Mvc")
+                    else if (reference.Name == @"System.Web" || reference.Name == @"System.Web.Mvc")
                         canBeAdded = true;
                 }
 
@@ -422,14 +422,12 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4830
             // Starts empty, so a project that is not aggregatable yields an empty list rather than
             // null.
             string projectTypeGuidString = "";
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
 
             // The result of GetAggregateProjectTypeGuids is not checked. On failure the string may
             // stay empty.
@@ -512,7 +510,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4830
             }
             else
             {
-                fullPath = fullPath.TrimEnd('\x005c') + @"\";
+                fullPath = fullPath.TrimEnd('\\') + @"\";
             }
 
             return fullPath;
@@ -534,7 +532,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4830
     {
         public const string WebSite = "{E24C65DC-7377-472b-9ABA-BC803B73C61A}";
         public const string CsharpProject = "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}";
-        public const string CsharpNetCore20Kind = "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}";
+        public const string VBProject = "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}";
     }
 
     internal static class PkgCmdIDList
