@@ -233,39 +233,39 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4491
                     return;
                 }
 
-                String localApplicationPath;
-                // ehKey is null when the HKLM key is missing, and the GetValue calls then throw
+                String wizardFolder;
+                // regKey is null when the HKLM key is missing, and the GetValue calls then throw
                 // into the catch below.
-                using (RegistryKey ehKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GalsaZa\WebDAV Server Engine .NET"))
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GalsaZa\WebDAV Server Engine .NET"))
                 {
                     // Picks the wizard folder by the Visual Studio version in the package's
                     // registry root; InstallPath is concatenated directly, so it must end with a
                     // backslash.
                     if (ApplicationRegistryRoot.Name.IndexOf("15.0") != -1)
-                        localApplicationPath = (String)ehKey.GetValue("InstallPath") + @"v7.0.4491\VSWizard15";
+                        wizardFolder = (String)regKey.GetValue("InstallPath") + @"v7.0.4491\VSWizard15";
 
                     else if (ApplicationRegistryRoot.Name.IndexOf("14.0") != -1)
-                        localApplicationPath = (String)ehKey.GetValue("InstallPath") + @"v7.0.4491\VSWizard14";
+                        wizardFolder = (String)regKey.GetValue("InstallPath") + @"v7.0.4491\VSWizard14";
 
                     else if (ApplicationRegistryRoot.Name.IndexOf("12.0") != -1)
-                        localApplicationPath = (String)ehKey.GetValue("InstallPath") + @"v7.0.4491\VSWizard12";
+                        wizardFolder = (String)regKey.GetValue("InstallPath") + @"v7.0.4491\VSWizard12";
 
                     else if (ApplicationRegistryRoot.Name.IndexOf("11.0") != -1)
-                        localApplicationPath = (String)ehKey.GetValue("InstallPath") + @"v7.0.4491\VSWizard11";
+                        wizardFolder = (String)regKey.GetValue("InstallPath") + @"v7.0.4491\VSWizard11";
 
                     else
-                        localApplicationPath = (String)ehKey.GetValue("7.0.4491");
+                        wizardFolder = (String)regKey.GetValue("7.0.4491");
                 }
 
                 // Reached when the chosen registry value is absent; Path.Combine below would throw
                 // on null.
-                if (localApplicationPath == null)
+                if (wizardFolder == null)
                 {
                     System.Windows.Forms.MessageBox.Show("Registry record cannot be found: HKLM\\SOFTWARE\\GalsaZa\\WebDAV Server Engine .NET key: 7.0.4491" + System.Environment.NewLine + "Please reinstall.", "GalsaZa WebDAV Wizard");
                     return;
                 }
 
-                string wizardPath = System.IO.Path.Combine(localApplicationPath, @"bin\GalsaZa.WebDAV.Server.Wizard.dll");
+                string wizardPath = System.IO.Path.Combine(wizardFolder, @"bin\GalsaZa.WebDAV.Server.Wizard.dll");
                 if (!System.IO.File.Exists(wizardPath))
                 {
                     System.Windows.Forms.MessageBox.Show("Probably GalsaZa WebDAV Server Engine v7.0.4491 was uninstalled. Please, uninstall this package from your Visual Studio TOOLS -> Extensions and Updates menu.", "GalsaZa WebDAV Server Engine v7.0.4491");
@@ -279,7 +279,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4491
                     // Every type named GalsaZa.WebDAV.Server.Wizard...Connect gets a new instance
                     // and a RunVsix call, so several matches run the wizard several times.
                     if (t.FullName.StartsWith("GalsaZa.WebDAV.Server.Wizard") && t.FullName.EndsWith("Connect"))
-                        RunMethod(t, "RunVsix", ((sender as OleMenuCommand).CommandID as CommandID).ID);
+                        RunMethod(t, "RunVsix", (sender as OleMenuCommand).CommandID.ID);
                 }
             }
             catch (Exception ex)
@@ -384,15 +384,15 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4491
                 {
                     // Sites that are not a local folder are located through the SlnRelativePath
                     // entries in the .sln text; the path is the first quoted value on the line.
-                    foreach (string item in System.IO.File.ReadAllLines(dte.Solution.FullName))
-                        if (item.Contains("SlnRelativePath"))
+                    foreach (string line in System.IO.File.ReadAllLines(dte.Solution.FullName))
+                        if (line.Contains("SlnRelativePath"))
                         {
-                            string slnRelativePath = item.Split('"')[1];
+                            string slnRelativePath = line.Split('"')[1];
 
-                            string filesLocation = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(dte.Solution.FullName), slnRelativePath);
+                            string siteFolder = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(dte.Solution.FullName), slnRelativePath);
                             // Every SlnRelativePath in the solution is searched recursively, so
                             // the DLL in any site of the solution counts as already added.
-                            if (System.IO.Directory.EnumerateFiles(filesLocation, "GalsaZa.WebDAV.Server.dll", System.IO.SearchOption.AllDirectories).Any())
+                            if (System.IO.Directory.EnumerateFiles(siteFolder, "GalsaZa.WebDAV.Server.dll", System.IO.SearchOption.AllDirectories).Any())
                                 return ProjectStatus.WebDavAlreadyAdded;
                         }
                 }
@@ -439,10 +439,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4491
             Microsoft.VisualStudio.Shell.Interop.IVsHierarchy ivsHierarchy = null;
             Microsoft.VisualStudio.Shell.Interop.IVsAggregatableProject aggregatableProject = null;
             int result = 0;
-            object service = null;
 
-            service = GetService(proj.DTE, typeof(Microsoft.VisualStudio.Shell.Interop.IVsSolution));
-            ivsSolution = (Microsoft.VisualStudio.Shell.Interop.IVsSolution)service;
+            ivsSolution = (Microsoft.VisualStudio.Shell.Interop.IVsSolution)GetService(proj.DTE, typeof(Microsoft.VisualStudio.Shell.Interop.IVsSolution));
 
             result = ivsSolution.GetProjectOfUniqueName(proj.UniqueName, out ivsHierarchy);
 
@@ -477,8 +475,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4491
             Microsoft.VisualStudio.OLE.Interop.IServiceProvider serviceProvider = null;
             IntPtr servicePointer = IntPtr.Zero;
             int hr = 0;
-            Guid SIDGuid = new Guid(guid.ToByteArray());
-            Guid IIDGuid = new Guid(SIDGuid.ToByteArray());
+            Guid SIDGuid = guid;
+            Guid IIDGuid = SIDGuid;
 
             serviceProvider = (Microsoft.VisualStudio.OLE.Interop.IServiceProvider)serviceProviderObject;
             hr = serviceProvider.QueryService(ref SIDGuid, ref IIDGuid, out servicePointer);
