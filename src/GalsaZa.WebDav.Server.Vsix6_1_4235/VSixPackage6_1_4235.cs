@@ -205,9 +205,9 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4235
                 // Engine .NET" and the name to delete becomes "6.1.4235". DeleteSubKey throws if
                 // the key still has subkeys.
                 int index = regVersionKey.LastIndexOf('\\');	// Delete Version Key
-                string subkey = regVersionKey.Remove(index);
+                string parentKey = regVersionKey.Remove(index);
                 string name = regVersionKey.Substring(index + 1);
-                using (RegistryKey regkey = Registry.CurrentUser.OpenSubKey(subkey, true))
+                using (RegistryKey regkey = Registry.CurrentUser.OpenSubKey(parentKey, true))
                 {
                     if (regkey != null)
                         regkey.DeleteSubKey(name);
@@ -372,13 +372,13 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4235
                 { 
                     // Fix for Visual Studio 2012
                     // Find all "SlnRelativePath"
-                    foreach (string st in File.ReadAllLines(dte.Solution.FullName))
-                        if (st.Contains("SlnRelativePath"))
+                    foreach (string line in File.ReadAllLines(dte.Solution.FullName))
+                        if (line.Contains("SlnRelativePath"))
                         {
                             //Find one existing file "GalsaZa.WebDAV.Server.dll"
-                            string currentProjectPath = st.Split('"')[1];
-                        string fullpath = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), currentProjectPath);
-                            if (Directory.EnumerateFiles(fullpath, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
+                            string currentProjectPath = line.Split('"')[1];
+                        string siteFolder = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), currentProjectPath);
+                            if (Directory.EnumerateFiles(siteFolder, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
                                 return ProjectStatus.WebDavAlreadyAdded;
                         }
                 }
@@ -387,11 +387,10 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4235
             else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {
                 if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
-                // The name isMvc is inverted by the code: the flag turns false when System.Web or
-                // System.Web.Mvc is referenced, and only then can the server be added. A reference
-                // to GalsaZa.WebDAV.Server returns immediately, even if it appears after other
-                // references.
-                bool isMvc = true;
+                // The flag turns false when System.Web or System.Web.Mvc is referenced, and only
+                // then can the server be added. A reference to GalsaZa.WebDAV.Server returns
+                // immediately, even if it appears after other references.
+                bool noWebReference = true;
                 VSLangProj.VSProject vsProject = (VSLangProj.VSProject)project.Object;
                 foreach (VSLangProj.Reference reference in vsProject.References)
                 {
@@ -401,10 +400,10 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4235
                     }
                     if (reference.Name == "System.Web" || reference.Name == "System.Web.Mvc")
                     {
-                        isMvc = false;
+                        noWebReference = false;
                     }
                 }
-                if (!isMvc)
+                if (!noWebReference)
                     return ProjectStatus.WebDavCanBeAdded;
             }
 
@@ -425,14 +424,12 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4235
             else
             {
                 string projectTypeGuidsString = "";
-                object service = null;
                 IVsSolution solution = null;
                 IVsHierarchy hierarchy = null;
                 IVsAggregatableProject aggregatableProject = null;
                 int result = 0;
 
-                service = GetService(proj.DTE, typeof(IVsSolution));
-                solution = (IVsSolution)service;
+                solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
                 result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
                 if (result == 0)
