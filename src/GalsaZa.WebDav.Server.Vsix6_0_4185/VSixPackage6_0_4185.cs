@@ -129,8 +129,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4185
         /// </summary>
         private static void SortCurrentItem(DTE2 dte, string commandBarName, string commandText)
         {
-            Microsoft.VisualStudio.CommandBars.CommandBars projectMenus = (Microsoft.VisualStudio.CommandBars.CommandBars)dte.CommandBars;
-            CommandBar projectMenu = projectMenus[commandBarName];
+            Microsoft.VisualStudio.CommandBars.CommandBars commandBars = (Microsoft.VisualStudio.CommandBars.CommandBars)dte.CommandBars;
+            CommandBar projectMenu = commandBars[commandBarName];
             // Throws if commandText is shorter than 15 characters. For "Add WebDAV Server
             // Implementation 6.0.4185..." the prefix is "Add WebDAV Serv".
             startOfCaption = commandText.Remove(15);
@@ -318,7 +318,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4185
                     // Look for Connect class, because it containts the RunVsix method.
                     if (t.FullName.StartsWith(@"GalsaZa.WebDAV.Server.Wizard") && t.FullName.EndsWith(@"Connect"))
                         // Run the RunVsix method.
-                        RunMethod(t, @"RunVsix", ((MenuCommand)(sender as OleMenuCommand)).CommandID.ID);
+                        RunMethod(t, @"RunVsix", (sender as OleMenuCommand).CommandID.ID);
                 }
             }
             catch (Exception ex)
@@ -447,8 +447,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4185
             if (project.Kind == PrjKind.prjKindCSharpProject || project.Kind == PrjKind.prjKindVBProject)
             {
                 if (project.Kind == PrjKind.prjKindVBProject) return ProjectStatus.WrongLanguage; // only C# projects are supported
-                // Inverted meaning: false once a System.Web or System.Web.Mvc reference is seen.
-                bool webRefFound = true;
+                bool noWebReference = true;
                 VSProject vsProject = (VSProject)project.Object;
                 // An existing reference to the server assembly wins over any web reference; the
                 // first match returns.
@@ -460,12 +459,11 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4185
                     }
                     else if (reference.Name == @"System.Web" || reference.Name == @"System.Web.Mvc")
                     {
-                        webRefFound = false;
+                        noWebReference = false;
                     }
                 }
-                // A C# or VB project without a web reference is WrongProjectType; the language is
-                // not rejected here.
-                if (!webRefFound)
+                // A C# project without a web reference is WrongProjectType.
+                if (!noWebReference)
                     return ProjectStatus.WebDavCanBeAdded;
             }
             return ProjectStatus.WrongProjectType;
@@ -480,14 +478,12 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4185
             if (proj == null) { return null; }
 
             string projectTypeGuids = "";
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
 
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
@@ -551,7 +547,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4185
         /// </summary>
         public static string GetFullPath(Project project)
         {
-            string path = ((object)(project.Properties.Item("FullPath").Value)).ToString();
+            string path = project.Properties.Item("FullPath").Value.ToString();
             if (project.FullName.EndsWith(".csproj", StringComparison.InvariantCultureIgnoreCase))
             {
                 path = Path.Combine(path, Path.GetFileName(project.FullName));
