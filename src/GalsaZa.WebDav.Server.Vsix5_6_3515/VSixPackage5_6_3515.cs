@@ -67,9 +67,9 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3515 {
                 queryStatusMenuCommand.BeforeQueryStatus += new System.EventHandler(queryStatusMenuCommand_BeforeQueryStatus);
                 mcs.AddCommand(queryStatusMenuCommand);
                 CommandID menuCommandID2 = new CommandID(GuidList.guidWizardPackage2010Project, (int)PkgCmdIDList.AddGalsaZaCalDAVCardDAVServerImpl);
-                OleMenuCommand queryStatusMenuCommand1 = new OleMenuCommand(new EventHandler(MenuItemCallback), menuCommandID2);
-                queryStatusMenuCommand1.BeforeQueryStatus += new System.EventHandler(queryStatusMenuCommand_BeforeQueryStatus);
-                mcs.AddCommand(queryStatusMenuCommand1);
+                OleMenuCommand queryStatusMenuCommand2 = new OleMenuCommand(new EventHandler(MenuItemCallback), menuCommandID2);
+                queryStatusMenuCommand2.BeforeQueryStatus += new System.EventHandler(queryStatusMenuCommand_BeforeQueryStatus);
+                mcs.AddCommand(queryStatusMenuCommand2);
 
                 //Bring all GalsaZa Wizards that a displayed in the bottom of the menu into alphabetical order.
                 try {
@@ -214,25 +214,25 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3515 {
                         System.Windows.Forms.MessageBox.Show("WebDAV server implementation can be added to C# Web applications and Web sites only.", "GalsaZa WebDAV Server Engine v5.6.3515");
                         break;
                     default: //ProjectStatus.WebDavCanBeAdded:
-                        String dir;
+                        String wizardFolder;
 
                         using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GalsaZa\WebDAV Server Engine .NET")) {
                             if (key == null) {
-                                dir = null;
+                                wizardFolder = null;
                             } else if (this.ApplicationRegistryRoot.Name.IndexOf("15.0") != -1) {
-                                dir = (String)key.GetValue("InstallPath") + @"v5.6.3515\VSWizard15";
+                                wizardFolder = (String)key.GetValue("InstallPath") + @"v5.6.3515\VSWizard15";
                             } else if (this.ApplicationRegistryRoot.Name.IndexOf("14.0") != -1) {
-                                dir = (String)key.GetValue("InstallPath") + @"v5.6.3515\VSWizard14";
+                                wizardFolder = (String)key.GetValue("InstallPath") + @"v5.6.3515\VSWizard14";
                             } else if (this.ApplicationRegistryRoot.Name.IndexOf("12.0") != -1) {
-                                dir = (String)key.GetValue("InstallPath") + @"v5.6.3515\VSWizard12";
+                                wizardFolder = (String)key.GetValue("InstallPath") + @"v5.6.3515\VSWizard12";
                             } else if (this.ApplicationRegistryRoot.Name.IndexOf("11.0") != -1) {
-                                dir = (String)key.GetValue("InstallPath") + @"v5.6.3515\VSWizard11";
+                                wizardFolder = (String)key.GetValue("InstallPath") + @"v5.6.3515\VSWizard11";
                             } else  {
-                                dir = (String)key.GetValue("5.6.3515");
+                                wizardFolder = (String)key.GetValue("5.6.3515");
                             }
                         }
 
-                        if (dir == null) {
+                        if (wizardFolder == null) {
                             System.Windows.Forms.MessageBox.Show("Registry record cannot be found: HKLM\\SOFTWARE\\GalsaZa\\WebDAV Server Engine .NET key: 5.6.3515" + System.Environment.NewLine + "Please reinstall.", "GalsaZa WebDAV Wizard");
                             return;
                         }
@@ -240,7 +240,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3515 {
                         // Combining a null InstallPath with the suffix gives only the suffix, so
                         // such a case is caught here by the missing file instead of by the null
                         // check above.
-                        String fileName = System.IO.Path.Combine(dir, @"bin\GalsaZa.WebDAV.Server.Wizard.dll");
+                        String fileName = System.IO.Path.Combine(wizardFolder, @"bin\GalsaZa.WebDAV.Server.Wizard.dll");
                         if (!File.Exists(fileName)) {
                             System.Windows.Forms.MessageBox.Show("Probably GalsaZa WebDAV Server Engine v5.6.3515 was uninstalled. Please, uninstall this package from your Visual Studio TOOLS -> Extensions and Updates menu.", "GalsaZa WebDAV Server Engine v5.6.3515");
                             return;
@@ -277,10 +277,10 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3515 {
         /// Enables or disables GalsaZa menu item depending on whether we can add GalsaZa WebDAV to this project.
         /// </summary>
         private void queryStatusMenuCommand_BeforeQueryStatus(object sender, EventArgs e) {
-            OleMenuCommand s = sender as OleMenuCommand;
-            if (null != s) {
+            OleMenuCommand menuCommand = sender as OleMenuCommand;
+            if (null != menuCommand) {
                 // Runs every time the menu is shown, so this check costs time on each display.
-                s.Enabled = WebDavCanBeAdded() == ProjectStatus.WebDavCanBeAdded;
+                menuCommand.Enabled = WebDavCanBeAdded() == ProjectStatus.WebDavCanBeAdded;
             }
         }
 
@@ -353,8 +353,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3515 {
                     if (Directory.Exists(project.FullName)) {
 
                         // WebSite located on the path, can check one folder inside.
-                        string webDavPath = Path.Combine(Path.GetDirectoryName(project.FullName), @"bin\");
-                        if (File.Exists(Path.Combine(webDavPath, @"GalsaZa.WebDAV.Server.dll"))) {
+                        string binPath = Path.Combine(Path.GetDirectoryName(project.FullName), @"bin\");
+                        if (File.Exists(Path.Combine(binPath, @"GalsaZa.WebDAV.Server.dll"))) {
                             return ProjectStatus.WebDavAlreadyAdded;
                         }
                     } else {
@@ -411,14 +411,12 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3515 {
             // Starts empty so a failed lookup gives an empty list, not null.
             string projectTypeGuids = "";
 
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
             // If it is a project in the current solution it should succeed.
@@ -433,11 +431,11 @@ namespace GalsaZa.WebDav.Server.Vsix5_6_3515 {
             // The aggregate types come as a semicolon-separated string; RemoveEmptyEntries drops
             // the empty parts left by ";;" or a trailing ';'.
             string[] guids = projectTypeGuids.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-            List<Guid> g = new List<Guid>(guids.Length);
+            List<Guid> guidList = new List<Guid>(guids.Length);
             foreach (String guid in guids) {
-                g.Add(new Guid(guid));
+                guidList.Add(new Guid(guid));
             }
-            return g;
+            return guidList;
         }
 
         private static object GetService(object serviceProvider, Type type) {
