@@ -178,10 +178,11 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3486
         }
 
         /// <summary>
-        /// Returns true if it is first run after instalation on current machine.
+        /// Returns true when the menu needs no sorting for this Visual Studio version.
         /// </summary>
         private static bool IsConfiguredDuringFirstRun(string dteversion) {
-          // A missing key or a missing value for this Visual Studio version counts as first run.
+          // A missing key or a missing value for this Visual Studio version counts as already
+          // sorted.
           using (RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(regVersionKey)) {
             if (key == null)
               return true;
@@ -424,12 +425,12 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3486
                 {
                     // project.ConfigurationManager doesn't work
                     string[] slnContent = File.ReadAllLines(dte.Solution.FullName);
-                    foreach (string s in slnContent)
-                        if (s.Contains("SlnRelativePath"))
+                    foreach (string line in slnContent)
+                        if (line.Contains("SlnRelativePath"))
                         {
                             // Takes the text between the first pair of double quotes on the line;
                             // a line without quotes throws.
-                            string slnRelPath = s.Split(new char[] { '"' })[1];
+                            string slnRelPath = line.Split(new char[] { '"' })[1];
                             string webSitePath = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), slnRelPath);
                             if (Directory.EnumerateFiles(webSitePath, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
                                 return ProjectStatus.WebDavAlreadyAdded;
@@ -443,7 +444,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3486
                 if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 // Stays true, and the project is rejected, unless it references System.Web or
                 // System.Web.Mvc.
-                bool signalrDefined = true;
+                bool noWebReference = true;
                 VSProject proj = (VSProject)project.Object;
                 foreach (Reference r in proj.References)
 		        {
@@ -455,10 +456,10 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3486
         		    }
                     if (r.Name == "System.Web" || r.Name == "System.Web.Mvc")
                     {
-                        signalrDefined = false;
+                        noWebReference = false;
                     }
 		        }
-                if (!signalrDefined)
+                if (!noWebReference)
                     return ProjectStatus.WebDavCanBeAdded;
             }
 
@@ -479,14 +480,12 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3486
             }
 
             string projectTypeGuids = "";
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
 
             // A nonzero result means the project is unloaded or not found; the type string then
             // stays empty and an empty list is returned.
@@ -507,10 +506,10 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3486
             }
 
             var guids = projectTypeGuids.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-            var result2 = new List<Guid>(guids.Length);
+            var guidList = new List<Guid>(guids.Length);
             foreach (string guid in guids)
-                result2.Add(new Guid(guid));
-            return result2;
+                guidList.Add(new Guid(guid));
+            return guidList;
         }
 
         private static object GetService(object serviceProvider, Type type)
@@ -526,13 +525,13 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3486
             int returnValue = 0;
 
             Guid guidService = guid;
-            Guid guidGetType = guidService;
+            Guid guidInterface = guidService;
 
             serviceProvider = (Microsoft.VisualStudio.OLE.Interop.IServiceProvider)serviceProviderObject;
 
             // The service GUID is also passed as the interface GUID, so the pointer returned is
             // for the service's own interface.
-            returnValue = serviceProvider.QueryService(ref guidService, ref guidGetType, out servicePointer);
+            returnValue = serviceProvider.QueryService(ref guidService, ref guidInterface, out servicePointer);
             if (returnValue != 0)
             {
                 Marshal.ThrowExceptionForHR(returnValue);
