@@ -398,15 +398,15 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4450
                 if (selectedProjects == null || selectedProjects.Length == 0)
                 {
                     // No startup projects configured, try evaluating all projects in the solution
-                    Projects p = dte.Solution.Projects;
-                    if (p == null || p.Count == 0)
+                    Projects projects = dte.Solution.Projects;
+                    if (projects == null || projects.Count == 0)
                     {
                         // No projects in the solution
                         return null;
                     }
 
                     // Use the first project in the solution
-                    return p.Item(1);
+                    return projects.Item(1);
                 }
                 return dte.Solution.Item(selectedProjects.GetValue(0)); // a startup project is named by its unique name
             }
@@ -486,22 +486,22 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4450
                 project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {
                 if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
-                var hasReference = false;
+                var hasWebReference = false;
                 var vsproj = (VSLangProj.VSProject) project.Object;
-                foreach (Reference item in vsproj.References)
+                foreach (Reference reference in vsproj.References)
                 {
-                    if (item.Name == "GalsaZa.WebDAV.Server")
+                    if (reference.Name == "GalsaZa.WebDAV.Server")
                     {
                         return ProjectStatus.WebDavAlreadyAdded;
 
                     }
-                    else if (hasReference || item.Name == "System.Web" || item.Name == "System.Web.Mvc") //should have Asp.NET references
+                    else if (hasWebReference || reference.Name == "System.Web" || reference.Name == "System.Web.Mvc") //should have Asp.NET references
                     {
-                        hasReference = true;
+                        hasWebReference = true;
                     }
                 }
 
-                if (hasReference)
+                if (hasWebReference)
                     return ProjectStatus.WebDavCanBeAdded;
             }
 
@@ -525,15 +525,12 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4450
             string projectTypeGuids = "";
             // Get the project type GUID from project system
 
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
             // First look into the project's hierarchy for project type guids
@@ -544,14 +541,14 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4450
             }
 
             string[] guidStrings = projectTypeGuids.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-            var retValue = new List<Guid>(guidStrings.Length);
+            var guidList = new List<Guid>(guidStrings.Length);
             foreach (string guidString in guidStrings)
             {
                 // A malformed entry makes the Guid constructor throw.
-                retValue.Add(new Guid(guidString));
+                guidList.Add(new Guid(guidString));
             }
 
-            return retValue;
+            return guidList;
         }
 
         private static object GetService(object serviceProvider, Type type)
@@ -599,16 +596,16 @@ namespace GalsaZa.WebDav.Server.Vsix7_0_4450
         {
             // For a .csproj the project file name is appended to the folder; otherwise the result
             // is the folder with exactly one trailing backslash.
-            string fileName = project.Properties.Item("FullPath").Value.ToString();
+            string fullPath = project.Properties.Item("FullPath").Value.ToString();
             if (project.FullName.EndsWith(".csproj", StringComparison.InvariantCultureIgnoreCase))
             {
-                fileName = Path.Combine(fileName, Path.GetFileName(project.FullName));
+                fullPath = Path.Combine(fullPath, Path.GetFileName(project.FullName));
             }
             else
             {
-                fileName = fileName.TrimEnd('\\') + @"\";
+                fullPath = fullPath.TrimEnd('\\') + @"\";
             }
-            return fileName;
+            return fullPath;
         }
     }
 
