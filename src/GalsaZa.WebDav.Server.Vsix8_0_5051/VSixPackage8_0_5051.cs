@@ -198,9 +198,9 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
             CommandBarControl projectMenuItem;
             for (int i = 2; i <= projectMenu.Controls.Count; i++)
             {
-                projectMenuItem = (CommandBarControl)projectMenu.Controls[i];
+                projectMenuItem = projectMenu.Controls[i];
                 // Starts at 2: the first control has no control before it.
-                if (projectMenuItem.BeginGroup && IsGalsaZaControl(projectMenuItem) && IsGalsaZaControl((CommandBarControl)projectMenu.Controls[i - 1]))
+                if (projectMenuItem.BeginGroup && IsGalsaZaControl(projectMenuItem) && IsGalsaZaControl(projectMenu.Controls[i - 1]))
                 {
                     projectMenuItem.BeginGroup = false;
                 }
@@ -208,8 +208,8 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
         }
         
         /// <summary>
-        /// Sharing different computers - if registry record exists - config is not needed.
-        /// If record does not exist then config is needed.
+        /// Sharing different computers - if registry record exists - config is needed.
+        /// If record does not exist then config is not needed.
         /// </summary>
         private static bool IsConfiguredDuringFirstRun(string dteversion)
         {
@@ -219,8 +219,7 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
                     return true;
                 else
                 {
-                    object version = registryKey.GetValue(dteversion);
-                    return (version == null);
+                    return (registryKey.GetValue(dteversion) == null);
                 }
             }
         }
@@ -249,9 +248,9 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
             {
                 // Splits the key path at its last backslash: the parent path and the version leaf
                 // "8.0.5051" under it.
-                int descriptionLength = regVersionKey.LastIndexOf('\\');
-                string path = regVersionKey.Remove(descriptionLength);
-                string folderToDelete = regVersionKey.Substring(descriptionLength + 1);
+                int lastSlash = regVersionKey.LastIndexOf('\\');
+                string path = regVersionKey.Remove(lastSlash);
+                string folderToDelete = regVersionKey.Substring(lastSlash + 1);
                 using (RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(path, true))
                 {
                     if (registryKey != null)
@@ -308,7 +307,7 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
                     return;
                 }
 
-                string vsnetHivePath, connectPath;
+                string wizardFolder, connectPath;
 
                 // Get registry record.
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GalsaZa\WebDAV Server Engine .NET"))
@@ -316,27 +315,27 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
                     // Picks the wizard folder from the version number in this instance's registry
                     // root; versions not listed fall back to a value named "8.0.5051".
                     if (this.ApplicationRegistryRoot.Name.IndexOf("15.0") != -1)
-                        vsnetHivePath = (string)key.GetValue("InstallPath") + "v8.0.5051" + "\\VSWizard15";
+                        wizardFolder = (string)key.GetValue("InstallPath") + "v8.0.5051" + "\\VSWizard15";
                     else if (this.ApplicationRegistryRoot.Name.IndexOf("14.0") != -1)
-                        vsnetHivePath = (string)key.GetValue("InstallPath") + "v8.0.5051" + "\\VSWizard14";
+                        wizardFolder = (string)key.GetValue("InstallPath") + "v8.0.5051" + "\\VSWizard14";
                     else if (this.ApplicationRegistryRoot.Name.IndexOf("12.0") != -1)
-                        vsnetHivePath = (string)key.GetValue("InstallPath") + "v8.0.5051" + "\\VSWizard12";
+                        wizardFolder = (string)key.GetValue("InstallPath") + "v8.0.5051" + "\\VSWizard12";
                     else if (this.ApplicationRegistryRoot.Name.IndexOf("11.0") != -1)
-                        vsnetHivePath = (string)key.GetValue("InstallPath") + "v8.0.5051" + "\\VSWizard11";
+                        wizardFolder = (string)key.GetValue("InstallPath") + "v8.0.5051" + "\\VSWizard11";
                     else
-                        vsnetHivePath = (string)key.GetValue("8.0.5051");
+                        wizardFolder = (string)key.GetValue("8.0.5051");
                 }
 
                 // A null here means the install record lacks the value; a missing HKLM key throws
                 // earlier instead and is shown by the catch.
-                if (vsnetHivePath == null)
+                if (wizardFolder == null)
                 {
                     System.Windows.Forms.MessageBox.Show("Registry record cannot be found: HKLM\\SOFTWARE\\GalsaZa\\WebDAV Server Engine .NET key: " + "8.0.5051" + Environment.NewLine + "Please reinstall.", "GalsaZa WebDAV Wizard");
                     return;
                 }
 
                 // Build path to Connect module.
-                connectPath = Path.Combine(vsnetHivePath, @"bin\GalsaZa.WebDAV.Server.Wizard.dll");
+                connectPath = Path.Combine(wizardFolder, @"bin\GalsaZa.WebDAV.Server.Wizard.dll");
 
                 // Check wether the file exists.
                 if (!File.Exists(connectPath))
@@ -367,10 +366,10 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
         private void RunMethod(Type t, string methodName, int commandId)
         {
             System.Reflection.MethodInfo method = t.GetMethod(methodName);
-            object uiDll = Activator.CreateInstance(t);
+            object instance = Activator.CreateInstance(t);
             // The command ID picks which wizard mode string is passed; any ID other than the
             // WebDAV one chooses the CalDAV/CardDAV mode.
-            method.Invoke(uiDll, new object[] { Package.GetGlobalService(typeof(DTE)) as DTE2, (commandId == (int)PkgCmdIDList.AddGalsaZaWebDAVServerImpl) ? "AddGalsaZaWebDAVServerImpl" : "AddGalsaZaCalDAVCardDAVServerImpl" });
+            method.Invoke(instance, new object[] { Package.GetGlobalService(typeof(DTE)) as DTE2, (commandId == (int)PkgCmdIDList.AddGalsaZaWebDAVServerImpl) ? "AddGalsaZaWebDAVServerImpl" : "AddGalsaZaCalDAVCardDAVServerImpl" });
         }
 
         private void queryStatusMenuCommand_BeforeQueryStatus(object sender, EventArgs e)
@@ -438,12 +437,12 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
         /// <returns>Project type.</returns>
         public static ProjectStatus GetProjectStatus(EnvDTE.Project project, DTE2 dte)
         {
-            List<Guid> supportedProjectKinds = GetProjectTypeGuids(project);
+            List<Guid> projectTypeGuids = GetProjectTypeGuids(project);
 
             // Only project types reported by the aggregated type GUIDs count, so flavored web
             // projects are recognized too.
-            if (!supportedProjectKinds.Contains(EnvDTEProjectType.WebSite) &&
-                !supportedProjectKinds.Contains(EnvDTEProjectType.WebApplication))
+            if (!projectTypeGuids.Contains(EnvDTEProjectType.WebSite) &&
+                !projectTypeGuids.Contains(EnvDTEProjectType.WebApplication))
             {
                 return ProjectStatus.WrongProjectType;
             }
@@ -479,10 +478,10 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
                         if (line.Contains("SlnRelativePath"))
                         {
                             string relativePath = line.Split('\"')[1];
-                            string ProjectPath = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), relativePath);
+                            string siteFolder = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), relativePath);
                             // Any copy of the server assembly anywhere under the site folder
                             // counts as already added.
-                            if (Directory.EnumerateFiles(ProjectPath, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
+                            if (Directory.EnumerateFiles(siteFolder, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
                                 return ProjectStatus.WebDavAlreadyAdded;
                         }
                 }
@@ -492,9 +491,7 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
             if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {   // C# Web Application, VB Web Application
                 if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
-                // Despite the name, isAsp turns false when a System.Web or System.Web.Mvc
-                // reference is found, and false is the accepted case.
-                bool isAsp = true;
+                bool noWebReference = true;
                 VSProject vsProject = (VSProject)project.Object;
                 foreach (Reference asmref in vsProject.References)
                 {
@@ -507,10 +504,10 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
                     // The only way to recognixe that it is an ASP.NET application.
                     if (asmref.Name == "System.Web" || asmref.Name == "System.Web.Mvc")
                     {
-                        isAsp = false;
+                        noWebReference = false;
                     }
                 }
-                if (!isAsp)
+                if (!noWebReference)
                     return ProjectStatus.WebDavCanBeAdded;
             }
             return ProjectStatus.WrongProjectType;
@@ -531,14 +528,12 @@ namespace GalsaZa.WebDav.Server.Vsix8_0_5051
             }
             string projectKinds = "";
 
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
             // Non-aggregatable hierarchies, or a failed lookup, leave projectKinds empty, which
