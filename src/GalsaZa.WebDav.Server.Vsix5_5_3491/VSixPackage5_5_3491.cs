@@ -210,9 +210,9 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3491
                 // .NET\5.5.3491" gives the parent "...\WebDAV Server Engine .NET" and the leaf
                 // "5.5.3491".
                 int pos = regVersionKey.LastIndexOf('\\');
-                string regkey = regVersionKey.Remove(pos);
+                string parentKey = regVersionKey.Remove(pos);
                 string subkey = regVersionKey.Substring(pos + 1);
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(regkey, true))
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(parentKey, true))
                 {
                     if (key != null) key.DeleteSubKey(subkey);
                 }
@@ -254,33 +254,33 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3491
                     case ProjectStatus.WebDavCanBeAdded:
                         {
                             // Launch wizard.
-                            string pathToReadme, pathToWizardDll;
+                            string wizardFolder, pathToWizardDll;
                             using (RegistryKey hklm_root = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GalsaZa\WebDAV Server Engine .NET"))
                             {
                                 // Use appropriate version of VS.
                                 if (ApplicationRegistryRoot.Name.IndexOf("15.0") > -1)
-                                    pathToReadme = (string)hklm_root.GetValue("InstallPath") + @"v5.5.3491\VSWizard15";
+                                    wizardFolder = (string)hklm_root.GetValue("InstallPath") + @"v5.5.3491\VSWizard15";
                                 else
                                     if (ApplicationRegistryRoot.Name.IndexOf("14.0") > -1)
-                                    pathToReadme = (string)hklm_root.GetValue("InstallPath") + @"v5.5.3491\VSWizard14";
+                                    wizardFolder = (string)hklm_root.GetValue("InstallPath") + @"v5.5.3491\VSWizard14";
                                 else
                                         if (ApplicationRegistryRoot.Name.IndexOf("12.0") > -1)
-                                    pathToReadme = (string)hklm_root.GetValue("InstallPath") + @"v5.5.3491\VSWizard12";
+                                    wizardFolder = (string)hklm_root.GetValue("InstallPath") + @"v5.5.3491\VSWizard12";
                                 else
                                             if (ApplicationRegistryRoot.Name.IndexOf("11.0") > -1)
-                                    pathToReadme = (string)hklm_root.GetValue("InstallPath") + @"v5.5.3491\VSWizard11";
+                                    wizardFolder = (string)hklm_root.GetValue("InstallPath") + @"v5.5.3491\VSWizard11";
                                 else
-                                    pathToReadme = (string)hklm_root.GetValue("5.5.3491");
+                                    wizardFolder = (string)hklm_root.GetValue("5.5.3491");
                             }
                             // This covers only the fallback branch returning null. If hklm_root
                             // itself is null, the lookups above throw, and the outer catch reports
                             // the exception.
-                            if (pathToReadme == null)
+                            if (wizardFolder == null)
                             {
                                 MessageBox.Show(@"Registry record cannot be found: HKLM\SOFTWARE\GalsaZa\WebDAV Server Engine .NET key: 5.5.3491" + Environment.NewLine + "Please reinstall.", "GalsaZa WebDAV Wizard");
                                 break;
                             }
-                            pathToWizardDll = Path.Combine(pathToReadme, @"bin\GalsaZa.WebDAV.Server.Wizard.dll");
+                            pathToWizardDll = Path.Combine(wizardFolder, @"bin\GalsaZa.WebDAV.Server.Wizard.dll");
                             if (!File.Exists(pathToWizardDll))
                             {
                                 MessageBox.Show("Probably GalsaZa WebDAV Server Engine v5.5.3491 was uninstalled." +
@@ -292,8 +292,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3491
                             // type whose name starts with the wizard namespace and ends with
                             // "Connect" is created and its RunVsix is invoked, so more than one
                             // match runs more than once.
-                            Assembly assWizard = Assembly.LoadFrom(pathToWizardDll);
-                            Type[] types = assWizard.GetTypes();
+                            Assembly wizardAssembly = Assembly.LoadFrom(pathToWizardDll);
+                            Type[] types = wizardAssembly.GetTypes();
                             foreach(Type type in types)
                             {
                                 if (type.FullName.StartsWith("GalsaZa.WebDAV.Server.Wizard") && type.FullName.EndsWith("Connect"))
@@ -410,10 +410,10 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3491
                         // Reads the .sln as text and takes the first quoted token of each line
                         // containing "SlnRelativePath" as the site folder, then searches it
                         // recursively. With no such line, the project counts as addable.
-                        foreach (string strline in File.ReadAllLines(slnFullPath))
-                            if (strline.Contains("SlnRelativePath"))
+                        foreach (string line in File.ReadAllLines(slnFullPath))
+                            if (line.Contains("SlnRelativePath"))
                             {
-                                string slnRelativePath = strline.Split('"')[1];
+                                string slnRelativePath = line.Split('"')[1];
                                 string websiteDir = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), slnRelativePath);
                                 if (Directory.EnumerateFiles(websiteDir, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
                                     return ProjectStatus.WebDavAlreadyAdded;
@@ -430,24 +430,24 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3491
                 // In this branch the flag is cleared when a System.Web or System.Web.Mvc reference
                 // is found. Only then does the result become WebDavCanBeAdded. A server reference
                 // found first returns WebDavAlreadyAdded.
-                bool IsWebApp = true;
-                VSProject project1 = (VSProject)project.Object;
+                bool noWebReference = true;
+                VSProject vsProject = (VSProject)project.Object;
 
                 // Collecting references.
-                foreach (Reference item in project1.References)
+                foreach (Reference reference in vsProject.References)
                 {
-                    if (item.Name == "GalsaZa.WebDAV.Server")
+                    if (reference.Name == "GalsaZa.WebDAV.Server")
                     {
                         // "WebDAV server implementation cannot be added to this project because it was already added.";
                         return ProjectStatus.WebDavAlreadyAdded;
                     }
-                    else if (item.Name == "System.Web" ||
-                                item.Name == "System.Web.Mvc")
+                    else if (reference.Name == "System.Web" ||
+                                reference.Name == "System.Web.Mvc")
                     {
-                        IsWebApp = false;
+                        noWebReference = false;
                     }
                 }
-                if (!IsWebApp) return ProjectStatus.WebDavCanBeAdded;
+                if (!noWebReference) return ProjectStatus.WebDavCanBeAdded;
             }
             return ProjectStatus.WrongProjectType;
         }
@@ -463,14 +463,12 @@ namespace GalsaZa.WebDav.Server.Vsix5_5_3491
             }
 
             string projectTypeGuids = "";
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
 
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
