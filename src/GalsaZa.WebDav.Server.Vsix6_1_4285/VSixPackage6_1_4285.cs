@@ -99,19 +99,19 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
                 {
                     // WebDAV server command
                     {
-                        CommandID contextCommandIdWebSite = new CommandID(GuidList.guidWizardPackage2010Project, (int)PkgCmdIDList.AddGalsaZaWebDAVServerImpl);
-                        OleMenuCommand menuCommandId = new OleMenuCommand(this.MenuItemCallback, contextCommandIdWebSite);
-                        menuCommandId.BeforeQueryStatus += queryStatusMenuCommand_BeforeQueryStatus;
-                        mcs.AddCommand(menuCommandId);
+                        CommandID contextCommandIdWebDav = new CommandID(GuidList.guidWizardPackage2010Project, (int)PkgCmdIDList.AddGalsaZaWebDAVServerImpl);
+                        OleMenuCommand menuCommandWebDav = new OleMenuCommand(this.MenuItemCallback, contextCommandIdWebDav);
+                        menuCommandWebDav.BeforeQueryStatus += queryStatusMenuCommand_BeforeQueryStatus;
+                        mcs.AddCommand(menuCommandWebDav);
                     }
 
                     // CalDAV/CardDAV server command
                     {
 
-                        CommandID contextCommandIdWebApp = new CommandID(GuidList.guidWizardPackage2010Project, (int)PkgCmdIDList.AddGalsaZaCalDAVCardDAVServerImpl);
-                        OleMenuCommand menuCommandWebApp = new OleMenuCommand(this.MenuItemCallback, contextCommandIdWebApp);
-                        menuCommandWebApp.BeforeQueryStatus += queryStatusMenuCommand_BeforeQueryStatus;
-                        mcs.AddCommand(menuCommandWebApp);
+                        CommandID contextCommandIdCalDav = new CommandID(GuidList.guidWizardPackage2010Project, (int)PkgCmdIDList.AddGalsaZaCalDAVCardDAVServerImpl);
+                        OleMenuCommand menuCommandCalDav = new OleMenuCommand(this.MenuItemCallback, contextCommandIdCalDav);
+                        menuCommandCalDav.BeforeQueryStatus += queryStatusMenuCommand_BeforeQueryStatus;
+                        mcs.AddCommand(menuCommandCalDav);
                     }
 
 
@@ -148,26 +148,26 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
         /// <param name="dte">A DTE2 instance.</param>
         private static void SortCurrentItem(DTE2 dte, string commandBarName, string commandText)
         {
-            CommandBars cbs = (CommandBars)dte.CommandBars;
-            CommandBar cb = cbs[commandBarName];
+            CommandBars commandBars = (CommandBars)dte.CommandBars;
+            CommandBar commandBar = commandBars[commandBarName];
 
             //Get the WebDAV control, that is looking to insert itself.
             startOfCaption = commandText.Remove(15);
 
-            int ind = 0;
-            CommandBarControl webDAVCBCForADD = null;
-            foreach (CommandBarControl aControl in cb.Controls)
+            int index = 0;
+            CommandBarControl controlToMove = null;
+            foreach (CommandBarControl aControl in commandBar.Controls)
             {
 
                 if (aControl.Caption.Equals(commandText))
                 {
-                    ind = aControl.Index;
-                    webDAVCBCForADD = aControl;
+                    index = aControl.Index;
+                    controlToMove = aControl;
 
                     // A separator directly after another package entry is dropped so the package
                     // entries form one group; a command first in the menu has no entry above it.
-                    if (webDAVCBCForADD.BeginGroup && ind > 1 && IsGalsaZaControl(cb.Controls[ind - 1]))
-                        webDAVCBCForADD.BeginGroup = false;
+                    if (controlToMove.BeginGroup && index > 1 && IsGalsaZaControl(commandBar.Controls[index - 1]))
+                        controlToMove.BeginGroup = false;
 
                     break;
                 }
@@ -175,25 +175,25 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
 
             // Command bar indexes are 1-based. When the caption is not found, ind stays 0 and the
             // loop starts from the first control.
-            int order = ind;
+            int newIndex = index;
             // Walks past following package entries that sort before this caption, up to the last
             // control. For example, an older "Add WebDAV ... 5.x..." entry compares lower, so this
             // WebDAV entry moves below it.
-            while (order < cb.Controls.Count && IsGalsaZaControl(cb.Controls[order + 1]) &&
-                   commandText.CompareTo(cb.Controls[order + 1].Caption) > 0)
+            while (newIndex < commandBar.Controls.Count && IsGalsaZaControl(commandBar.Controls[newIndex + 1]) &&
+                   commandText.CompareTo(commandBar.Controls[newIndex + 1].Caption) > 0)
             {
-                order++;
+                newIndex++;
             }
 
-            if (ind != order)
-                if (webDAVCBCForADD != null)
-                    webDAVCBCForADD.Move(cb, order);
+            if (index != newIndex)
+                if (controlToMove != null)
+                    controlToMove.Move(commandBar, newIndex);
 
             // Clearing the flag here stops Initialize from sorting again for this Visual Studio
             // version, even if the control was not found.
             SetMenuWasCustomized(dte.Version);
 
-            RemoveExtraSeparators(cb);
+            RemoveExtraSeparators(commandBar);
         }
 
         /// <summary>
@@ -291,11 +291,11 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
             {
                 // The project is checked again when the command runs, because its state may have
                 // changed since the menu was enabled.
-                ProjectStatus webDavCanBeAdded = WebDavCanBeAdded();
+                ProjectStatus status = WebDavCanBeAdded();
 
-                if (webDavCanBeAdded != ProjectStatus.WebDavCanBeAdded)
+                if (status != ProjectStatus.WebDavCanBeAdded)
                 {
-                    switch (webDavCanBeAdded)
+                    switch (status)
                     {
                         case ProjectStatus.WebDavAlreadyAdded:
                             System.Windows.Forms.MessageBox.Show(
@@ -327,8 +327,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
                 }
 
 
-                string vsVersionKeyName;
-                string destInstallPath;
+                string wizardFolder;
+                string wizardPath;
 
 
                 // The wizard folder is InstallPath plus the version and a folder chosen by the
@@ -337,21 +337,21 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
                 using (RegistryKey mainKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GalsaZa\WebDAV Server Engine .NET"))
                 {
                     if (mainKey == null)
-                        vsVersionKeyName = null;
+                        wizardFolder = null;
                     else if (ApplicationRegistryRoot.Name.IndexOf("15.0") != -1)
-                        vsVersionKeyName = (string)mainKey.GetValue("InstallPath") + "v6.1.4285" + @"\VSWizard15";
+                        wizardFolder = (string)mainKey.GetValue("InstallPath") + "v6.1.4285" + @"\VSWizard15";
                     else if (ApplicationRegistryRoot.Name.IndexOf("14.0") != -1)
-                        vsVersionKeyName = (string)mainKey.GetValue("InstallPath") + "v6.1.4285" + @"\VSWizard14";
+                        wizardFolder = (string)mainKey.GetValue("InstallPath") + "v6.1.4285" + @"\VSWizard14";
                     else if (ApplicationRegistryRoot.Name.IndexOf("12.0") != -1)
-                        vsVersionKeyName = (string)mainKey.GetValue("InstallPath") + "v6.1.4285" + @"\VSWizard12";
+                        wizardFolder = (string)mainKey.GetValue("InstallPath") + "v6.1.4285" + @"\VSWizard12";
                     else if (ApplicationRegistryRoot.Name.IndexOf("11.0") != -1)
-                        vsVersionKeyName = (string)mainKey.GetValue("InstallPath") + "v6.1.4285" + @"\VSWizard11";
+                        wizardFolder = (string)mainKey.GetValue("InstallPath") + "v6.1.4285" + @"\VSWizard11";
                     else
-                        vsVersionKeyName = (string)mainKey.GetValue("6.1.4285");
+                        wizardFolder = (string)mainKey.GetValue("6.1.4285");
                 }
 
 
-                if (vsVersionKeyName == null)
+                if (wizardFolder == null)
                 {
                     System.Windows.Forms.MessageBox.Show("Registry record cannot be found: "
                         + @"HKLM\SOFTWARE\GalsaZa\WebDAV Server Engine .NET key: 6.1.4285" + Environment.NewLine+ "Please reinstall.", "GalsaZa WebDAV Wizard");
@@ -361,9 +361,9 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
  
                 // A missing wizard DLL is taken to mean the server engine was uninstalled while
                 // this extension remained.
-                destInstallPath = Path.Combine(vsVersionKeyName, @"bin\GalsaZa.WebDAV.Server.Wizard.dll");
+                wizardPath = Path.Combine(wizardFolder, @"bin\GalsaZa.WebDAV.Server.Wizard.dll");
 
-                if (!File.Exists(destInstallPath))
+                if (!File.Exists(wizardPath))
                 {
                     System.Windows.Forms.MessageBox.Show(
                         "Probably GalsaZa WebDAV Server Engine v6.1.4285 was uninstalled. Please, uninstall this package"
@@ -372,7 +372,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
                     return;
                 }
 
-                var wizardAssembly = System.Reflection.Assembly.LoadFrom(destInstallPath);
+                var wizardAssembly = System.Reflection.Assembly.LoadFrom(wizardPath);
                 var types = wizardAssembly.GetTypes();
                 foreach (var t in types)
                 {
@@ -484,8 +484,8 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
                     {
                         string webApplicationPath = Path.GetDirectoryName(project.FullName);
 
-                        string destInstallPath = Path.Combine(webApplicationPath, @"bin");
-                        if (File.Exists(Path.Combine(destInstallPath, "GalsaZa.WebDAV.Server.dll")))
+                        string binPath = Path.Combine(webApplicationPath, @"bin");
+                        if (File.Exists(Path.Combine(binPath, "GalsaZa.WebDAV.Server.dll")))
                         {
                             return ProjectStatus.WebDavAlreadyAdded;
                         }
@@ -519,19 +519,19 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
                         || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")   // VB.NET project
             {
                     if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
-                    bool isWeb = true;
+                    bool noWebReference = true;
                     VSLangProj.VSProject vsproj = (VSLangProj.VSProject)project.Object;
                     foreach (VSLangProj.Reference reference in vsproj.References)
                     {
                         if (reference.Name == "GalsaZa.WebDAV.Server")
                             return ProjectStatus.WebDavAlreadyAdded;
-                        // A System.Web or System.Web.Mvc reference sets isWeb to false, and that
-                        // is the case treated as addable. A project with neither reference counts
+                        // A System.Web or System.Web.Mvc reference clears the flag, and that is
+                        // the case treated as addable. A project with neither reference counts
                         // as the wrong type.
                         if (reference.Name == "System.Web" || reference.Name == "System.Web.Mvc")
-                            isWeb = false;
+                            noWebReference = false;
                     }
-                    if (!isWeb)
+                    if (!noWebReference)
                         return ProjectStatus.WebDavCanBeAdded;
 
             }
@@ -549,13 +549,11 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4285
                 return null;
             }
             string projectTypeGuidsData = string.Empty;
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
             if ((result == VSConstants.S_OK) && (hierarchy is IVsAggregatableProject))
             {
