@@ -9,7 +9,7 @@ using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.Win32;
 using Microsoft.VisualStudio.CommandBars;
-using IOlePackage = Microsoft.VisualStudio.OLE.Interop;
+using OleInterop = Microsoft.VisualStudio.OLE.Interop;
 using System.Collections.Generic;
 using System.Reflection;
 using System.IO;
@@ -168,12 +168,12 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3896
             //because sorting items not in sorted order was possible at the beginning - delete all extra separators
             for (int i = 2; i <= projectMenu.Controls.Count; ++i)
             {
-                CommandBarControl itemBefore = projectMenu.Controls[i];
+                CommandBarControl item = projectMenu.Controls[i];
                 // Starts at 2, since the first control has no control before it.
-                if (itemBefore.BeginGroup && IsGalsaZaControl(itemBefore) && IsGalsaZaControl(projectMenu.Controls[i-1]))
+                if (item.BeginGroup && IsGalsaZaControl(item) && IsGalsaZaControl(projectMenu.Controls[i-1]))
                 {
                     //delete extra separator
-                    itemBefore.BeginGroup = false;
+                    item.BeginGroup = false;
                 }
             }
         }
@@ -195,7 +195,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3896
                 if (productKey == null)
                     return true;
 
-                //if value for specified version does not exist - sorting was never performed for it
+                //if value for specified version does not exist - sorting is not pending for it
                 return productKey.GetValue(dteversion) == null;
             }
         }
@@ -208,7 +208,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3896
         {
             // The version key is removed once its last value is gone, so no empty key stays under
             // the current user hive.
-            bool parentKeyShouldBeDeleted = false;
+            bool versionKeyShouldBeDeleted = false;
 
             using (RegistryKey productKey = Registry.CurrentUser.CreateSubKey(regVersionKey))
             {
@@ -218,20 +218,20 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3896
                         productKey.DeleteValue(dteversion);
 
                     // All contents of engine version subkey were removed.
-                    parentKeyShouldBeDeleted = (productKey.GetValueNames().Length == 0);                    
+                    versionKeyShouldBeDeleted = (productKey.GetValueNames().Length == 0);                    
                 }
             }
 
             // Delete engine version subkey when it has no values left.
-            if (parentKeyShouldBeDeleted)
+            if (versionKeyShouldBeDeleted)
             {
 	            // Splits the path at the last backslash into parent and child, e.g. "...\\WebDAV
 	            // Server Engine .NET" and "6.0.3896".
 	            int i = regVersionKey.LastIndexOf('\\');
-	            string keyname = regVersionKey.Remove(i);
+	            string parentKeyName = regVersionKey.Remove(i);
 	            string subkeyname = regVersionKey.Substring(i + 1);
 
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(keyname, true))
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(parentKeyName, true))
                 {
                     if (key != null)
                         key.DeleteSubKey(subkeyname);
@@ -282,24 +282,24 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3896
                 }
 
                 string sInstallPath;
-                using (RegistryKey registryKey6 = Registry.LocalMachine.OpenSubKey("SOFTWARE\\GalsaZa\\WebDAV Server Engine .NET"))
+                using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\GalsaZa\\WebDAV Server Engine .NET"))
                 {
                     // The wizard folder is picked by the Visual Studio version in the registry
                     // root, e.g. "15.0" gives InstallPath + "v6.0.3896\\VSWizard15"; other
                     // versions read a value named after the engine version.
                     if (this.ApplicationRegistryRoot.Name.IndexOf("15.0") != -1)
-                        sInstallPath = (string)registryKey6.GetValue("InstallPath") + "v6.0.3896\\VSWizard15";
+                        sInstallPath = (string)registryKey.GetValue("InstallPath") + "v6.0.3896\\VSWizard15";
                     else if (this.ApplicationRegistryRoot.Name.IndexOf("14.0") != -1)
-                        sInstallPath = (string)registryKey6.GetValue("InstallPath") + "v6.0.3896\\VSWizard14";
+                        sInstallPath = (string)registryKey.GetValue("InstallPath") + "v6.0.3896\\VSWizard14";
                     else if (this.ApplicationRegistryRoot.Name.IndexOf("12.0") != -1)
-                        sInstallPath = (string)registryKey6.GetValue("InstallPath") + "v6.0.3896\\VSWizard12";
+                        sInstallPath = (string)registryKey.GetValue("InstallPath") + "v6.0.3896\\VSWizard12";
                     else if (this.ApplicationRegistryRoot.Name.IndexOf("11.0") != -1)
-                        sInstallPath = (string)registryKey6.GetValue("InstallPath") + "v6.0.3896\\VSWizard11";
+                        sInstallPath = (string)registryKey.GetValue("InstallPath") + "v6.0.3896\\VSWizard11";
                     else
-                        sInstallPath = (string)registryKey6.GetValue("6.0.3896");
+                        sInstallPath = (string)registryKey.GetValue("6.0.3896");
                 }
 
-                // Handles a missing path value, but a missing HKLM key makes registryKey6 null and
+                // Handles a missing path value, but a missing HKLM key makes registryKey null and
                 // throws earlier, which the catch below reports.
                 if (sInstallPath == null)
                 {
@@ -342,10 +342,10 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3896
         private void RunMethod(Type t, string methodName, int commandId)
         {
             MethodInfo method = t.GetMethod(methodName);
-            object objectWithStaticMethod = Activator.CreateInstance(t);
+            object instance = Activator.CreateInstance(t);
             // The command ID becomes the mode string the wizard expects; any ID other than the
             // WebDAV one picks the CalDAV/CardDAV mode.
-            method.Invoke(objectWithStaticMethod, new object[] { GetGlobalService(typeof(DTE)) as DTE2, commandId == (int)PkgCmdIDList.AddGalsaZaWebDAVServerImpl ? "AddGalsaZaWebDAVServerImpl" : "AddGalsaZaCalDAVCardDAVServerImpl" });
+            method.Invoke(instance, new object[] { GetGlobalService(typeof(DTE)) as DTE2, commandId == (int)PkgCmdIDList.AddGalsaZaWebDAVServerImpl ? "AddGalsaZaWebDAVServerImpl" : "AddGalsaZaCalDAVCardDAVServerImpl" });
         }
 
         /// <summary>
@@ -356,12 +356,12 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3896
         /// <param name="e">Additional event info.</param>
         private void queryStatusMenuCommand_BeforeQueryStatus(object sender, EventArgs e)
         {
-            OleMenuCommand vsxitem = sender as OleMenuCommand;
-            if (vsxitem != null)
+            OleMenuCommand menuCommand = sender as OleMenuCommand;
+            if (menuCommand != null)
             {
                 // Runs on every menu display, so this check touches the solution, and for some web
                 // sites reads the .sln file, each time the menu opens.
-                vsxitem.Enabled = WebDavCanBeAdded() == ProjectStatus.WebDavCanBeAdded;
+                menuCommand.Enabled = WebDavCanBeAdded() == ProjectStatus.WebDavCanBeAdded;
             }
         }
         
@@ -497,14 +497,12 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3896
             // so WrongProjectType.
             string projectTypeGuidString = "";
 
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
 
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
@@ -534,16 +532,16 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3896
         private static object GetService(object serviceProviderObject, Guid guid)
         {
             object service = null;
-            IOlePackage.IServiceProvider serviceProvider = null;
+            OleInterop.IServiceProvider serviceProvider = null;
             IntPtr servicePtr;
             int hr = 0;
-            Guid rwiid = guid;
+            Guid serviceGuid = guid;
             // QueryService takes the same GUID as both service and interface ID, so the IUnknown
             // pointer comes back for the runtime to wrap.
-            Guid riid = rwiid;
+            Guid riid = serviceGuid;
 
-            serviceProvider = (IOlePackage.IServiceProvider)serviceProviderObject;
-            hr = serviceProvider.QueryService(ref rwiid, ref riid, out servicePtr);
+            serviceProvider = (OleInterop.IServiceProvider)serviceProviderObject;
+            hr = serviceProvider.QueryService(ref serviceGuid, ref riid, out servicePtr);
 
             if (hr != 0)
             {
