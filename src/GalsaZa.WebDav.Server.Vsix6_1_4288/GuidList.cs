@@ -14,6 +14,6 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4288
         /// The command set GUID as a Guid value; it must match guidVSPackage2012CmdSetString and
         /// the menu resource.
         /// </summary>
-        public static readonly Guid guidWizardPackage2010Project = new Guid("04be7935-e27d-468e-984a-816dcbf6f2e0");
+        public static readonly Guid guidWizardPackage2010Project = new Guid(guidVSPackage2012CmdSetString);
     };
 }

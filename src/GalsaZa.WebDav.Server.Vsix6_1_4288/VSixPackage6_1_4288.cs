@@ -22,7 +22,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4288
     [PackageRegistration(UseManagedResourcesOnly = true)]
 	[InstalledProductRegistration("#110", "#112", "6.1.4288", IconResourceID = 400)]
 	[ProvideMenuResource("Menus.ctmenu", 1)]
-	[Guid("f55ac80a-f418-4a5c-bcaf-70b6a5ce7aa0")]
+	[Guid(GuidList.guidVSPackage2012PkgString)]
 	[ProvideAutoLoad("{f1536ef8-92ec-443c-9ed7-fdadf150da82}")]
 	public sealed class VSixPackage6_1_4288 : Package
     {
@@ -174,20 +174,18 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4288
 
         private static void SetMenuWasCustomized(string dteversion)
         {
-            // Despite its name, this flag is true when the key has no values left, which triggers
-            // deleting the key itself.
-            bool keyHasSubkeys = false;
+            bool keyIsEmpty = false;
 
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(regVersionKey))
             {
                 if (key != null)
                 {
                     if (key.GetValue(dteversion) != null) key.DeleteValue(dteversion);
-                    keyHasSubkeys = key.GetValueNames().Length == 0;
+                    keyIsEmpty = key.GetValueNames().Length == 0;
                 }
             }
 
-            if (keyHasSubkeys)
+            if (keyIsEmpty)
             {
                 // Splits the key path at its last backslash, for example into the parent
                 // "...\WebDAV Server Engine .NET" and the child "6.1.4288".
@@ -366,10 +364,10 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4288
                         // Otherwise the site paths are read from the solution file lines
                         // containing SlnRelativePath, taking the text between the first pair of
                         // quotes.
-                        foreach (string s in File.ReadAllLines(dte.Solution.FullName))
-                            if (s.Contains("SlnRelativePath"))
+                        foreach (string line in File.ReadAllLines(dte.Solution.FullName))
+                            if (line.Contains("SlnRelativePath"))
                             {
-                                string webSiteName = s.Split(new char[] { '"' })[1];
+                                string webSiteName = line.Split(new char[] { '"' })[1];
                                 string webSitePath = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), webSiteName);
                                 if (Directory.EnumerateFiles(webSitePath, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any()) return ProjectStatus.WebDavAlreadyAdded;
                             }
@@ -385,7 +383,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4288
                     project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
                 {
                     if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
-                    bool folderCanBeUsed = true;
+                    bool noWebReference = true;
                     VSLangProj.VSProject vsProject = (VSLangProj.VSProject)project.Object;
                     foreach (VSLangProj.Reference r in vsProject.References)
                     {
@@ -395,12 +393,12 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4288
                         }
                         if (r.Name == "System.Web" || r.Name == "System.Web.Mvc")
                         {
-                            folderCanBeUsed = false;
+                            noWebReference = false;
                         }
                     }
                     // The project qualifies only if it references System.Web or System.Web.Mvc and
                     // not GalsaZa.WebDAV.Server.
-                    if (!folderCanBeUsed) return ProjectStatus.WebDavCanBeAdded;
+                    if (!noWebReference) return ProjectStatus.WebDavCanBeAdded;
                 }
                 return ProjectStatus.WrongProjectType;
             }
@@ -418,14 +416,12 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4288
             }
 
             string projectTypeGuidsString = "";
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
 
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
