@@ -12,6 +12,6 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3602
         public const string guidVSPackage2012CmdSetString = "dedaac87-dd8e-44b8-afa3-49d83e24085c";
 
 		// A GUID representing WebDAV Server Implementation for v2010+ project.
-		public static readonly Guid guidWizardPackage2010Project = new Guid("dedaac87-dd8e-44b8-afa3-49d83e24085c");
+		public static readonly Guid guidWizardPackage2010Project = new Guid(guidVSPackage2012CmdSetString);
 	}
 }

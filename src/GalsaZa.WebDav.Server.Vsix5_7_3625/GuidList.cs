@@ -11,7 +11,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3625
     /// Same value as guidVSPackage2012CmdSetString; both menu command IDs are created with this
     /// GUID, so the two must stay equal.
     /// </summary>
-    public static readonly Guid guidWizardPackage2010Project = new Guid("57487fe0-aa15-4ab7-a971-174b3afe5f9d");
+    public static readonly Guid guidWizardPackage2010Project = new Guid(guidVSPackage2012CmdSetString);
 
   }
 }

@@ -34,7 +34,7 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3890
         /// <summary>
         /// WebDAV Wizard GUID,set in VSPackage.resx file and in *.vsct file
         /// </summary>
-        public static readonly Guid guidWizardPackage2010Project = new Guid("04ab8bef-9ffa-421a-ac9a-57c8c02fd2d9");
+        public static readonly Guid guidWizardPackage2010Project = new Guid(guidVSPackage2012CmdSetString);
     }
 
 

@@ -11,6 +11,6 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_3893
         /// The same value as the command-set string; both menu commands are registered under this
         /// GUID.
         /// </summary>
-        public static readonly Guid guidWizardPackage2010Project = new Guid("b9a485c3-df88-4a00-983e-ee6353292fcd");
+        public static readonly Guid guidWizardPackage2010Project = new Guid(guidVSPackage2012CmdSetString);
     };
 }

@@ -10,6 +10,6 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4012
         /// <summary>
         /// Same value as the command set GUID; both menu commands are created under this group.
         /// </summary>
-        public static readonly Guid guidWizardPackage2010Project = new Guid("3c33aa2e-8bc0-4bd8-9ab2-4343141edb89");
+        public static readonly Guid guidWizardPackage2010Project = new Guid(guidVSPackage2012CmdSetString);
     };
 }

@@ -12,6 +12,6 @@ namespace GalsaZa.WebDav.Server.Vsix6_0_4185
         /// <summary>
         /// Same value as the command-set string; both menu commands use it as their group.
         /// </summary>
-        public static readonly Guid guidWizardPackage2010Project = new Guid("78759b9a-dfcc-4e2d-829c-d5fb524a8fe4");
+        public static readonly Guid guidWizardPackage2010Project = new Guid(guidVSPackage2012CmdSetString);
     };
 }

@@ -14,6 +14,6 @@ namespace GalsaZa.WebDav.Server.Vsix6_1_4325
         /// Same GUID value as guidVSPackage2012CmdSetString; commands registered under it must
         /// match the command set declared in the .vsct file.
         /// </summary>
-        public static readonly Guid guidWizardPackage2010Project = new Guid("94e21642-b408-450c-9339-35f29393d6fe");
+        public static readonly Guid guidWizardPackage2010Project = new Guid(guidVSPackage2012CmdSetString);
     };
 }

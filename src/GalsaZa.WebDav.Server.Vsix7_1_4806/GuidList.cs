@@ -10,6 +10,6 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4806
     {
         public const string guidVSPackage2012PkgString = "bb57dfb5-35bd-4db5-96b6-114b34f4e34a";
         public const string guidVSPackage2012CmdSetString = "f7a30015-2583-4339-8234-be50509ed911";
-        public static readonly Guid guidWizardPackage2010Project = new Guid("f7a30015-2583-4339-8234-be50509ed911");
+        public static readonly Guid guidWizardPackage2010Project = new Guid(guidVSPackage2012CmdSetString);
     };
 }

@@ -10,6 +10,6 @@ namespace GalsaZa.WebDav.Server.Vsix8_1_5257
         /// Same value as guidVSPackage2012CmdSetString; both menu commands are registered under
         /// this command set.
         /// </summary>
-        public static readonly Guid guidWizardPackage2010Project = new Guid("41adc0f0-1be8-4908-8e91-7f60a4ffccbd");
+        public static readonly Guid guidWizardPackage2010Project = new Guid(guidVSPackage2012CmdSetString);
     };
 }
