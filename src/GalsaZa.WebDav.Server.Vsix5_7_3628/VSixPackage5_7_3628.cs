@@ -262,21 +262,21 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3628
 
                 //Locate wizard path in HKLM/Software/GalsaZa/WebDAV Server Engine .NET
                 string wizardPath = null;
-                using (RegistryKey alm = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GalsaZa\WebDAV Server Engine .NET"))
+                using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GalsaZa\WebDAV Server Engine .NET"))
                 {
                     // The registry root name contains the Visual Studio version, which selects the
                     // matching wizard folder; other versions fall back to a value named after the
                     // product version.
                     if (base.ApplicationRegistryRoot.Name.IndexOf(@"15.0") != -1)
-                        wizardPath = (string)alm.GetValue("InstallPath") + @"v5.7.3628\VSWizard15";
+                        wizardPath = (string)registryKey.GetValue("InstallPath") + @"v5.7.3628\VSWizard15";
                     else if (base.ApplicationRegistryRoot.Name.IndexOf(@"14.0") != -1)
-                        wizardPath = (string)alm.GetValue("InstallPath") + @"v5.7.3628\VSWizard14";
+                        wizardPath = (string)registryKey.GetValue("InstallPath") + @"v5.7.3628\VSWizard14";
                     else if (base.ApplicationRegistryRoot.Name.IndexOf(@"12.0") != -1)
-                        wizardPath = (string)alm.GetValue("InstallPath") + @"v5.7.3628\VSWizard12";
+                        wizardPath = (string)registryKey.GetValue("InstallPath") + @"v5.7.3628\VSWizard12";
                     else if (base.ApplicationRegistryRoot.Name.IndexOf(@"11.0") != -1)
-                        wizardPath = (string)alm.GetValue("InstallPath") + @"v5.7.3628\VSWizard11";
+                        wizardPath = (string)registryKey.GetValue("InstallPath") + @"v5.7.3628\VSWizard11";
                     else
-                        wizardPath = (string)alm.GetValue("5.7.3628");
+                        wizardPath = (string)registryKey.GetValue("5.7.3628");
                 }
 
                 if (wizardPath == null)
@@ -300,7 +300,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3628
                 foreach (var type in types)
                 {
                     if (type.FullName.StartsWith("GalsaZa.WebDAV.Server.Wizard") && type.FullName.EndsWith("Connect"))
-                        RunMethod(type, "RunVsix", ((sender as OleMenuCommand).CommandID as CommandID).ID);
+                        RunMethod(type, "RunVsix", (sender as OleMenuCommand).CommandID.ID);
                 }
             }
             catch (Exception ex)
@@ -312,21 +312,21 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3628
         private void RunMethod(Type t, string methodName, int commandId)
         {
             MethodInfo mInfo = t.GetMethod(methodName);
-            object vSixDte2WebCs = Activator.CreateInstance(t);
+            object instance = Activator.CreateInstance(t);
             // The wizard method is looked up by name and called through reflection, so its
             // signature must take a DTE2 and a string.
-            mInfo.Invoke(vSixDte2WebCs, new object[] {
+            mInfo.Invoke(instance, new object[] {
 				GetGlobalService(typeof(DTE)) as DTE2,
 				commandId == PkgCmdIDList.AddGalsaZaWebDAVServerImpl ? VSW_IT_WEB_DAV : VSW_IT_CAL_CARD_DAV });
         }
 
         void queryStatusMenuCommand_BeforeQueryStatus(object sender, EventArgs e)
         {
-            OleMenuCommand s = sender as OleMenuCommand;
+            OleMenuCommand menuCommand = sender as OleMenuCommand;
 
-            if (s != null)
+            if (menuCommand != null)
             {
-                s.Enabled = (WebDavCanBeAdded() == ProjectStatus.WebDavCanBeAdded);
+                menuCommand.Enabled = (WebDavCanBeAdded() == ProjectStatus.WebDavCanBeAdded);
             }
         }
 
@@ -403,11 +403,11 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3628
                     {
                         // An unloaded web site is located through the SlnRelativePath entry in the
                         // .sln text, the path being the first quoted value on that line.
-                        string[] items = File.ReadAllLines(dte.Solution.FullName);
-                        foreach (string s in items)
-                            if (s.Contains("SlnRelativePath"))
+                        string[] lines = File.ReadAllLines(dte.Solution.FullName);
+                        foreach (string line in lines)
+                            if (line.Contains("SlnRelativePath"))
                             {
-                                string relativePath = s.Split('"')[1];
+                                string relativePath = line.Split('"')[1];
                                 string path = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), relativePath);
                                 // Searches the whole site folder tree, so a copy of the DLL in any
                                 // subfolder counts as already added.
@@ -419,11 +419,11 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3628
                     return ProjectStatus.WebDavCanBeAdded;
                 }
             }
-            else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || // clr4 console
-                     project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")  // clr3.5 console
+            else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || // C# project
+                     project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")  // VB project
             {
                 if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
-                bool canBeAdded = true;
+                bool noWebReference = true;
                 // Project.Object is cast to VSProject to read references; a reference to the
                 // server assembly means it was already added.
                 VSProject vsProject = (VSProject)project.Object;
@@ -439,11 +439,11 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3628
                     // project, and only then can the server be added.
                     if (reference.Name == "System.Web" || reference.Name == "System.Web.Mvc")
                     {
-                        canBeAdded = false;
+                        noWebReference = false;
                     }
                 }
 
-                if (!canBeAdded)
+                if (!noWebReference)
                     return ProjectStatus.WebDavCanBeAdded;
             }
 
@@ -462,13 +462,11 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3628
 
             string projectTypeGuids = "";
 
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
             // If found and IVsHierarchy is aggregatable, project type Guids
             if (result == 0 && hierarchy is IVsAggregatableProject)
@@ -501,20 +499,20 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3628
         {
             object service = null;
             Microsoft.VisualStudio.OLE.Interop.IServiceProvider serviceProvider = null;
-            IntPtr intPtr;
+            IntPtr servicePointer;
             int hr = 0;
-            Guid g = guid;
-            Guid riid = g;
+            Guid serviceGuid = guid;
+            Guid riid = serviceGuid;
             serviceProvider = (Microsoft.VisualStudio.OLE.Interop.IServiceProvider)serviceProviderObject;
-            hr = serviceProvider.QueryService(ref g, ref riid, out intPtr);
+            hr = serviceProvider.QueryService(ref serviceGuid, ref riid, out servicePointer);
             if (hr != 0)
             {
                 Marshal.ThrowExceptionForHR(hr);
             }
-            else if (!intPtr.Equals(IntPtr.Zero))
+            else if (!servicePointer.Equals(IntPtr.Zero))
             {
-                service = Marshal.GetObjectForIUnknown(intPtr);
-                Marshal.Release(intPtr);
+                service = Marshal.GetObjectForIUnknown(servicePointer);
+                Marshal.Release(servicePointer);
             }
             return service;
         }
