@@ -101,7 +101,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
             startOfCaption = commandText.Remove(15);
 
             int currentIndex = 0;
-            CommandBarControl menuCommand = null;
+            CommandBarControl foundControl = null;
 
             // Get current command index
             foreach (CommandBarControl item in commandBar.Controls)
@@ -109,11 +109,11 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
                 if (item.Caption.Equals(commandText))
                 {
                     currentIndex = item.Index;
-                    menuCommand = item;
+                    foundControl = item;
 
                     // Remove extra separator if present
-                    if (menuCommand.BeginGroup && currentIndex > 1 && IsGalsaZaControl(commandBar.Controls[currentIndex - 1]))
-                        menuCommand.BeginGroup = false;
+                    if (foundControl.BeginGroup && currentIndex > 1 && IsGalsaZaControl(commandBar.Controls[currentIndex - 1]))
+                        foundControl.BeginGroup = false;
 
                     break;
                 }
@@ -129,8 +129,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
             }
             // If the caption was never found, currentIndex stays 0 and menuCommand stays null, so
             // nothing is moved.
-            if (currentIndex != i && menuCommand != null)
-                menuCommand.Move(commandBar, i);
+            if (currentIndex != i && foundControl != null)
+                foundControl.Move(commandBar, i);
 
             // Runs even when no move was needed, clearing the per-version flag so later starts
             // skip the reorder.
@@ -159,16 +159,16 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
         /// </summary>
         private static bool IsConfiguredDuringFirstRun(string dteversion)
         {
-            using (var x = Registry.CurrentUser.OpenSubKey(regVersionKey))
+            using (var key = Registry.CurrentUser.OpenSubKey(regVersionKey))
             {
-                if (x == null) return true;
-                return x.GetValue(dteversion) == null;
+                if (key == null) return true;
+                return key.GetValue(dteversion) == null;
             }
         }
 
         private static void SetMenuWasCustomized(string dteversion)
         {
-            bool deleteRoot = false;
+            bool deleteVersionKey = false;
             using (var savedkey = Registry.CurrentUser.CreateSubKey(regVersionKey))
             {
                 if (savedkey != null)
@@ -177,19 +177,19 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
                         savedkey.DeleteValue(dteversion);
                     // Once no version values remain, the version subkey itself is removed so the
                     // registry holds nothing from this package.
-                    deleteRoot = savedkey.GetValueNames().Length == 0;
+                    deleteVersionKey = savedkey.GetValueNames().Length == 0;
                 }
             }
 
-            if (deleteRoot)
+            if (deleteVersionKey)
             {
                 // Splits "...\WebDAV Server Engine .NET\7.1.4853" into the parent key and the leaf
                 // "7.1.4853" so the leaf can be deleted from its parent.
                 int lastIndexOfChar = regVersionKey.LastIndexOf('\\');
-                string rootKey = regVersionKey.Remove(lastIndexOfChar);
+                string parentKey = regVersionKey.Remove(lastIndexOfChar);
                 string subKey = regVersionKey.Substring(lastIndexOfChar + 1);
 
-                using (var savedkey = Registry.CurrentUser.OpenSubKey(rootKey, true))
+                using (var savedkey = Registry.CurrentUser.OpenSubKey(parentKey, true))
                 {
                     if (savedkey != null)
                         savedkey.DeleteSubKey(subKey);
@@ -232,23 +232,23 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
                 }
 
                 string strGalsaZaBaseLocation = null;
-                using (RegistryKey SubKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GalsaZa\WebDAV Server Engine .NET"))
+                using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\GalsaZa\WebDAV Server Engine .NET"))
                 {
-                    if (SubKey != null)
+                    if (registryKey != null)
                     {
                         // Picks the wizard folder from the Visual Studio registry root version
                         // (15.0, 14.0, 12.0, 11.0); other versions read a full path stored under
                         // the "7.1.4853" value.
                         if (ApplicationRegistryRoot.Name.IndexOf("15.0") != -1)
-                            strGalsaZaBaseLocation = (string)SubKey.GetValue("InstallPath") + "v7.1.4853" + @"\VSWizard15";
+                            strGalsaZaBaseLocation = (string)registryKey.GetValue("InstallPath") + "v7.1.4853" + @"\VSWizard15";
                         else if (ApplicationRegistryRoot.Name.IndexOf("14.0") != -1)
-                            strGalsaZaBaseLocation = (string)SubKey.GetValue("InstallPath") + "v7.1.4853" + @"\VSWizard14";
+                            strGalsaZaBaseLocation = (string)registryKey.GetValue("InstallPath") + "v7.1.4853" + @"\VSWizard14";
                         else if (ApplicationRegistryRoot.Name.IndexOf("12.0") != -1)
-                            strGalsaZaBaseLocation = (string)SubKey.GetValue("InstallPath") + "v7.1.4853" + @"\VSWizard12";
+                            strGalsaZaBaseLocation = (string)registryKey.GetValue("InstallPath") + "v7.1.4853" + @"\VSWizard12";
                         else if (ApplicationRegistryRoot.Name.IndexOf("11.0") != -1)
-                            strGalsaZaBaseLocation = (string)SubKey.GetValue("InstallPath") + "v7.1.4853" + @"\VSWizard11";
+                            strGalsaZaBaseLocation = (string)registryKey.GetValue("InstallPath") + "v7.1.4853" + @"\VSWizard11";
                         else
-                            strGalsaZaBaseLocation = (string)SubKey.GetValue("7.1.4853");
+                            strGalsaZaBaseLocation = (string)registryKey.GetValue("7.1.4853");
                     }
                 }
 
@@ -272,7 +272,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
                     // Every type named GalsaZa.WebDAV.Server.Wizard*...Connect is instantiated
                     // and run, so more than one match would start the wizard more than once.
                     if (t.FullName.StartsWith("GalsaZa.WebDAV.Server.Wizard") && t.FullName.EndsWith("Connect"))
-                        RunMethod(t, "RunVsix", ((MenuCommand)(sender as OleMenuCommand)).CommandID.ID);
+                        RunMethod(t, "RunVsix", (sender as OleMenuCommand).CommandID.ID);
                 }
             }
             catch (Exception ex)
@@ -344,10 +344,10 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
         public static ProjectStatus GetProjectStatus(Project project, DTE2 dte)
         {
 
-            List<Guid> list = GetProjectTypeGuids(project);
+            List<Guid> projectTypeGuids = GetProjectTypeGuids(project);
             // A project needs the Web Site or Web Application type GUID in its aggregate list;
             // anything else is rejected before Kind is checked.
-            if (!list.Contains(EnvDTEProjectType.WebSite) && !list.Contains(EnvDTEProjectType.WebApplication))
+            if (!projectTypeGuids.Contains(EnvDTEProjectType.WebSite) && !projectTypeGuids.Contains(EnvDTEProjectType.WebApplication))
             {
                 return ProjectStatus.WrongProjectType;
             }
@@ -392,7 +392,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
             else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {
                 if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
-                bool isValidWebSite = false;
+                bool hasWebReference = false;
                 VSProject vsProj = (VSProject)project.Object;
                 foreach (Reference localReference in vsProj.References)
                 {
@@ -403,11 +403,11 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
 
                     if (localReference.Name == "System.Web" || localReference.Name == "System.Web.Mvc")
                     {
-                        isValidWebSite = true;
+                        hasWebReference = true;
                     }
                 }
 
-                if (isValidWebSite)
+                if (hasWebReference)
                 {
                     return ProjectStatus.WebDavCanBeAdded;
                 }
@@ -432,13 +432,11 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
             // Stays empty when the hierarchy is not aggregatable, giving an empty list and so
             // WrongProjectType.
             string projectTypeGuidsString = "";
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
             //Get the project to check its project types (GUIDs)
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
             //Get the project type (GUIDs) from hirarchy
@@ -493,18 +491,18 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4853
 
         public static string GetFullPath(Project project)
         {
-            string ret = project.Properties.Item("FullPath").Value.ToString();
+            string fullPath = project.Properties.Item("FullPath").Value.ToString();
             // For .csproj files the file name is appended to the FullPath folder; otherwise the
             // folder is returned with exactly one trailing backslash.
             if (project.FullName.EndsWith(".csproj", StringComparison.InvariantCultureIgnoreCase))
             {
-                ret = Path.Combine(ret, Path.GetFileName(project.FullName));
+                fullPath = Path.Combine(fullPath, Path.GetFileName(project.FullName));
             }
             else
             {
-                ret = ret.TrimEnd('\\') + "\\";
+                fullPath = fullPath.TrimEnd('\\') + "\\";
             }
-            return ret;
+            return fullPath;
         }
 
         #endregion
