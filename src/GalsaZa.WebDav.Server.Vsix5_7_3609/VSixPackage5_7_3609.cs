@@ -83,7 +83,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
         private static void SortCurrentItem(DTE2 dte, string commandBarName, string commandText)
         {
             CommandBars bars = (CommandBars)dte.CommandBars;
-            Microsoft.VisualStudio.CommandBars.CommandBar addinCommandBar = bars[commandBarName];
+            Microsoft.VisualStudio.CommandBars.CommandBar commandBar = bars[commandBarName];
 
             // The first 15 characters of the caption are kept as the shared prefix of this
             // package's entries, e.g. "Add WebDAV Serv". The sibling entries are recognised by
@@ -92,18 +92,18 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
 
             int indexStart = 0;
             CommandBarControl galsaZaMenu = null;
-            foreach (CommandBarControl cbc in addinCommandBar.Controls)
+            foreach (CommandBarControl control in commandBar.Controls)
             {
-                if (cbc.Caption.Equals(commandText))
+                if (control.Caption.Equals(commandText))
                 {
                     // CommandBarControl.Index is 1-based, so Controls[indexStart - 1] is the entry
                     // just above this one, if it is not the first.
-                    indexStart = cbc.Index;
-                    galsaZaMenu = cbc;
+                    indexStart = control.Index;
+                    galsaZaMenu = control;
 
                     // A group separator is dropped when the entry above is also one of this
                     // package's entries, so the two stay in one group.
-                    if (galsaZaMenu.BeginGroup && indexStart > 1 && IsGalsaZaControl(addinCommandBar.Controls[indexStart - 1]))
+                    if (galsaZaMenu.BeginGroup && indexStart > 1 && IsGalsaZaControl(commandBar.Controls[indexStart - 1]))
                     {
                         galsaZaMenu.BeginGroup = false;
                     }
@@ -117,7 +117,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
             int indexEnd = indexStart;
             // Walks down while the next entry shares the prefix and sorts before commandText,
             // giving the last slot the entry should move past.
-            while (indexEnd < addinCommandBar.Controls.Count && IsGalsaZaControl(addinCommandBar.Controls[indexEnd + 1]) && commandText.CompareTo(addinCommandBar.Controls[indexEnd + 1].Caption) > 0)
+            while (indexEnd < commandBar.Controls.Count && IsGalsaZaControl(commandBar.Controls[indexEnd + 1]) && commandText.CompareTo(commandBar.Controls[indexEnd + 1].Caption) > 0)
             {
                 indexEnd++;
             }
@@ -125,13 +125,13 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
             {
                 if (galsaZaMenu != null)
                 {
-                    galsaZaMenu.Move(addinCommandBar, indexEnd);
+                    galsaZaMenu.Move(commandBar, indexEnd);
                 }
             }
             // Deletes the first-run marker for this Visual Studio version so the sorting is not
             // repeated on later loads.
             SetMenuWasCustomized(dte.Version);
-            RemoveExtraSeparators(addinCommandBar);
+            RemoveExtraSeparators(commandBar);
         }
 
         private static void RemoveExtraSeparators(Microsoft.VisualStudio.CommandBars.CommandBar projectMenu)
@@ -173,27 +173,27 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
         /// </summary>
         static void SetMenuWasCustomized(string dteversion)
         {
-            bool removeRootKey = false;
+            bool removeVersionKey = false;
             using (RegistryKey regKey = Registry.CurrentUser.CreateSubKey(regVersionKey))
             {
                 if (regKey != null)
                 {
                     if (regKey.GetValue(dteversion) != null)
                         regKey.DeleteValue(dteversion);
-                    removeRootKey = (regKey.GetValueNames().Length == 0);
+                    removeVersionKey = (regKey.GetValueNames().Length == 0);
                 }
             }
-            if (removeRootKey)
+            if (removeVersionKey)
             {
                 // Splits the key path at its last backslash, e.g. "...\WebDAV Server Engine .NET"
                 // and "5.7.3609", so the child can be deleted from its parent.
                 int indexOfLevel = regVersionKey.LastIndexOf('\\');
-                string rootKeyPath = regVersionKey.Remove(indexOfLevel);
-                string tmp = regVersionKey.Substring(indexOfLevel + 1);
-                using (RegistryKey regKey = Registry.CurrentUser.OpenSubKey(rootKeyPath, true))
+                string parentKeyPath = regVersionKey.Remove(indexOfLevel);
+                string subKeyName = regVersionKey.Substring(indexOfLevel + 1);
+                using (RegistryKey regKey = Registry.CurrentUser.OpenSubKey(parentKeyPath, true))
                 {
                     if (regKey != null)
-                        regKey.DeleteSubKey(tmp);
+                        regKey.DeleteSubKey(subKeyName);
                 }
             }
         }
@@ -267,7 +267,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
                     // Every type whose name matches the prefix and ends in "Connect" gets RunVsix
                     // invoked, so more than one match runs more than once.
                     if (t.FullName.StartsWith("GalsaZa.WebDAV.Server.Wizard") && t.FullName.EndsWith("Connect"))
-                        RunMethod(t, "RunVsix", ((OleMenuCommand)(sender as MenuCommand)).CommandID.ID);
+                        RunMethod(t, "RunVsix", (sender as OleMenuCommand).CommandID.ID);
                 }
 
             }
@@ -361,8 +361,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
                     // looked for in its bin folder.
                     if (Directory.Exists(project.FullName))
                     {
-                        string fullpath = Path.Combine(Path.GetDirectoryName(project.FullName), "bin");
-                        if (File.Exists(Path.Combine(fullpath, "GalsaZa.WebDAV.Server.dll")))
+                        string binPath = Path.Combine(Path.GetDirectoryName(project.FullName), "bin");
+                        if (File.Exists(Path.Combine(binPath, "GalsaZa.WebDAV.Server.dll")))
                         {
                             return ProjectStatus.WebDavAlreadyAdded;
                         }
@@ -377,9 +377,9 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
                             {
                                 // The relative path is taken as the first double-quoted value on
                                 // the line.
-                                string file = line.Split('"')[1];
-                                string dir = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), file);
-                                if (Directory.EnumerateFiles(dir, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
+                                string relativePath = line.Split('"')[1];
+                                string siteFolder = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), relativePath);
+                                if (Directory.EnumerateFiles(siteFolder, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
                                     return ProjectStatus.WebDavAlreadyAdded;
                             }
                     }
@@ -426,14 +426,12 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
             // DTE projects don't expose ProjectTypeGuids directly, so we have to get the project's
             // IVsHierarchy and cast it to IVsAggregatableProject.
 
-            object service = null;
             Microsoft.VisualStudio.Shell.Interop.IVsSolution solution = null;
             Microsoft.VisualStudio.Shell.Interop.IVsHierarchy hierarchy = null;
             Microsoft.VisualStudio.Shell.Interop.IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(Microsoft.VisualStudio.Shell.Interop.IVsSolution));
-            solution = (Microsoft.VisualStudio.Shell.Interop.IVsSolution)service;
+            solution = (Microsoft.VisualStudio.Shell.Interop.IVsSolution)GetService(proj.DTE, typeof(Microsoft.VisualStudio.Shell.Interop.IVsSolution));
 
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
@@ -449,11 +447,11 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3609
             // are skipped.
             string[] typesArray = projectTypeGuids.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
-            List<Guid> result2 = new List<Guid>(typesArray.Length);
+            List<Guid> guids = new List<Guid>(typesArray.Length);
             foreach (string typeString in typesArray)
-                result2.Add(new Guid(typeString));
+                guids.Add(new Guid(typeString));
 
-            return result2;
+            return guids;
         }
 
         private static object GetService(object serviceProvider, System.Type type)
