@@ -97,18 +97,18 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3670
             startOfCaption = commandText.Remove(15);
 
             int itemIndex = 0;
-            CommandBarControl worldPeaceControl = null;
+            CommandBarControl foundControl = null;
 
             foreach (CommandBarControl control in projectMenu.Controls)
             {
                 if (control.Caption.Equals(commandText))
                 {
                     itemIndex = control.Index;
-                    worldPeaceControl = control;
+                    foundControl = control;
                     // Drops the group separator when the control just above is also one of this
                     // package's entries, so the package's items form one group.
-                    if(worldPeaceControl.BeginGroup && itemIndex > 1 && IsGalsaZaControl(projectMenu.Controls[itemIndex - 1]))
-                        worldPeaceControl.BeginGroup = false;
+                    if(foundControl.BeginGroup && itemIndex > 1 && IsGalsaZaControl(projectMenu.Controls[itemIndex - 1]))
+                        foundControl.BeginGroup = false;
 
                     break;
                 }
@@ -123,8 +123,8 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3670
                 newPosition++;
             }
             if (!(itemIndex == newPosition))
-                if (worldPeaceControl != null)
-                    worldPeaceControl.Move(projectMenu, newPosition);
+                if (foundControl != null)
+                    foundControl.Move(projectMenu, newPosition);
 
             // Clears this version's flag on every call, even when nothing moved.
             SetMenuWasCustomized(dte.Version);
@@ -185,12 +185,12 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3670
             {
                 //delete the subkey
                 int index = regVersionKey.LastIndexOf('\\');
-                string first = regVersionKey.Remove(index);
-                string second = regVersionKey.Substring(index + 1);
-                using (RegistryKey parentKey = Registry.CurrentUser.OpenSubKey(first, true))
+                string parentKeyName = regVersionKey.Remove(index);
+                string subKeyName = regVersionKey.Substring(index + 1);
+                using (RegistryKey parentKey = Registry.CurrentUser.OpenSubKey(parentKeyName, true))
                 {
                     if (parentKey != null)
-                        parentKey.DeleteSubKey(second);
+                        parentKey.DeleteSubKey(subKeyName);
                 }
 
             }
@@ -268,7 +268,7 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3670
                     return;
                 }
                 
-                // Load wizard assembiles and run Connect.Exec  
+                // Load wizard assembiles and run Connect.RunVsix
 
                 Assembly assembly = Assembly.LoadFrom(wizardDllPath);
                 Type[] types = assembly.GetTypes();
@@ -404,9 +404,9 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3670
                 project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")//VB project
             {
                 if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
-                // Despite its name, false means a System.Web or System.Web.Mvc reference was
-                // found; only then can the library be added.
-                bool hasSystemWeb = true;
+                // Cleared when a System.Web or System.Web.Mvc reference is found; only then can the
+                // library be added.
+                bool noWebReference = true;
                 VSProject vsProject = (VSProject)project.Object;
 
                 foreach (Reference reference in vsProject.References)
@@ -417,10 +417,10 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3670
                     }
                     else if(reference.Name == "System.Web" || reference.Name == "System.Web.Mvc")
                     {
-                        hasSystemWeb = false;
+                        noWebReference = false;
                     }
                 }
-                if (!hasSystemWeb)
+                if (!noWebReference)
                     return ProjectStatus.WebDavCanBeAdded;
             }
             return ProjectStatus.WrongProjectType;
@@ -431,14 +431,12 @@ namespace GalsaZa.WebDav.Server.Vsix5_7_3670
             if (proj == null) { return null;  }
 
             string projectTypeGuids = "";
-            object service = null;
             IVsSolution sol = null;
             IVsHierarchy hier = null;
             IVsAggregatableProject aggregatableProject = null;	// project flavor CFS
             int hr = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            sol = (IVsSolution)service;
+            sol = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
             hr = sol.GetProjectOfUniqueName(proj.UniqueName, out hier);
 
             // A hierarchy that is not aggregatable leaves the list empty, so the caller returns
