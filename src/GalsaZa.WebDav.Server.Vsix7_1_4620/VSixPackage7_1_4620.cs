@@ -180,10 +180,10 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4620 {
             if (removeKey) {
                 // Splits the key path into its parent and last segment, because DeleteSubKey works
                 // only on a direct child.
-                int i1 = regVersionKey.LastIndexOf('\\');
-                string keyName = regVersionKey.Remove(i1);
-                string subKey = regVersionKey.Substring(i1 + 1);
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(keyName, true)) {
+                int lastSlash = regVersionKey.LastIndexOf('\\');
+                string parentKeyName = regVersionKey.Remove(lastSlash);
+                string subKey = regVersionKey.Substring(lastSlash + 1);
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(parentKeyName, true)) {
                     if (key != null)
                         key.DeleteSubKey(subKey);
                 }
@@ -256,11 +256,11 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4620 {
                     return;
                 }
 
-                Assembly a = Assembly.LoadFrom(dllPath);
-                Type[] connectClassTypes = a.GetTypes();
+                Assembly assembly = Assembly.LoadFrom(dllPath);
+                Type[] types = assembly.GetTypes();
                 // Every type named GalsaZa.WebDAV.Server.Wizard…Connect is run, so more than one
                 // match runs the wizard more than once.
-                foreach (Type t in connectClassTypes) {
+                foreach (Type t in types) {
                     if (t.FullName.StartsWith("GalsaZa.WebDAV.Server.Wizard") && t.FullName.EndsWith("Connect"))
                         RunMethod(t, "RunVsix", (sender as OleMenuCommand).CommandID.ID);
                 }
@@ -344,8 +344,8 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4620 {
                     foreach (var line in File.ReadAllLines(dte.Solution.FullName))
                         if (line.Contains("SlnRelativePath")) {
                             var path = line.Split(new[] {'"'})[1];
-                            var binDir = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), path);
-                            if (Directory.EnumerateFiles(binDir, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
+                            var siteDir = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), path);
+                            if (Directory.EnumerateFiles(siteDir, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
                                 return ProjectStatus.WebDavAlreadyAdded;
                         }
 
@@ -354,17 +354,17 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4620 {
             } else if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") {
                 if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
                 // Web application project.
-                bool hasWebReference = true;
+                bool noWebReference = true;
                 var vsProj = (VSProject)project.Object;
                 foreach (Reference r in vsProj.References) {
                     if (r.Name == "GalsaZa.WebDAV.Server") {
                         return ProjectStatus.WebDavAlreadyAdded;
                     }
                     if (r.Name == "System.Web" || r.Name == "System.Web.Mvc") {
-                        hasWebReference = false;
+                        noWebReference = false;
                     }
                 }
-                if (!hasWebReference)
+                if (!noWebReference)
                     return ProjectStatus.WebDavCanBeAdded;
             }
             return ProjectStatus.WrongProjectType;
@@ -378,7 +378,6 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4620 {
             // Stays empty when the hierarchy cannot be found or is not aggregatable, so the result
             // is an empty list.
             string projectTypeGuidsString = "";
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
@@ -386,8 +385,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4620 {
             int result = 0;
 
             // Queries the DTE object as an OLE service provider for IVsSolution.
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
             if (result == 0 && hierarchy is IVsAggregatableProject) {
@@ -395,9 +393,9 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4620 {
                 result = aggregatableProject.GetAggregateProjectTypeGuids(out projectTypeGuidsString);
             }
 
-            var ret = projectTypeGuidsString.Split(new[] {';'}, StringSplitOptions.RemoveEmptyEntries);
-            var projGuids = new List<Guid>(ret.Length);
-            foreach (var id in ret)
+            var guidStrings = projectTypeGuidsString.Split(new[] {';'}, StringSplitOptions.RemoveEmptyEntries);
+            var projGuids = new List<Guid>(guidStrings.Length);
+            foreach (var id in guidStrings)
                 projGuids.Add(new Guid(id));
             return projGuids;
         }
@@ -446,7 +444,7 @@ namespace GalsaZa.WebDav.Server.Vsix7_1_4620 {
         }
 
         public static string GetFullPath(EnvDTE.Project project) {
-            string fullPath = ((Property)project.Properties.Item("FullPath")).Value.ToString();
+            string fullPath = project.Properties.Item("FullPath").Value.ToString();
             // For a .csproj this gives the project file path; for a web site it gives the folder
             // path with exactly one trailing backslash.
             if (project.FullName.EndsWith(".csproj", StringComparison.InvariantCultureIgnoreCase)) {
