@@ -19,7 +19,7 @@ namespace GalsaZa.WebDAV.Server.Wizard7_0_4491_11.Generator
         private const string vbKind = "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}";
 
         private readonly Project project;
-        private StepFinal v;
+        private StepFinal stepFinal;
 
         public AddToExistingProjectGenerator(Project project, string license, bool isCalDav, string solutionName)
         {
@@ -63,8 +63,8 @@ namespace GalsaZa.WebDAV.Server.Wizard7_0_4491_11.Generator
 
         private void StepForward(string message)
         {
-            if (v != null)
-                v.BeginInvoke(new Action<string>(v.Forward), message);
+            if (stepFinal != null)
+                stepFinal.BeginInvoke(new Action<string>(stepFinal.Forward), message);
         }
 
         /// <summary>
@@ -74,13 +74,13 @@ namespace GalsaZa.WebDAV.Server.Wizard7_0_4491_11.Generator
         /// </summary>
         public override bool Generate(object view)
         {
-            v = view as StepFinal;
-            TemplateProcessor prc = new TemplateProcessor();
-            prc.OnMessage += StepForward;
-            prc.OnRollback += message => StepForward("-" + message);
+            stepFinal = view as StepFinal;
+            TemplateProcessor processor = new TemplateProcessor();
+            processor.OnMessage += StepForward;
+            processor.OnRollback += message => StepForward("-" + message);
             try
             {
-                prc.ProcessTemplate(Params);
+                processor.ProcessTemplate(Params);
 
                 if (project.Kind == webSiteKind)
                 {
@@ -91,7 +91,7 @@ namespace GalsaZa.WebDAV.Server.Wizard7_0_4491_11.Generator
                     return true;
                 }
 
-                foreach (string file in prc.WrittenFiles)
+                foreach (string file in processor.WrittenFiles)
                     project.ProjectItems.AddFromFile(file);
                 if (Params.IsNetCore)
                 {
@@ -109,7 +109,7 @@ namespace GalsaZa.WebDAV.Server.Wizard7_0_4491_11.Generator
             }
             catch
             {
-                prc.RollBack();
+                processor.RollBack();
                 throw;
             }
             return true;

@@ -13,7 +13,7 @@ using GalsaZa.WebDAV.Server.Wizard7_0_4491_11.Forms;
 namespace GalsaZa.WebDAV.Server.Wizard7_0_4491_11.Generator
 {
     /// <summary>
-    /// Base class for project generators.
+    /// Generates a new WebDAV or CalDAV/CardDAV server project.
     /// </summary>
     public class NewProjectGenerator : GeneratorBase
     {
@@ -43,7 +43,7 @@ namespace GalsaZa.WebDAV.Server.Wizard7_0_4491_11.Generator
 EndProject";
 
 
-        private StepFinal v;
+        private StepFinal stepFinal;
         
         /// <summary>
         /// Constructs generator.
@@ -136,12 +136,12 @@ EndProject";
         {
             // Rollback messages reach the view only through a leading "-". Both helpers post to
             // the view's thread without waiting.
-            v?.BeginInvoke(new Action<string>(v.Forward), "-" + message);
+            stepFinal?.BeginInvoke(new Action<string>(stepFinal.Forward), "-" + message);
         }
 
         private void StepForward(string message)
         {
-            v?.BeginInvoke(new Action<string>(v.Forward), message);
+            stepFinal?.BeginInvoke(new Action<string>(stepFinal.Forward), message);
         }
 
         /// <summary>
@@ -153,25 +153,25 @@ EndProject";
         {
             NpmCommandFailed = false;
             //generate
-            TemplateProcessor prc = new TemplateProcessor();
+            TemplateProcessor processor = new TemplateProcessor();
 
             // Without a view, no progress or rollback messages are wired up.
             if (view != null) //debug
             {
-                v = view as StepFinal;
-                prc.OnMessage += StepForward;
-                prc.OnRollback += RollBackStep;
+                stepFinal = view as StepFinal;
+                processor.OnMessage += StepForward;
+                processor.OnRollback += RollBackStep;
             }
 
             try
             {
-                prc.ProcessTemplate(Params);
+                processor.ProcessTemplate(Params);
             }
             catch
             {
                 // Generated output is rolled back before the exception propagates. The bare throw
                 // keeps the original stack trace.
-                prc.RollBack(); //before throwing exception
+                processor.RollBack(); //before throwing exception
                 throw;
             }
 
@@ -183,7 +183,7 @@ EndProject";
                 // "C:\P\wwwroot\js". "& exit" closes the shell once npm finishes.
                 cmdArgs = @"npm install webdav.client --prefix """ + Params.ProjectRootFolder.TrimEnd('\\') + @"\wwwroot\js"" & exit";
                 // A nonzero exit code is only recorded in NpmCommandFailed; generation goes on.
-                NpmCommandFailed = 0 != prc.ExcecuteCommand("cmd.exe", cmdArgs, Params.BuildType == BuildType.Release);
+                NpmCommandFailed = 0 != processor.ExecuteCommand("cmd.exe", cmdArgs, Params.BuildType == BuildType.Release);
             }
 
             //in visual studio
@@ -234,7 +234,7 @@ EndProject";
                     Project proj = dte.Solution.Projects.Item(dte.Solution.Projects.Count);
                     proj.Properties.Item("WebApplication.DebugStartAction").Value = 1;
                     ProjectItem webConfig = proj.ProjectItems.Item("Web.config");
-                    webConfig.Open("{7651A703-06E5-11D1-8EBD-00A0C90F26EA}");
+                    webConfig.Open(Constants.vsViewKindTextView);
                     //not to wait
                 }
                 
@@ -364,7 +364,7 @@ EndProject";
 
             // Upper case matches the GUID style of .sln files. One GUID serves both the project
             // entry and its configuration entries.
-            string pattern = Guid.NewGuid().ToString().ToUpper();
+            string projectGuid = Guid.NewGuid().ToString().ToUpper();
 
             using (StreamReader reader = new StreamReader(tmpPath))
             {
@@ -380,8 +380,8 @@ EndProject";
                             string part = projPart.Replace("[PROJECT-GUID]", DetectProjGuid(projectFile));
                             part = part.Replace("[PROJ-NAME]", projName);
                             part = part.Replace("[PROJ-PATH]", GetShortPath(solutionFile, projectFile));
-                            writer.WriteLine(part.Replace("[PUT-GUID-HERE]", pattern));
-                            line += Environment.NewLine + globalSectionPart.Replace("[PUT-GUID-HERE]", pattern);
+                            writer.WriteLine(part.Replace("[PUT-GUID-HERE]", projectGuid));
+                            line += Environment.NewLine + globalSectionPart.Replace("[PUT-GUID-HERE]", projectGuid);
                         }
                         //insert build config
 
@@ -402,10 +402,10 @@ EndProject";
         /// <returns>solution relative path</returns>
         private static string GetShortPath(string solutionFile, string projectFile)
         {
-            string projectDirName = Path.GetDirectoryName(solutionFile);
+            string solutionDir = Path.GetDirectoryName(solutionFile);
             // Strips the solution folder: solution "C:\S\S.sln" and project "C:\S\P\P.csproj" give
             // "P\P.csproj". A project outside that folder keeps its full path.
-            projectFile = projectFile.Replace(projectDirName,"");
+            projectFile = projectFile.Replace(solutionDir,"");
             return projectFile.TrimStart('\\');
         }
 
@@ -420,9 +420,9 @@ EndProject";
                     {
                         // Takes the last GUID in the list: "{A};{B}</ProjectTypeGuids>" gives "B".
                         // Returns null when no such line exists.
-                        int firstS = line.LastIndexOf('{');
-                        int lastS = line.LastIndexOf('}');
-                        return line.Substring(firstS + 1, lastS - firstS - 1).ToUpper();
+                        int openBrace = line.LastIndexOf('{');
+                        int closeBrace = line.LastIndexOf('}');
+                        return line.Substring(openBrace + 1, closeBrace - openBrace - 1).ToUpper();
                     }
                 }
             }

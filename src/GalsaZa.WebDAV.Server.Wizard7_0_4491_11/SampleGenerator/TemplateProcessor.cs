@@ -152,7 +152,7 @@ namespace GalsaZa.WebDav.Server.SampleGenerator7_0_4491
         /// <summary>
         /// Runs a program to its end and returns its exit code.
         /// </summary>
-        public int ExcecuteCommand(string exe, string args, bool hidden)
+        public int ExecuteCommand(string exe, string args, bool hidden)
         {
             ProcessStartInfo info = new ProcessStartInfo(exe, args)
             {
