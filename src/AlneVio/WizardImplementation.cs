@@ -42,7 +42,7 @@ namespace AlneVio
                 // read without a check, so a template lacking one throws here and the catch below
                 // shows the error.
                 WizardType wizardType = (WizardType)Enum.Parse(typeof(WizardType), _replacementsDictionary["$wizardtype$"]);
-                WizardDialogWindow wizard = new WizardDialogWindow((WizardType)Enum.Parse(typeof(WizardType), _replacementsDictionary["$wizardtype$"]));
+                WizardDialogWindow wizard = new WizardDialogWindow(wizardType);
                 wizard.ProjectFile = System.IO.Path.Combine(_replacementsDictionary["$destinationdirectory$"], _replacementsDictionary["$safeprojectname$"] + ".csproj");
                 wizard.Generator = new NewProjectGenerator(_dte,
                     _replacementsDictionary["$safeprojectname$"],

@@ -13,8 +13,8 @@ namespace AlneVio.Commands
     public class AddCalDavCommand
     {
 
-        private const int _commandId = 0x0101;
-        private static readonly Guid _commandSet = new Guid("87F90D48-6C8F-4249-8306-26F8554B5FC3");
+        private const int _commandId = (int)PkgCmdIDList.AddGalsaZaCalDAVCardDAVServerImpl;
+        private static readonly Guid _commandSet = new Guid(PkgCmdSetID.SetID);
 
         public static async Task InitializeAsync(AsyncPackage package, EnvDTE.DTE dte)
         {

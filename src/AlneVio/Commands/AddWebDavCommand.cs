@@ -15,8 +15,8 @@ namespace AlneVio.Commands
     public class AddWebDavCommand
     {
 
-        private const int _commandId = 0x0100;
-        private static readonly Guid _commandSet = new Guid("87F90D48-6C8F-4249-8306-26F8554B5FC3");
+        private const int _commandId = (int)PkgCmdIDList.AddGalsaZaWebDAVServerImpl;
+        private static readonly Guid _commandSet = new Guid(PkgCmdSetID.SetID);
 
         public static async Task InitializeAsync(AsyncPackage package, EnvDTE.DTE dte)
         {
@@ -73,7 +73,7 @@ namespace AlneVio.Commands
                 }
 
                 EnvDTE.Project activeProject = DTEHelper.getActiveProject(dte);
-				string solutionName = ((EnvDTE.Solution)dte.Solution).FullName;
+				string solutionName = dte.Solution.FullName;
 
 				if (null == activeProject) return;
 
@@ -84,9 +84,8 @@ namespace AlneVio.Commands
                     return;
                 }
 
-                // The wizard type is chosen by comparing with this class's id, 0x0100. The CalDAV
-                // flag is chosen by comparing with the PkgCmdIDList constant, so both sets of ids
-                // must stay equal.
+                // The wizard type is chosen by comparing with this class's id, and the CalDAV flag
+                // by comparing with the CalDAV/CardDAV command's id.
                 WizardDialogWindow wizard = new WizardDialogWindow(command.ID == _commandId ? WizardType.WebDav : WizardType.CalDavCardDav);
                 wizard.ProjectFile = DTEHelper.GetFullPath(activeProject);
                 wizard.Generator = new GalsaZa.WebDAV.Server.Wizard7_0_4491_11.Generator.AddToExistingProjectGenerator(activeProject, license, command.ID == PkgCmdIDList.AddGalsaZaCalDAVCardDAVServerImpl, solutionName);

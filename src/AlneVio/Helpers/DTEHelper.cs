@@ -31,15 +31,15 @@ namespace AlneVio.Helpers
 			Array activeSolutionProjects = dte.ActiveSolutionProjects as Array;
 			if (activeSolutionProjects == null || activeSolutionProjects.Length == 0)
 			{
-				activeSolutionProjects = ((Solution)dte.Solution).SolutionBuild.StartupProjects as Array;
+				activeSolutionProjects = dte.Solution.SolutionBuild.StartupProjects as Array;
 				if (activeSolutionProjects == null || activeSolutionProjects.Length == 0)
 				{
-					Projects aProjects = ((Solution)dte.Solution).Projects;
-					if (aProjects == null || aProjects.Count == 0)
+					Projects projects = dte.Solution.Projects;
+					if (projects == null || projects.Count == 0)
 						return null;
-					return aProjects.Item(1);
+					return projects.Item(1);
 				}
-				return ((Solution)dte.Solution).Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
+				return dte.Solution.Item(activeSolutionProjects.GetValue(0)); // a startup project is named by its unique name
 			}
 
 			return activeSolutionProjects.GetValue(0) as Project;
@@ -101,22 +101,22 @@ namespace AlneVio.Helpers
             if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" || project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}")
             {
                 if (project.Kind == "{F184B08F-C81C-45F6-A57F-5ABD9991F28F}") return ProjectStatus.WrongLanguage; // only C# projects are supported
-                bool bNotWeb = true;
-                VSLangProj.VSProject vsPrj = (VSLangProj.VSProject)project.Object;
+                bool noWebReference = true;
+                VSLangProj.VSProject vsProject = (VSLangProj.VSProject)project.Object;
                 // An GalsaZa.WebDAV.Server reference returns at once, whatever comes before it.
                 // Otherwise the project needs a System.Web or System.Web.Mvc reference to qualify.
-                foreach (VSLangProj.Reference aRef in vsPrj.References)
+                foreach (VSLangProj.Reference reference in vsProject.References)
                 {
-                    if (aRef.Name == "GalsaZa.WebDAV.Server")
+                    if (reference.Name == "GalsaZa.WebDAV.Server")
                     {
                         return ProjectStatus.WebDavAlreadyAdded;
                     }
-                    if (aRef.Name == "System.Web" || aRef.Name == "System.Web.Mvc")
+                    if (reference.Name == "System.Web" || reference.Name == "System.Web.Mvc")
                     {
-                        bNotWeb = false;
+                        noWebReference = false;
                     }
                 }
-                if (!bNotWeb)
+                if (!noWebReference)
                     return ProjectStatus.WebDavCanBeAdded;
             }
             return ProjectStatus.WrongProjectType;
@@ -131,9 +131,8 @@ namespace AlneVio.Helpers
 
 			string projectTypeGuids = "";
             #pragma warning disable VSSDK006 // Check services exist
-            object service = DTEHelper.GetService(proj.DTE, typeof(IVsSolution));
+            IVsSolution solution = (IVsSolution)DTEHelper.GetService(proj.DTE, typeof(IVsSolution));
             #pragma warning restore VSSDK006 // Check services exist
-            IVsSolution solution = (IVsSolution)service;
 			IVsHierarchy hierarchy;
 			int result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
@@ -146,12 +145,12 @@ namespace AlneVio.Helpers
 
 			// The aggregate GUIDs come as one semicolon-separated string, for example "{A};{B}",
 			// which gives two Guids. An empty string gives an empty list.
-			string[] guidList = projectTypeGuids.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-			List<Guid> list = new List<Guid>(guidList.Length);
-			foreach (string g in guidList)
-				list.Add(new Guid(g));
+			string[] guidStrings = projectTypeGuids.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+			List<Guid> guids = new List<Guid>(guidStrings.Length);
+			foreach (string g in guidStrings)
+				guids.Add(new Guid(g));
 
-			return list;
+			return guids;
 		}
 
         internal static object GetService(object serviceProvider, Type type)
@@ -181,11 +180,11 @@ namespace AlneVio.Helpers
 			serviceProvider = (Microsoft.VisualStudio.OLE.Interop.IServiceProvider)serviceProviderObject;
 			IntPtr servicePtr;
 
-			Guid iid = guid;
-			Guid iidServiceType = iid;
+			Guid sid = guid;
+			Guid iidServiceType = sid;
 			// The service GUID is used both as the service id and as the interface id. A failing
 			// HRESULT is raised as an exception instead of returning null.
-			int hr = serviceProvider.QueryService(ref iid, ref iidServiceType, out servicePtr);
+			int hr = serviceProvider.QueryService(ref sid, ref iidServiceType, out servicePtr);
 			if (hr != VSConstants.S_OK)
 			{
 				System.Runtime.InteropServices.Marshal.ThrowExceptionForHR(hr);
@@ -208,16 +207,16 @@ namespace AlneVio.Helpers
         /// </summary>
         public static string GetFullPath(Project project)
         {
-            string folderName = project.Properties.Item("FullPath").Value.ToString();
+            string fullPath = project.Properties.Item("FullPath").Value.ToString();
             if (project.FullName.EndsWith(".csproj", StringComparison.InvariantCultureIgnoreCase))
             {
-                folderName = Path.Combine(folderName, Path.GetFileName(project.FullName));
+                fullPath = Path.Combine(fullPath, Path.GetFileName(project.FullName));
             }
             else
             {
-                folderName = folderName.TrimEnd('\\') + "\\";
+                fullPath = fullPath.TrimEnd('\\') + "\\";
             }
-            return folderName;
+            return fullPath;
         }
     }
 }
